@@ -1,0 +1,28 @@
+using UnityEngine;
+
+/// <summary>
+/// バトルの状態
+/// </summary>
+public enum BattleState
+{
+	/// <summary>
+	/// Default 0 is Connecting; later states take 1 to 9 in declared order.
+	/// </summary>
+	Invalid = -1,
+
+	Connecting = 0,      // コネクト中
+	Connected,      // コネクト済み
+
+	Initialized,	// 初期化済み
+
+	TurnIdle,		// ターン中、「行動を選択してない」状態 
+	TurnBusy,		// ターン中、「行動中」の状態 
+
+	TurnEnding,		// ターン終了中
+	TurnOver,		// ターン終了
+
+	BattleEnding,	// バトル終了中
+	BattleOver,		// バトル終了後
+
+	Quitting		// 退去中
+};

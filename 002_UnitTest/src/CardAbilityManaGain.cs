@@ -1,0 +1,12 @@
+using System.Collections;
+using System.Collections.Generic;
+
+/// <summary>
+/// Has no settings of its own; only the type and the phase are kept.
+/// </summary>
+public class CardAbilityManaGain : CardAbilityBase
+{
+	public CardAbilityManaGain(IDictionary data) : base(data)
+	{
+	}
+} // CardAbilityManaGain

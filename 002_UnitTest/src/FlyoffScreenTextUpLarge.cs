@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Concrete type used as a pool and registry key.
+/// </summary>
+public class FlyoffScreenTextUpLarge : FlyoffTextUp
+{
+}

@@ -1,0 +1,9 @@
+using DG.Tweening;
+using UnityEngine;
+
+/// <summary>
+/// Adds no behaviour; its type picks which prefab is instantiated.
+/// </summary>
+public class TooltipUpRight : TooltipBase
+{
+}

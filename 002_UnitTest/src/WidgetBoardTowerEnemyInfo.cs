@@ -1,0 +1,6 @@
+/// <summary>
+/// Widget board tower enemy info.
+/// </summary>
+public class WidgetBoardTowerEnemyInfo : WidgetBoardTowerInfo
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Widget board tower local info.
+/// </summary>
+public class WidgetBoardTowerLocalInfo : WidgetBoardTowerInfo
+{
+}

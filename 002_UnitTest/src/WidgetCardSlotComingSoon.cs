@@ -1,0 +1,6 @@
+/// <summary>
+/// Slot subtype with no behaviour of its own; it uses the WidgetCardSlot behaviour unchanged.
+/// </summary>
+public class WidgetCardSlotComingSoon : WidgetCardSlot
+{
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses the base row behaviour unchanged; the type exists so a distinct prefab can be picked.
+/// </summary>
+public class WidgetShopRowChests : WidgetShopRowBase
+{
+    
+}

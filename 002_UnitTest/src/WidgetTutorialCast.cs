@@ -1,0 +1,7 @@
+/// <summary>
+/// Marker type with no behaviour of its own, used to look up its prefab.
+/// </summary>
+public class WidgetTutorialCast : ResourceBase
+{
+    
+}
