@@ -198,7 +198,7 @@ public class AchievementManager : IServerDataManager
     }
   }
 
-  private const string KEY_ACHIEVEMENTS = "achievements";
+  public const string KEY_ACHIEVEMENTS = "achievements";
   private void on_get_achievements_grouped_listener(object obj)
   {
     if (!RESTfulServerCallManager.validate_response(obj as RESTfulServerCallBase))

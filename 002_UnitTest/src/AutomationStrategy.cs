@@ -8,4 +8,6 @@ public enum AutomationStrategy {
 	/// Random is the only strategy and also the default value 0.
 	/// </summary>
 	Random = 0,		//ランダム
+
+	Default = Random,
 };

@@ -139,6 +139,11 @@ public class Battle
 	/// \brief BattleState of the battle
 	/// \details used to determine what the current state of the battle is (see BattleState for more info)
 	public BattleState BattleState { get; private set; }
+	/// \brief stages of BattleState: Loaded is reached once the battle data has been applied
+	public static class State
+	{
+		public const BattleState Loaded = BattleState.Initialized;
+	}
 	/// \aprop BattleToken
 	/// \brief Token connection to the battle server
 	public string BattleToken { get; private set; }
@@ -420,6 +425,13 @@ public class Battle
 		if (on_battle_connect_begin_event != null) {
 			on_battle_connect_begin_event (this);
 		}
+	}
+
+	/// \func connect
+	/// \brief connects with an empty socket query
+	public void connect()
+	{
+		connect (null);
 	}
 
 	//------------------------------------------------------------------------------------------------
@@ -1644,7 +1656,7 @@ public class Battle
 			if (event_base is UnitActionMove) {
 				var moveAction = event_base as UnitActionMove;
 				var unit = moveAction.Unit;
-				List<int> tauntUnitPos = unit.NearbyTaunterPositions;
+				List<IntVector2> tauntUnitPos = unit.NearbyTaunterPositions;
 				for (int j = 0; j < tauntUnitPos.Count(); j++) {
 					UnitBase tauntingUnit = UnitManager.get_unit (tauntUnitPos [j]);
 					// The taunt holds the move action itself and its target position, so it can

@@ -11,4 +11,6 @@ public enum BattleActionState {
 	Queued,			//キューに投入中
 	Active,			//実行中
 	Complete,		//完了
+
+	Ready = None,	// not queued yet
 }

@@ -93,6 +93,14 @@ public class BattleCameraController : MonoBehaviourSingleton<BattleCameraControl
 		}
 	}
 
+	/// <summary>
+	/// Dims until undarken_screen is called.
+	/// </summary>
+	public void darken_screen()
+	{
+		darken_screen(float.PositiveInfinity);
+	}
+
 	public void undarken_screen()
 	{
 		// Pulls the end forward to now but never pushes it later.

@@ -279,6 +279,14 @@ public class BattleEventBase
     }
 
     /// <summary>
+    /// Triggers the child at board_position with the splash events that follow it, as a hit does.
+    /// </summary>
+    public void trigger_sub_events(IntVector2 board_position)
+    {
+        trigger_sub_events(board_position, true);
+    }
+
+    /// <summary>
     /// Preview the next event. Override this method to add other functionality.
     /// </summary>
     public virtual void preview()

@@ -395,13 +395,13 @@ public class BattleManager : IServerDataManager
 		if (match_data != null)
 		{
 			string server_token = null;
-			if (DictHelper.try_get_object(match_data, KEY_SERVER_TOKEN, out server_token, try_parse: false))
+			if (DictHelper.try_get_object(match_data, KEY_SERVER_TOKEN, out server_token, show_errors: false))
 			{
 				ServerToken = server_token;
 			}
 
 			ChestType chest_type = ChestType.Invalid;
-			if (DictHelper.try_get_enum(match_data, KEY_CHEST_TYPE, ChestBase.CHEST_TYPES, out chest_type, try_parse: false))
+			if (DictHelper.try_get_enum(match_data, KEY_CHEST_TYPE, ChestBase.CHEST_TYPES, out chest_type, show_errors: false))
 			{
 				PotentialChestReward = chest_type;
 			}
@@ -560,7 +560,7 @@ public class BattleManager : IServerDataManager
 		}
 
 		Dictionary<string, object> rewards = null;
-		if (DictHelper.try_get_object<Dictionary<string, object>>(request.ResponseData, KEY_REWARDS, out rewards, try_parse: false))
+		if (DictHelper.try_get_object<Dictionary<string, object>>(request.ResponseData, KEY_REWARDS, out rewards, show_errors: false))
 		{
 			foreach (KeyValuePair<string, object> kvp in rewards)
 			{
@@ -569,13 +569,13 @@ public class BattleManager : IServerDataManager
 		}
 
 		string battle_token = null;
-		if (DictHelper.try_get_object<string>(request.ResponseData, KEY_BATTLE_TOKEN, out battle_token, try_parse: false) && !string.IsNullOrEmpty(battle_token))
+		if (DictHelper.try_get_object<string>(request.ResponseData, KEY_BATTLE_TOKEN, out battle_token, show_errors: false) && !string.IsNullOrEmpty(battle_token))
 		{
 			MatchToken = battle_token;
 		}
 
 		string server_token = null;
-		if (DictHelper.try_get_object<string>(request.ResponseData, KEY_SERVER_TOKEN, out server_token, try_parse: false) && !string.IsNullOrEmpty(server_token))
+		if (DictHelper.try_get_object<string>(request.ResponseData, KEY_SERVER_TOKEN, out server_token, show_errors: false) && !string.IsNullOrEmpty(server_token))
 		{
 			ServerToken = server_token;
 		}

@@ -10,4 +10,7 @@ public enum BattlePlayerType {
     Invalid = -1,
 	Local = 0,			//自分
 	Enemy,				//相手
+
+	Current = Local,	// the player this client plays
+	Human = Local,		// the player, not the AI
 };

@@ -19,4 +19,8 @@ public enum BattleQuitSource
     ServerCancelled,
     // チュートリアルスキップ
     TutorialSkip,
+
+    // Names the in-game unit tests use for the sources above
+    CancelledSelf = ServerCancelled,
+    FailureConnection = BattleError,
 }

@@ -24,5 +24,18 @@ public enum BattleState
 	BattleEnding,	// バトル終了中
 	BattleOver,		// バトル終了後
 
-	Quitting		// 退去中
+	Quitting,		// 退去中
+
+	// Other names of the states above: the first by callers, the rest by the in-game unit tests.
+	None = Invalid,
+	Playing = Initialized,			// before the first turn (mulligan)
+	Resolving = BattleEnding,
+	BattleEnded = BattleEnding,
+	Offline = Invalid,
+	Initializing = Connected,
+	Ready = Initialized,
+	TurnActive = TurnIdle,
+	ExecutingLocalActions = TurnBusy,
+	WaitingForOpponent = TurnOver,
+	Quit = Quitting,
 };

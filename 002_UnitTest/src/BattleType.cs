@@ -16,4 +16,8 @@ public enum BattleType
     Training = 3,	// トレーニング
     TrainingTutorial = 4,	// トレーニング（チュートリアル）
     Tutorial = 5,	// チュートリアルバトル
+
+    // Other names: a matchmade battle is ranked, as is the unit tests' offline battle.
+    Matchmaking = Ranked,
+    Offline_Generic = Ranked,
 }

@@ -359,6 +359,11 @@ public class FlyoffManager : MonoBehaviourSingleton<FlyoffManager>
     return flyoff_duration;
   }
 
+  public T show_text_flyoff<T>(string text) where T : FlyoffTextUp
+  {
+    return show_text_flyoff<T>(text, null);
+  }
+
   public T show_text_flyoff<T>(string text, Transform origin, float delay = 0) where T : FlyoffTextUp
   {
     return show_text_flyoff<T>(text, origin, Vector3.zero, delay);

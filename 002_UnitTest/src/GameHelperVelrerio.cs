@@ -23,6 +23,14 @@ public static class GameHelperVelrerio
         return GameHelper.get_components_in_direct_children<T>(obj.transform, include_inactive);
     }
 
+    /// <summary>
+    /// The same for the object of a component, such as a grid or a transform.
+    /// </summary>
+    public static T[] get_sorted_components_in_direct_children<T>(this Component obj, bool include_inactive = false) where T : Component
+    {
+        return obj.gameObject.get_sorted_components_in_direct_children<T>(include_inactive);
+    }
+
     #endregion
 
     #region Collection Related

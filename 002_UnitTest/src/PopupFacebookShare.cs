@@ -5,6 +5,13 @@ using UnityEngine;
 /// </summary>
 public class PopupFacebookShare : PopupConfirmation
 {
+	/// <summary>
+	/// What to share; compared by value, so a default Options means nothing is pending.
+	/// </summary>
+	public struct Options
+	{
+	}
+
 	private static PopupFacebookShare.Options s_pending_options = new PopupFacebookShare.Options();
 	public static PopupFacebookShare.Options PendingOptions
 	{

@@ -39,7 +39,7 @@ public class PopupNotificationRewardCurrencyPremium : PopupBase
 		// The gem reward is added before the flyoff plays; dismissal waits for the flyoff to end.
 		MonoBehaviourSingleton<PlayerResourceManager>.Instance.add_amount(PlayerResourceType.CurrencyPremium, ABVariables.NOTIFICATIONS_CHURN_RETURN_CURRENCY_PREMIUM_REWARD.Value, PlayerResourceSource.Tutorial);
 
-		float duration = MonoBehaviourSingleton<FlyoffManager>.Instance.show_popup_resource_flyoffs(this, PlayerResourceType.CurrencyPremium, ABVariables.NOTIFICATIONS_CHURN_RETURN_CURRENCY_PREMIUM_REWARD.Value, delay:0.0f, transform_target_override:m_label_reward.transform);
+		float duration = MonoBehaviourSingleton<FlyoffManager>.Instance.show_popup_resource_flyoffs(this, PlayerResourceType.CurrencyPremium, ABVariables.NOTIFICATIONS_CHURN_RETURN_CURRENCY_PREMIUM_REWARD.Value, delay:0.0f, start:m_label_reward.transform);
 		GameHelper.wait_to_call(this, on_flyoffs_complete, duration, false);
 	}
 

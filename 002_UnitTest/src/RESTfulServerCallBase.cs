@@ -38,6 +38,8 @@ public class RESTfulServerCallBase : GCServerRelay
 		INVALID_VERSION = 1005,
 
 		UnknownError = 9999,
+
+		NO_ERROR = None,
 	}
 
 	public static event Action on_restful_server_call_session_expired_event = null;

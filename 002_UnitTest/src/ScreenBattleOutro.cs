@@ -263,7 +263,7 @@ public class ScreenBattleOutro : ScreenWorldBase
   {
     this.dismiss();
     if (find_new_match)
-      Main.BattleManager.find_battle((Dictionary<string, string>) null, false, -1, null, false);
+      Main.BattleManager.find_battle((string) null, false, -1, null, false);
     else
       ScreenManager.Instance.get<ScreenHome>().show(UIShowSource.Untracked);
     }

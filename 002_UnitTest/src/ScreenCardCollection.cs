@@ -325,6 +325,47 @@ public partial class ScreenCardCollection : ScreenBase
         m_current_deck_grid.Reposition();
     }
 
+    /// <summary>
+    /// Refills the inventory groups: owned cards that the shown deck does not hold go to the normal
+    /// or tower group, unowned cards that an arena unlocks are locked, the rest are coming soon.
+    /// </summary>
+    private void refresh_cards()
+    {
+        List<CardReferenceBase> normal_cards = new List<CardReferenceBase>();
+        List<CardReferenceBase> tower_cards = new List<CardReferenceBase>();
+        List<CardReferenceBase> locked_cards = new List<CardReferenceBase>();
+        List<CardReferenceBase> coming_soon_cards = new List<CardReferenceBase>();
+        foreach (KeyValuePair<string, CardDefinitionExteneralBase> current in Main.CardManager.DefinitionsExternal)
+        {
+            string base_id = current.Value.BaseID;
+            CardInventory inventory = null;
+            if (!current.Value.ShowInInventory)
+            {
+                continue;
+            }
+            if (Main.CardManager.Inventory.TryGetValue(base_id, out inventory))
+            {
+                if (!m_current_deck.Cards.Any((CardReferenceBase x) => x.BaseID == base_id))
+                {
+                    (current.Value.CardType == CardType.Tower ? tower_cards : normal_cards).Add(inventory.Card);
+                }
+            }
+            else if (MonoBehaviourSingleton<ArenaManager>.Instance.Arenas.Any((Arena x) => x.ArenaCards.ContainsKey(base_id)))
+            {
+                locked_cards.Add(Main.CardManager.get_card_reference(base_id, 1));
+            }
+            else
+            {
+                coming_soon_cards.Add(Main.CardManager.get_card_reference(base_id, 1));
+            }
+        }
+        m_inventory_group_normal.populate(normal_cards);
+        m_inventory_group_tower.populate(tower_cards);
+        m_inventory_group_locked.populate(locked_cards);
+        m_inventory_group_coming_soon.populate(coming_soon_cards);
+        refresh_card_counts();
+    }
+
     private void refresh_card_counts()
     {
         int normal_total = 0;

@@ -511,13 +511,13 @@ public class ScreenChestOpen : ScreenBase
 	{
 		if (available)
 		{
-			NGUITools.play_tweens(m_tweens_card_upgrade_available, true, true);
+			UIHelper.play_tweens(m_tweens_card_upgrade_available, true, true);
 			m_sprite_card_icon.spriteName = m_sprite_name_card_icon_upgrade_available;
 			m_progress_bar_cards.set_sprite_fill(m_sprite_name_progress_bar_fill_upgrade_available);
 		}
 		else
 		{
-			NGUITools.reset_tweens(m_tweens_card_upgrade_available);
+			UIHelper.reset_tweens(m_tweens_card_upgrade_available);
 			m_sprite_card_icon.spriteName = m_sprite_name_card_icon;
 			m_progress_bar_cards.set_sprite_fill(m_sprite_name_progress_bar_fill);
 		}

@@ -91,7 +91,7 @@ public class ScreenHome : ScreenBase {
 		base.Awake();
 
 		// Cache references
-		m_ranked_chest_slots = GameHelper.get_sorted_components_in_direct_children<WidgetChestSlotRanked>(m_grid_ranked_chests, true);
+		m_ranked_chest_slots = GameHelperVelrerio.get_sorted_components_in_direct_children<WidgetChestSlotRanked>(m_grid_ranked_chests, true);
 		// The WaitForSeconds is made once and reused for every chest spawn; changing
 		// m_ranked_chest_spawn_interval after Awake has no effect.
 		m_ranked_chest_spawn_interval_yield = new WaitForSeconds(m_ranked_chest_spawn_interval);
@@ -322,7 +322,7 @@ public class ScreenHome : ScreenBase {
 		// The old preview goes back to the pool before the new one is created, so at most one
 		// preview exists.
 		pool_arena_preview();
-		m_widget_arena_preview = ResourceManager.create<WidgetArenaPreview>(resourceID, m_arena_anchor, worldPositionStays:true);
+		m_widget_arena_preview = ResourceManager.create<WidgetArenaPreview>(resourceID, m_arena_anchor, reset_transform:true);
 		m_widget_arena_preview.gameObject.SetActive(true);
 
         // Keeps the previous arena, so a change such as 3 to 4 can open ScreenArenas with (3, 4).
@@ -443,7 +443,7 @@ public class ScreenHome : ScreenBase {
 			}
 			WidgetChestSlotRanked slot = m_ranked_chest_slots[slot_index];
 			ChestRanked chest = MonoBehaviourSingleton<ChestManager>.Instance.RankedChests[slot_index];
-			slot.populate(chest, flyoff:true);
+			slot.populate(chest, was_pending:true);
 
 			// Spaces the chest fly-ins m_ranked_chest_spawn_interval apart, 0.5s by default.
 			yield return m_ranked_chest_spawn_interval_yield;

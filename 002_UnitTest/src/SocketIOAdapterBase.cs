@@ -60,6 +60,14 @@ public abstract class SocketIOAdapterBase
     emit_next_event();
   }
 
+  /// <summary>
+  /// Emits an event with no payload but its event id.
+  /// </summary>
+  public string emit(string message_name)
+  {
+    return emit(message_name, null);
+  }
+
   public void cancel_queued_events()
   {
     EventQueue.Clear();

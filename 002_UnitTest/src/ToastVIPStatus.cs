@@ -51,7 +51,7 @@ public class ToastVIPStatus : ToastBase
         // above zero and at most one hour.
         if (!MonoBehaviourSingleton<VIPManager>.Instance.IsNewLevel)
         {
-            if ((MonoBehaviourSingleton<VIPManager>.Instance.SecondsRemaining > Constants.SECONDS_IN_HOUR) ||
+            if ((MonoBehaviourSingleton<VIPManager>.Instance.SecondsRemaining > Main.SECONDS_IN_HOUR) ||
                 (MonoBehaviourSingleton<VIPManager>.Instance.SecondsRemaining <= 0.0))
                 return false;
         }

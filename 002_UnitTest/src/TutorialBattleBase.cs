@@ -229,6 +229,11 @@ public abstract class TutorialBattleBase : TutorialBase
         }
     }
 
+    protected void show_tower_card()
+    {
+        show_tower_card(true);
+    }
+
     protected void show_tower_card(bool show)
     {
         var battle_screen = MonoBehaviourSingleton<ScreenManager>.Instance.get<ScreenBattle>();

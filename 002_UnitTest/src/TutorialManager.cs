@@ -858,7 +858,7 @@ public class TutorialManager : MonoBehaviourSingleton<TutorialManager>, IServerD
     // If we have an arrow, reparent it.
     if (m_arrow != null)
     {
-      m_arrow.SetActive(false);
+      m_arrow.dismiss();
       m_arrow.transform.add_child_to_parent(m_tutorials_root);
     }
 

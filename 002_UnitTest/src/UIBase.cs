@@ -400,6 +400,14 @@ public abstract class UIBase : MonoBehaviour
 		}
 	}
 	
+	/// <summary>
+	/// Disables input on this view's own behalf.
+	/// </summary>
+	public void disable_input()
+	{
+		disable_input(this);
+	}
+	
 	public void disable_input(MonoBehaviour requester)
 	{
 		if (requester != null)
@@ -426,6 +434,11 @@ public abstract class UIBase : MonoBehaviour
 			toggle_all_buttons_available(false);
 			toggle_additional_input(false);
 		}
+	}
+	
+	public void enable_input()
+	{
+		enable_input(this);
 	}
 	
 	public void enable_input(MonoBehaviour requester)

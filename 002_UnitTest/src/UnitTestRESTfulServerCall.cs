@@ -82,7 +82,7 @@ public class UnitTestRESTfulServerCall : TestCase {
         Assert.isEqual(0, RESTfulServerCallManager.FailedCallList.Count);
 
         // On send.
-        var server_call = RESTfulServerCallManager.send(RESTfulActionType.AccountGetCountries, null) as RESTfulServerCallFake;
+        var server_call = RESTfulServerCallManager.send(RESTfulActionType.AccountGetCountries) as RESTfulServerCallFake;
         Assert.isNotNull(server_call);
 
         // On failed reply.
@@ -100,7 +100,7 @@ public class UnitTestRESTfulServerCall : TestCase {
         RESTfulServerCallManager.flush_failed_calls();
         Assert.isEqual(0, RESTfulServerCallManager.FailedCallList.Count);
 
-        server_call = RESTfulServerCallManager.send(RESTfulActionType.AccountGetCountries, null) as RESTfulServerCallFake;
+        server_call = RESTfulServerCallManager.send(RESTfulActionType.AccountGetCountries) as RESTfulServerCallFake;
         server_reply = MiniJsonExtensions.dictionary_from_json(RESPONSE_SUCCESS_JSON);
         server_call.reply(server_reply);
         // A successful reply still fails validation when a required key is absent from the data,
@@ -113,8 +113,8 @@ public class UnitTestRESTfulServerCall : TestCase {
     public void test_send_multiple() {
         // Send two packets, one by one.
         Assert.isEqual(0, RESTfulServerCallManager.FakeCallList.Count);
-        var server_call = RESTfulServerCallManager.send(RESTfulActionType.AccountGetCountries, null) as RESTfulServerCallFake;
-        var server_call2 = RESTfulServerCallManager.send(RESTfulActionType.AccountGetCountries, null) as RESTfulServerCallFake;
+        var server_call = RESTfulServerCallManager.send(RESTfulActionType.AccountGetCountries) as RESTfulServerCallFake;
+        var server_call2 = RESTfulServerCallManager.send(RESTfulActionType.AccountGetCountries) as RESTfulServerCallFake;
         Assert.isEqual(2, RESTfulServerCallManager.FakeCallList.Count);
 
         // First reply.
@@ -139,11 +139,11 @@ public class UnitTestRESTfulServerCall : TestCase {
 
         // A data-modifying call blocks the queue: the two later read-only calls are held back
         // until it is answered, so the count stays at 1.
-        var server_call = RESTfulServerCallManager.send(RESTfulActionType.AccountInitGameData, null) as RESTfulServerCallFake;
+        var server_call = RESTfulServerCallManager.send(RESTfulActionType.AccountInitGameData) as RESTfulServerCallFake;
         Assert.isTrue(server_call.ModifiesData);
         Assert.isEqual(1, RESTfulServerCallManager.FakeCallList.Count);
-        var server_call2 = RESTfulServerCallManager.send(RESTfulActionType.AccountGetCountries, null) as RESTfulServerCallFake;
-        var server_call3 = RESTfulServerCallManager.send(RESTfulActionType.AccountGetCountries, null) as RESTfulServerCallFake;
+        var server_call2 = RESTfulServerCallManager.send(RESTfulActionType.AccountGetCountries) as RESTfulServerCallFake;
+        var server_call3 = RESTfulServerCallManager.send(RESTfulActionType.AccountGetCountries) as RESTfulServerCallFake;
         Assert.isEqual(1, RESTfulServerCallManager.FakeCallList.Count);
         Assert.isTrue(RESTfulServerCallManager.FakeCallList.Contains(server_call));
 

@@ -463,6 +463,22 @@ public abstract class WidgetCardBase : ResourceBase
     }
 
     /// <summary>
+    /// Expands the card to target with no expand source.
+    /// </summary>
+    public Coroutine expand(Vector3 scale, Transform target)
+    {
+        return (expand(scale, target, CardExpandSource.Invalid));
+    }
+
+    /// <summary>
+    /// Shrinks the card back onto its parent with no expand source.
+    /// </summary>
+    public Coroutine shrink(Vector3 scale)
+    {
+        return (shrink(scale, null, CardExpandSource.Invalid));
+    }
+
+    /// <summary>
     /// Shrinks the card, replacing the detailed card face with the normal card face.
     /// </summary>
     public Coroutine shrink(Vector3 scale, Transform target, CardExpandSource source, Action<WidgetCardBase> callback = null)

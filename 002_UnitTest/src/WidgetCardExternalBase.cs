@@ -41,6 +41,14 @@ public abstract class WidgetCardExternalBase : WidgetCardBase
         return widget_external;
     }
 
+    /// <summary>
+    /// Creates the plain (not detailed) card face.
+    /// </summary>
+    public static WidgetCardExternalBase create(CardReferenceBase card_reference, Transform parent)
+    {
+        return create(card_reference, parent, false);
+    }
+
     public override void preview_play_card(IntVector2 board_position, bool debug_force = false)
     {
         if (Main.BattleManager.Battle != null)

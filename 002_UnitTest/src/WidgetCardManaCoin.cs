@@ -21,6 +21,14 @@ public class WidgetCardManaCoin : WidgetCardBase
         return widget_mana_coin;
     }
 
+    /// <summary>
+    /// Creates the plain (not detailed) card face.
+    /// </summary>
+    public static WidgetCardManaCoin create(int coin_hp, Transform parent)
+    {
+        return create(coin_hp, parent, false);
+    }
+
     private void populate(int coin_hp, bool is_detailed, bool enable_clipping)
     {
         m_label_health_bonus.text = Localization.Format("DESCRIPTION_ADD_HEALTH_TO_TOWER", coin_hp);

@@ -150,11 +150,11 @@ public class WidgetCardSlotInventoryController : ResourceBase
 		// the highlight objects toggled below.
 		if (available)
 		{
-			NGUITools.play_tweens(m_tweens_upgrade_available, true, true);			
+			UIHelper.play_tweens(m_tweens_upgrade_available, true, true);			
 		}
 		else
 		{
-			NGUITools.reset_tweens(m_tweens_upgrade_available);
+			UIHelper.reset_tweens(m_tweens_upgrade_available);
 		}
 		NGUITools.SetActive(m_objects_upgrade_available, available);
 	}

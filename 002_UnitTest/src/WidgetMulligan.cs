@@ -183,7 +183,7 @@ public class WidgetMulligan : MonoBehaviour
 		NGUITools.SetActive(m_transition_to_hand_second_turn_tween_controller, m_local_player.HasManaCoin);
 		NGUITools.SetActive(m_mana_coin, m_local_player.HasManaCoin);
 		NGUITools.SetActive(m_background_time_out, false);
-		NGUITools.reset_tweens(m_background_time_out_tweens);
+		UIHelper.reset_tweens(m_background_time_out_tweens);
 
 		MonoBehaviourSingleton<SoundManager>.Instance.play_sound(m_play_sound_data);
 
@@ -333,7 +333,7 @@ public class WidgetMulligan : MonoBehaviour
 		options.Text = Localization.Get("PHRASE_MULLIGAN_TIME_UP");
 		MonoBehaviourSingleton<FlyoffManager>.Instance.show_flyoff<FlyoffScreenTextMulliganTimer>(options);
 		NGUITools.SetActive(m_background_time_out, true);
-		NGUITools.play_tweens(m_background_time_out_tweens, true, false);
+		UIHelper.play_tweens(m_background_time_out_tweens, true, false);
 		yield return m_wait_time_out;
 	}
 
@@ -342,7 +342,7 @@ public class WidgetMulligan : MonoBehaviour
 		IsWaitingForOpponent = false;
 		if (!(m_battle is BattleTutorial))
 		{
-			NGUITools.play_tweens(m_background_time_out_tweens, false, false);
+			UIHelper.play_tweens(m_background_time_out_tweens, false, false);
 		}
 		mulligan_to_hand(true);
 	}

@@ -79,6 +79,6 @@ public abstract class WidgetShopRowBase : ResourceBase
     {
         // Slot order follows the sorted direct children of the grid, so product i always lands in
         // the i-th sorted child.
-        m_widgets_product = GameHelper.get_sorted_components_in_direct_children<WidgetProductBase>(m_grid, true);
+        m_widgets_product = GameHelperVelrerio.get_sorted_components_in_direct_children<WidgetProductBase>(m_grid, true);
     }
 }

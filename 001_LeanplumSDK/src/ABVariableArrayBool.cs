@@ -1,0 +1,7 @@
+public class ABVariableArrayBool : ABVariable<bool[]>
+{
+	public ABVariableArrayBool(string name, bool[] default_value)
+		: base(name, default_value)
+	{
+	}
+}

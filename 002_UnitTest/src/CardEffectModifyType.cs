@@ -1,0 +1,8 @@
+/// <summary>
+/// Whether a modify-property effect buffs or debuffs.
+/// </summary>
+public enum CardEffectModifyType
+{
+	Buff = 0,
+	Debuff,
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Short form of the engine log.
+/// </summary>
+public static class HDebug
+{
+	public static void LogWarning(object message)
+	{
+		UnityEngine.Debug.LogWarning(message);
+	}
+}

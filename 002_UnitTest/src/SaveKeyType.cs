@@ -1,0 +1,7 @@
+/// <summary>
+/// Kinds of saved key.
+/// </summary>
+public enum SaveKeyType
+{
+	Other = 0,
+}

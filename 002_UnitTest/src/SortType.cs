@@ -1,0 +1,7 @@
+/// <summary>
+/// Orders for SortingHelper.sort.
+/// </summary>
+public enum SortType
+{
+	Weight = 0,
+}

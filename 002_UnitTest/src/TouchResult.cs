@@ -1,0 +1,7 @@
+/// <summary>
+/// Results of a touch that InputManager reports.
+/// </summary>
+public enum TouchResult
+{
+
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Where the tutorial character stands.
+/// </summary>
+public enum TutorialCharacterPosition
+{
+	Bottom = 0,
+	Right,
+}

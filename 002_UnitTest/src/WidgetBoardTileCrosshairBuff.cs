@@ -1,0 +1,6 @@
+/// <summary>
+/// Crosshair shown on a board tile that a friendly effect targets.
+/// </summary>
+public class WidgetBoardTileCrosshairBuff : ResourceBase
+{
+}

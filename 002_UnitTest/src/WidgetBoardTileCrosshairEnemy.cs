@@ -1,0 +1,6 @@
+/// <summary>
+/// Crosshair shown on a board tile that an attack targets.
+/// </summary>
+public class WidgetBoardTileCrosshairEnemy : ResourceBase
+{
+}

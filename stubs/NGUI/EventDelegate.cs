@@ -1,0 +1,112 @@
+// Stands in for NGUI (the interface kit): EventDelegate, a callable entry in an event list. Written from the callers.
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+[System.Serializable]
+public class EventDelegate
+{
+	public delegate void Callback();
+
+	/// <summary>Removed from its list after its first call.</summary>
+	public bool oneShot;
+
+	// A delegate wired in a prefab names a method of a target; one made in code holds the callback.
+	[SerializeField] MonoBehaviour m_target;
+	[SerializeField] string m_method_name;
+	Callback m_callback;
+
+	public EventDelegate(Callback call)
+	{
+		m_callback = call;
+	}
+
+	public string methodName
+	{
+		get { return m_callback != null ? m_callback.Method.Name : m_method_name; }
+	}
+
+	bool is_valid
+	{
+		get { return m_callback != null || (m_target != null && !string.IsNullOrEmpty(m_method_name)); }
+	}
+
+	void invoke()
+	{
+		if (m_callback != null)
+		{
+			m_callback();
+			return;
+		}
+		MethodInfo method = m_target.GetType().GetMethod(m_method_name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, System.Type.EmptyTypes, null);
+		method.Invoke(m_target, null);
+	}
+
+	public static void Execute(EventDelegate del)
+	{
+		if (del != null && del.is_valid)
+		{
+			del.invoke();
+		}
+	}
+
+	/// <summary>Calls each valid delegate in order, dropping one-shot ones once called.</summary>
+	public static void Execute(List<EventDelegate> list)
+	{
+		if (list == null)
+		{
+			return;
+		}
+		for (int i = 0; i < list.Count; ++i)
+		{
+			EventDelegate del = list[i];
+			if (del == null || !del.is_valid)
+			{
+				continue;
+			}
+			del.invoke();
+			if (del.oneShot)
+			{
+				// The call may have changed the list, so the delegate is looked up again.
+				int index = list.IndexOf(del);
+				if (index >= 0)
+				{
+					list.RemoveAt(index);
+					if (index <= i)
+					{
+						--i;
+					}
+				}
+			}
+		}
+	}
+
+	public static bool IsValid(List<EventDelegate> list)
+	{
+		if (list != null)
+		{
+			for (int i = 0; i < list.Count; i++)
+			{
+				if (list[i] != null && list[i].is_valid)
+				{
+					return true;
+				}
+			}
+		}
+		return false;
+	}
+
+	/// <summary>Adds the delegate unless one with the same callback is already in the list.</summary>
+	public static void Add(List<EventDelegate> list, EventDelegate del)
+	{
+		for (int i = 0; i < list.Count; i++)
+		{
+			EventDelegate other = list[i];
+			if (other != null && other.m_callback != null && other.m_callback == del.m_callback)
+			{
+				return;
+			}
+		}
+		list.Add(del);
+	}
+}

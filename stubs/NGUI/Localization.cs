@@ -1,0 +1,68 @@
+// Stands in for NGUI (the interface kit): Localization, the texts of the loaded languages by key. Written from the callers.
+using System.Collections.Generic;
+using UnityEngine;
+
+public static class Localization
+{
+	static readonly Dictionary<string, Dictionary<string, string>> s_languages = new Dictionary<string, Dictionary<string, string>>();
+	static string s_language;
+
+	/// <summary>The languages whose texts are loaded.</summary>
+	public static string[] knownLanguages
+	{
+		get { return new List<string>(s_languages.Keys).ToArray(); }
+	}
+
+	/// <summary>Selecting a language tells every interface root's objects through OnLocalize.</summary>
+	public static string language
+	{
+		get { return s_language; }
+		set
+		{
+			if (s_language == value)
+			{
+				return;
+			}
+			s_language = value;
+			for (int i = 0; i < UIRoot.list.Count; i++)
+			{
+				UIRoot.list[i].BroadcastMessage("OnLocalize", SendMessageOptions.DontRequireReceiver);
+			}
+		}
+	}
+
+	/// <summary>Loads a language's texts and selects it.</summary>
+	public static void Set(string languageName, Dictionary<string, string> dictionary)
+	{
+		s_languages[languageName] = dictionary;
+		s_language = null;
+		language = languageName;
+	}
+
+	/// <summary>True when the selected language has a text for the key.</summary>
+	public static bool Exists(string key)
+	{
+		string text;
+		return try_get(key, out text);
+	}
+
+	/// <summary>The text for the key in the selected language, or the key where none is loaded.</summary>
+	public static string Get(string key)
+	{
+		string text;
+		return try_get(key, out text) ? text : key;
+	}
+
+	static bool try_get(string key, out string text)
+	{
+		Dictionary<string, string> texts;
+		text = null;
+		return s_language != null && s_languages.TryGetValue(s_language, out texts) && texts.TryGetValue(key, out text);
+	}
+
+	/// <summary>The text for the key with its {0}, {1}... replaced by the parameters.</summary>
+	public static string Format(string key, params object[] parameters)
+	{
+		return string.Format(Get(key), parameters);
+	}
+}

@@ -1,0 +1,13 @@
+// Stands in for NGUI (the interface kit): TweenScale, which scales the object. Written from the callers.
+using UnityEngine;
+
+public class TweenScale : UITweener
+{
+	public Vector3 from = Vector3.one;
+	public Vector3 to = Vector3.one;
+
+	protected override void OnUpdate(float factor, bool isFinished)
+	{
+		transform.localScale = Vector3.Lerp(from, to, factor);
+	}
+}

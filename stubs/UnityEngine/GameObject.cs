@@ -1,0 +1,165 @@
+// Stands in for the Unity engine: UnityEngine.GameObject (components, activation, lookup).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+	public enum SendMessageOptions
+	{
+		RequireReceiver = 0,
+		DontRequireReceiver = 1,
+	}
+
+	public sealed class GameObject : Object
+	{
+		internal static readonly List<GameObject> s_scene_objects = new List<GameObject>();
+		internal static bool s_create_as_asset;
+
+		internal readonly List<Component> m_components = new List<Component>();
+		internal bool m_active_self = true;
+		internal bool m_is_asset;
+		internal bool m_dont_destroy_on_load;
+		Transform m_transform;
+
+		public GameObject() : this("New Game Object") { }
+
+		public GameObject(string name)
+		{
+			this.name = name;
+			m_is_asset = s_create_as_asset;
+			if (!m_is_asset) s_scene_objects.Add(this);
+			m_transform = new Transform();
+			m_transform.m_engine_game_object = this;
+			m_components.Add(m_transform);
+		}
+
+		public GameObject(string name, params Type[] components) : this(name)
+		{
+			foreach (Type t in components) AddComponent(t);
+		}
+
+		public Transform transform { get { return m_transform; } }
+		public GameObject gameObject { get { return this; } }
+		public int layer { get; set; }
+		public string tag { get; set; } = "Untagged";
+		public bool activeSelf { get { return m_active_self; } }
+
+		public bool activeInHierarchy
+		{
+			get
+			{
+				if (!m_active_self) return false;
+				Transform parent = m_transform.parent;
+				return ReferenceEquals(parent, null) || parent.gameObject.activeInHierarchy;
+			}
+		}
+
+		public void SetActive(bool value)
+		{
+			if (m_active_self == value) return;
+			bool was_active = activeInHierarchy;
+			m_active_self = value;
+			if (was_active != activeInHierarchy) EngineLoop.on_active_changed(this, !was_active);
+		}
+
+		public static GameObject Find(string name)
+		{
+			return s_scene_objects.FirstOrDefault(go => !go.m_engine_destroyed && go.name == name && go.activeInHierarchy);
+		}
+
+		// -- components --
+		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+
+		public Component AddComponent(Type type)
+		{
+			Component c = (Component)Activator.CreateInstance(type, true);
+			c.m_engine_game_object = this;
+			m_components.Add(c);
+			EngineLoop.on_component_added(c);
+			return c;
+		}
+
+		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
+
+		public Component GetComponent(Type type)
+		{
+			foreach (Component c in m_components)
+			{
+				if (!c.m_engine_destroyed && type.IsInstanceOfType(c)) return c;
+			}
+			return null;
+		}
+
+		public T[] GetComponents<T>() { return m_components.Where(c => !c.m_engine_destroyed).OfType<T>().ToArray(); }
+
+		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
+
+		public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
+
+		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
+
+		public T[] GetComponentsInChildren<T>(bool includeInactive)
+		{
+			List<T> found = new List<T>();
+			collect_in_children(this, includeInactive, found);
+			return found.ToArray();
+		}
+
+		static void collect_in_children<T>(GameObject go, bool include_inactive, List<T> found)
+		{
+			if (!include_inactive && !go.activeInHierarchy) return;
+			found.AddRange(go.m_components.Where(c => !c.m_engine_destroyed).OfType<T>());
+			foreach (Transform child in go.m_transform.m_children.ToArray()) collect_in_children(child.gameObject, include_inactive, found);
+		}
+
+		public T GetComponentInParent<T>()
+		{
+			for (Transform t = m_transform; !ReferenceEquals(t, null); t = t.parent)
+			{
+				if (!t.gameObject.activeInHierarchy) continue;
+				T c = t.gameObject.GetComponent<T>();
+				if (c != null) return c;
+			}
+			return default(T);
+		}
+
+		// -- messages --
+		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+
+		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
+
+		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
+
+		public void SendMessage(string methodName, object value, SendMessageOptions options)
+		{
+			bool received = false;
+			foreach (Component c in m_components.ToArray())
+			{
+				if (c is MonoBehaviour mb && !mb.m_engine_destroyed) received |= EngineLoop.send(mb, methodName, value);
+			}
+			if (!received && options == SendMessageOptions.RequireReceiver)
+			{
+				Debug.LogError("SendMessage " + methodName + " has no receiver!");
+			}
+		}
+
+		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
+
+		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
+		{
+			foreach (MonoBehaviour mb in GetComponentsInChildren<MonoBehaviour>()) EngineLoop.send(mb, methodName, parameter);
+		}
+
+		internal override void destroy_now()
+		{
+			if (m_engine_destroyed) return;
+			if (activeInHierarchy && !m_is_asset) EngineLoop.on_active_changed(this, false);
+			foreach (Transform child in m_transform.m_children.ToArray()) child.gameObject.destroy_now();
+			foreach (Component c in m_components.ToArray()) c.destroy_component(false);
+			m_transform.detach();
+			s_scene_objects.Remove(this);
+			m_engine_destroyed = true;
+		}
+	}
+}
