@@ -10,6 +10,8 @@ using System.Text.Json;
 public static class MiniJsonExtensions
 {
 	private static readonly JsonSerializerOptions s_write_options = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+	// MiniJSON accepts a comma before a closing bracket, and the game's canned replies have them.
+	private static readonly JsonDocumentOptions s_read_options = new JsonDocumentOptions { AllowTrailingCommas = true };
 
 	/// <summary>
 	/// Null when the text is empty, is not valid JSON or is not a JSON object.
@@ -28,7 +30,7 @@ public static class MiniJsonExtensions
 
 		try
 		{
-			using (JsonDocument document = JsonDocument.Parse(json))
+			using (JsonDocument document = JsonDocument.Parse(json, s_read_options))
 			{
 				return to_object(document.RootElement);
 			}

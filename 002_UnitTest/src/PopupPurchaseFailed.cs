@@ -74,7 +74,7 @@ public class PopupPurchaseFailed : PopupBase
 		if (PlayerResourceManager.Instance.get_amount(product.PlayerResourceType) > int.MaxValue - product.get_amount(PlayerResourceType.CurrencyPremium))
 		{
 			string msg = Localization.Format("DESCRIPTION_PLAYER_RESOURCE_OVERFLOW", StringDefinitions.DESCRIPTIONS_PLAYER_RESOURCE[PlayerResourceType.CurrencyPremium]);
-			PopupManager.Instance.@get<PopupGenericMessage>().show(Localization.Get("TITLE_ERROR"), msg, null);
+			PopupManager.Instance.@get<PopupGenericMessage>().show(Localization.Get("TITLE_ERROR"), msg);
 			return;
 		}
 

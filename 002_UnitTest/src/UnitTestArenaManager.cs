@@ -204,7 +204,7 @@ public class UnitTestArenaManager : UnitTest.TestCase
         UnitTest.Assert.isEqual("Arena 1", arena_1.Name);
         UnitTest.Assert.isEqual("UI/Widgets/Arenas/Preview_1", arena_1.ArenaPreviewResourcePath);
         UnitTest.Assert.isEqual("WorldObjects/Arenas/Arena_1", arena_1.ArenaResourcePath);
-        UnitTest.Assert.isEqual(Localization.Format("DESCRIPTION_CARD_LOCKED_NAME", "Arena 1"), arena_1.DescriptionCardLocked);
+        UnitTest.Assert.isEqual(Localization.Format("DESCRIPTION_CARD_LOCKED_LEVEL", 1), arena_1.DescriptionCardLocked);
         // Non-zero arenas format their ID into PHRASE_ARENA_COUNT, e.g. ID 1 gives the phrase with
         // 1.
         UnitTest.Assert.isEqual(Localization.Format("PHRASE_ARENA_COUNT", 1), arena_1.DisplayArenaLevel);

@@ -51,7 +51,7 @@ public class UnitTestBattlePlayer : TestCase
       },
       {
         ""base_id"": ""S1002"",
-        ""card_level"": 1
+        ""card_level"": 1,
           ""mana_cost"": 3,
           ""valid_target_positions"": [ 0 ],
           ""valid_deploy_positions"": [],

@@ -9,7 +9,6 @@ namespace BestHTTP.SocketIO
 		private readonly Dictionary<string, List<SocketIOCallback>> m_callbacks = new Dictionary<string, List<SocketIOCallback>>();
 
 		public SocketManager Manager { get; private set; }
-		public string Namespace { get { return "/"; } }
 		public bool IsOpen { get; internal set; }
 
 		internal Socket(SocketManager manager)

@@ -99,7 +99,7 @@ namespace GameServer
 		}
 
 		/// <summary>Answers one request body (the JSON Dispatch posts); the HTTP endpoint calls this.</summary>
-		public static string handle(string path, string body)
+		public static string Handle(string path, string body)
 		{
 			JsonObject answer;
 			lock (s_lock)
@@ -125,7 +125,7 @@ namespace GameServer
 			{
 				body = await reader.ReadToEndAsync();
 			}
-			string answer = handle(context.Request.Path.Value, body);
+			string answer = Handle(context.Request.Path.Value, body);
 			context.Response.ContentType = "application/json";
 			await context.Response.WriteAsync(answer);
 		}

@@ -129,7 +129,7 @@ namespace GameServer
 
 		public static string rarity(string card_id)
 		{
-			return J.str(GameData.card_def(card_id), "rarity") ?? "Common";
+			return (J.str(GameData.card_def(card_id), "rarity") ?? "common").ToLowerInvariant();
 		}
 
 		public static int max_level(string card_id)

@@ -19,6 +19,12 @@ public class UIScrollView : MonoBehaviour
 	public float YMin { get; set; }
 	public float YMax { get; set; }
 
+	public void set_y_clamp(float min, float max)
+	{
+		YMin = min;
+		YMax = max;
+	}
+
 	bool m_pressed;
 
 	public bool canMoveHorizontally { get { return m_movement == Movement.Horizontal || m_movement == Movement.Unrestricted; } }

@@ -1,8 +1,8 @@
 namespace UnitTest
 {
 /// <summary>
-/// Base of the in-game unit test classes. UnitTestManager runs setup before and shutdown after
-/// each [UnitTestMethod] of one shared instance.
+/// Base of the in-game unit test classes. UnitTestManager runs each [UnitTestMethod] on a new
+/// instance, between its setup and shutdown.
 /// </summary>
 public abstract class TestCase
 {

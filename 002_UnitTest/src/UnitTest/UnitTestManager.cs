@@ -24,13 +24,13 @@ public static class UnitTestManager
             .OrderBy(t => t.FullName);
         foreach (Type type in test_types)
         {
-            TestCase test_case = (TestCase)Activator.CreateInstance(type);
             IEnumerable<MethodInfo> methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance)
                 .Where(m => m.IsDefined(typeof(UnitTestMethodAttribute), true))
                 .OrderBy(m => m.MetadataToken);
             foreach (MethodInfo method in methods)
             {
                 string name = type.Name + "." + method.Name;
+                TestCase test_case = (TestCase)Activator.CreateInstance(type);
                 s_current_failure = null;
                 run_step(test_case.setup);
                 if (s_current_failure == null)

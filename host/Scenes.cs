@@ -1,0 +1,110 @@
+// The engine's part of the start: the settings, the server stand-in, and the game's two scenes as the
+// editor would hold them (Loading = build index 0, then the main scene).
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace VelrerioHost
+{
+	public static class Scenes
+	{
+		public const string LOADING = "Loading";
+		public const string MAIN = "Main";
+		/// <summary>Setting: the folder for Application.persistentDataPath and the server stand-in's data.</summary>
+		public const string ENV_DATA = "VELRERIO_DATA";
+		/// <summary>The client's server setting (see 002_UnitTest/src/Dispatch.cs).</summary>
+		public const string ENV_SERVER = "VELRERIO_SERVER";
+
+		/// <summary>Main and each MonoBehaviourSingleton the code finds with FindObjectOfType (ArtSandbox belongs to the sandbox scene).</summary>
+		static readonly Type[] MAIN_SCENE_OBJECTS =
+		{
+			typeof(Main), typeof(CoroutineManager), typeof(ResourceManager), typeof(UIPrefabReferences), typeof(UIManager),
+			typeof(ScreenManager), typeof(PopupManager), typeof(TooltipManager), typeof(FlyoffManager), typeof(NoticeManager),
+			typeof(SoundManager), typeof(VisualEffectsManager), typeof(WorldObjectManager),
+			typeof(BattleCameraController), typeof(CameraShaker), typeof(CardHelper), typeof(CardManagerPrefabReferences),
+			typeof(CardVisualsManager), typeof(EmoteManager), typeof(InputHandler), typeof(GameplayAutomation),
+			typeof(PlayerResourceManager), typeof(ProductManager), typeof(ChestManager), typeof(ClanManager),
+			typeof(ArenaManager), typeof(VIPManager), typeof(RewardManager), typeof(AdManager),
+			typeof(SocialManager), typeof(LeaderboardManager), typeof(GameMetrics), typeof(GameNotificationManager),
+			typeof(NotificationsManager),
+		};
+
+		/// <summary>
+		/// Points the game at its data and at the server stand-in (started here on a free loopback port), registers
+		/// the scenes and loads scene 0 on the next frame. data_folder null keeps the default persistentDataPath.
+		/// </summary>
+		public static void start(string data_folder)
+		{
+			if (!string.IsNullOrEmpty(data_folder))
+			{
+				Application.persistentDataPath = Path.GetFullPath(data_folder);
+			}
+			Directory.CreateDirectory(Application.persistentDataPath);
+			Resources.DataRoot = Path.Combine(AppContext.BaseDirectory, "Resources");
+			GameServer.GameServerHost.Start(0, Path.Combine(Application.persistentDataPath, "GameServer"));
+			Environment.SetEnvironmentVariable(ENV_SERVER, GameServer.GameServerHost.Address);
+
+			SceneManager.RegisterScene(LOADING, build_loading);
+			SceneManager.RegisterScene(MAIN, build_main);
+			SceneManager.LoadScene(0);
+		}
+
+		static void build_loading()
+		{
+			LoadingSceneLogic logic = place<LoadingSceneLogic>();
+			set(logic, "m_scene_name", MAIN);
+			set(logic, "m_advertiser_id_timeout", 5);
+			set(logic, "m_leanplum_start_timeout", 5);
+			set(logic, "m_leanplum_download_timeout", 10);
+		}
+
+		static void build_main()
+		{
+			GameObject camera = new GameObject("Main Camera", typeof(Camera));
+			camera.tag = "MainCamera";
+			GameObject ui_root = new GameObject("UI Root", typeof(UIRoot));
+			new GameObject("Camera", typeof(Camera), typeof(UICamera)).transform.SetParent(ui_root.transform, false);
+			foreach (Type type in MAIN_SCENE_OBJECTS)
+			{
+				place(type);
+			}
+
+			// The board's tiles, column by column.
+			BoardManager board = place<BoardManager>();
+			BoardTile[] tiles = new BoardTile[BoardManager.TOTAL_COLUMNS * BoardManager.TOTAL_ROWS];
+			for (int i = 0; i < tiles.Length; i++)
+			{
+				tiles[i] = place<BoardTile>();
+				tiles[i].transform.SetParent(board.transform, false);
+			}
+			set(board, "m_board_tile_list", tiles);
+
+			// The tutorial arrow's press tween.
+			TutorialManager tutorials = place<TutorialManager>();
+			TutorialArrow arrow = (TutorialArrow)get(tutorials, "m_arrow_prefab");
+			set(arrow, "m_tween_press", arrow.gameObject.AddComponent<TweenScale>());
+		}
+
+		static T place<T>() where T : Component { return (T)place(typeof(T)); }
+
+		/// <summary>A scene object carrying the class, built as the engine stand-in builds a placeholder prefab (blank children in its serialized references).</summary>
+		static Component place(Type type)
+		{
+			GameObject go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/" + type.Name));
+			go.name = type.Name;
+			return go.GetComponent(type);
+		}
+
+		static object get(object target, string field)
+		{
+			return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+		}
+
+		static void set(object target, string field, object value)
+		{
+			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+		}
+	}
+}
