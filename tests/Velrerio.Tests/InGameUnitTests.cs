@@ -31,9 +31,10 @@ namespace Velrerio.Tests
 			string data_path = Path.Combine(Path.GetTempPath(), "Velrerio.Tests", Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(data_path);
 			UnityEngine.Application.persistentDataPath = data_path;
+			List<UnityEngine.GameObject> scene = new List<UnityEngine.GameObject>();
 			foreach (string name in SCENE_OBJECTS)
 			{
-				UnityEngine.Object.Instantiate(UnityEngine.Resources.Load<UnityEngine.GameObject>(name)).name = name;
+				scene.Add(UnityEngine.Object.Instantiate(UnityEngine.Resources.Load<UnityEngine.GameObject>(name)));
 			}
 
 			List<string> failed = null;
@@ -60,6 +61,7 @@ namespace Velrerio.Tests
 				DebugManager.LogLevel = previous_log_level;
 				set_running.Invoke(null, new object[] { false });
 				UnityEngine.Application.logMessageReceived -= on_log;
+				scene.ForEach(UnityEngine.Object.DestroyImmediate);
 			}
 
 			Assert.NotNull(failed);
