@@ -1,6 +1,7 @@
 // The engine's part of the start: the settings, the server stand-in, and the game's two scenes as the
 // editor would hold them (Loading = build index 0, then the main scene).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -17,33 +18,38 @@ namespace VelrerioHost
 		/// <summary>The client's server setting (see 002_UnitTest/src/Dispatch.cs).</summary>
 		public const string ENV_SERVER = "VELRERIO_SERVER";
 
-		/// <summary>Main and each MonoBehaviourSingleton the code finds with FindObjectOfType (ArtSandbox belongs to the sandbox scene).</summary>
+		/// <summary>The game's data assets (002_UnitTest/Resources, copied beside the program).</summary>
+		public static readonly string DataRoot = Path.Combine(AppContext.BaseDirectory, "Resources");
+
+		/// <summary>
+		/// With UIManager, BoardManager, PlayerResourceManager and TutorialManager (placed with their values below):
+		/// Main and each MonoBehaviourSingleton the code finds with FindObjectOfType (ArtSandbox belongs to the sandbox scene).
+		/// </summary>
 		static readonly Type[] MAIN_SCENE_OBJECTS =
 		{
-			typeof(Main), typeof(CoroutineManager), typeof(ResourceManager), typeof(UIPrefabReferences), typeof(UIManager),
-			typeof(ScreenManager), typeof(PopupManager), typeof(TooltipManager), typeof(FlyoffManager), typeof(NoticeManager),
-			typeof(SoundManager), typeof(VisualEffectsManager), typeof(WorldObjectManager),
-			typeof(BattleCameraController), typeof(CameraShaker), typeof(CardHelper), typeof(CardManagerPrefabReferences),
-			typeof(CardVisualsManager), typeof(EmoteManager), typeof(InputHandler), typeof(GameplayAutomation),
-			typeof(PlayerResourceManager), typeof(ProductManager), typeof(ChestManager), typeof(ClanManager),
-			typeof(ArenaManager), typeof(VIPManager), typeof(RewardManager), typeof(AdManager),
-			typeof(SocialManager), typeof(LeaderboardManager), typeof(GameMetrics), typeof(GameNotificationManager),
-			typeof(NotificationsManager),
+			typeof(Main), typeof(CoroutineManager), typeof(ResourceManager), typeof(UIPrefabReferences), typeof(ScreenManager),
+			typeof(PopupManager), typeof(TooltipManager), typeof(FlyoffManager), typeof(NoticeManager), typeof(SoundManager),
+			typeof(VisualEffectsManager), typeof(WorldObjectManager), typeof(BattleCameraController), typeof(CameraShaker),
+			typeof(CardHelper), typeof(CardManagerPrefabReferences), typeof(CardVisualsManager), typeof(EmoteManager),
+			typeof(InputHandler), typeof(GameplayAutomation), typeof(ProductManager), typeof(ChestManager), typeof(ClanManager),
+			typeof(ArenaManager), typeof(VIPManager), typeof(RewardManager), typeof(AdManager), typeof(SocialManager),
+			typeof(LeaderboardManager), typeof(GameMetrics), typeof(GameNotificationManager), typeof(NotificationsManager),
 		};
 
 		/// <summary>
-		/// Points the game at its data and at the server stand-in (started here on a free loopback port), registers
-		/// the scenes and loads scene 0 on the next frame. data_folder null keeps the default persistentDataPath.
+		/// Points the game at its data and at the server stand-in (started here on a loopback port), registers
+		/// the scenes and loads scene 0 on the next frame. data_folder null keeps the default persistentDataPath;
+		/// port 0 takes a free port.
 		/// </summary>
-		public static void start(string data_folder)
+		public static void start(string data_folder, int port = 0)
 		{
 			if (!string.IsNullOrEmpty(data_folder))
 			{
 				Application.persistentDataPath = Path.GetFullPath(data_folder);
 			}
 			Directory.CreateDirectory(Application.persistentDataPath);
-			Resources.DataRoot = Path.Combine(AppContext.BaseDirectory, "Resources");
-			GameServer.GameServerHost.Start(0, Path.Combine(Application.persistentDataPath, "GameServer"));
+			Resources.DataRoot = DataRoot;
+			GameServer.GameServerHost.Start(port, Path.Combine(Application.persistentDataPath, "GameServer"));
 			Environment.SetEnvironmentVariable(ENV_SERVER, GameServer.GameServerHost.Address);
 
 			SceneManager.RegisterScene(LOADING, build_loading);
@@ -71,6 +77,19 @@ namespace VelrerioHost
 				place(type);
 			}
 
+			// The faded backgrounds' tweens.
+			UIManager ui = place<UIManager>();
+			foreach (string kind in new[] { "2D", "3D", "tutorial" })
+			{
+				foreach (string phase in new[] { "show", "dismiss" })
+				{
+					string field = "m_tween_fade_background_" + kind + "_" + phase;
+					GameObject background = new GameObject(field);
+					background.transform.SetParent(ui.transform, false);
+					set(ui, field, background.AddComponent<TweenAlpha>());
+				}
+			}
+
 			// The board's tiles, column by column.
 			BoardManager board = place<BoardManager>();
 			BoardTile[] tiles = new BoardTile[BoardManager.TOTAL_COLUMNS * BoardManager.TOTAL_ROWS];
@@ -81,10 +100,27 @@ namespace VelrerioHost
 			}
 			set(board, "m_board_tile_list", tiles);
 
+			// One resource per type, under the ids the server uses.
+			PlayerResourceManager resources = place<PlayerResourceManager>();
+			set(resources, "m_resources", new List<PlayerResource>
+			{
+				resource(PlayerResourceType.CurrencyPremium, "gems"), resource(PlayerResourceType.CurrencySoft, "soft"),
+				resource(PlayerResourceType.Trophy, "trophies"), resource(PlayerResourceType.XP, "xp"),
+				resource(PlayerResourceType.VIP, "vip"), resource(PlayerResourceType.VIPTime, "vip_time"),
+			});
+
 			// The tutorial arrow's press tween.
 			TutorialManager tutorials = place<TutorialManager>();
 			TutorialArrow arrow = (TutorialArrow)get(tutorials, "m_arrow_prefab");
 			set(arrow, "m_tween_press", arrow.gameObject.AddComponent<TweenScale>());
+		}
+
+		static PlayerResource resource(PlayerResourceType type, string server_id)
+		{
+			PlayerResource resource = (PlayerResource)Activator.CreateInstance(typeof(PlayerResource), true);
+			set(resource, "m_player_resource_type", type);
+			set(resource, "m_server_id", server_id);
+			return resource;
 		}
 
 		static T place<T>() where T : Component { return (T)place(typeof(T)); }

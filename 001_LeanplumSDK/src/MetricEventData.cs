@@ -3,6 +3,7 @@ using System.Collections.Generic;
 /// <summary>
 /// One metrics event: its name, up to three type levels, string data and an optional value.
 /// </summary>
+[System.Serializable]
 public class MetricEventData
 {
 	public string EventName { get; private set; }

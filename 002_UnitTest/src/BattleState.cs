@@ -26,7 +26,8 @@ public enum BattleState
 
 	Quitting,		// 退去中
 
-	// Other names of the states above: the first by callers, the rest by the in-game unit tests.
+	// Other names of the states above: None to BattleEnded as the game uses them, the rest as the
+	// in-game unit tests do.
 	None = Invalid,
 	Playing = Initialized,			// before the first turn (mulligan)
 	Resolving = BattleEnding,

@@ -1,6 +1,6 @@
 // Stand-in for the game's servers: the player calls of the REST server stand-in (game data init,
-// currencies, level, ranking, profile, tutorials, leaderboards, clans, battle status) and the debug
-// awards of the game's debug menu.
+// currencies, level, ranking, profile, tutorials, leaderboards,
+// clans) and the debug awards and tutorial toggle of the game's debug menu.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,10 +27,10 @@ namespace GameServer
 			add("ftue/npgp_check", true, get_npgp);
 			add("ftue/npgp_completed", true, set_tutorials);
 			add("ftue/npgp_toggle", true, set_tutorials);
+			add("debug/ftue/npgp_toggle", true, set_tutorials);
 			add("leaderboards/get_list", true, leaderboards);
 			add("clans/get_player_clan", true, call => new JsonObject() { ["clan"] = null, ["max_member_count"] = J.num(GameData.Defs, "max_clan_members", 50) });
 			add("clans/search_clans", true, call => new JsonObject() { ["clans"] = new JsonArray() });
-			add("battles/get_battle_status", true, call => new JsonObject());
 			add("activity/get_battle_history", true, call => new JsonObject() { ["history"] = new JsonArray() });
 			add("Debug/Currency/AwardCurrency", true, debug_award_currency);
 			add("debug/experience/award_experience", true, call => new JsonObject() { ["leveling"] = Rules.add_xp(call.Player, call.num("amount")) });
