@@ -2,7 +2,8 @@
 // connection on to the NuGet package SocketIOClient (Engine.IO 4) and delivers connect, disconnect,
 // error and event callbacks on the thread whose SynchronizationContext was current at Open, as Best
 // HTTP delivers them on Unity's main thread. Event arguments are decoded from JSON into
-// Dictionary<string, object>, List<object>, string, long, double, bool and null.
+// Dictionary<string, object>, List<object>, string, long, double, bool and null. The VELRERIO_SERVER
+// setting points the connection at a local server, as it does for Dispatch.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -17,6 +18,7 @@ namespace BestHTTP.SocketIO
 {
 	public sealed class SocketManager
 	{
+		private const string ENV_SERVER = "VELRERIO_SERVER";
 		private static readonly object[] NO_ARGS = new object[0];
 
 		private SocketIOClient.SocketIO m_client;
@@ -66,8 +68,11 @@ namespace BestHTTP.SocketIO
 					io_options.Query.Add(param.Key, param.Value);
 				}
 			}
+			// As Dispatch does for gcs:// URLs, the VELRERIO_SERVER setting (host:port) replaces the
+			// host, reached without TLS.
+			string server_override = Environment.GetEnvironmentVariable(ENV_SERVER);
 			string scheme = Uri.Scheme == "wss" || Uri.Scheme == "https" ? "https" : "http";
-			Uri server = new Uri(scheme + "://" + Uri.Authority);
+			Uri server = string.IsNullOrEmpty(server_override) ? new Uri(scheme + "://" + Uri.Authority) : new Uri("http://" + server_override);
 
 			SocketIOClient.SocketIO client = new SocketIOClient.SocketIO(server, io_options);
 			client.OnConnected += (sender, e) => post(client, () =>

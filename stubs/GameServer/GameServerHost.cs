@@ -44,6 +44,8 @@ namespace GameServer
 		/// <summary>"127.0.0.1:port", the form the client's VELRERIO_SERVER setting takes.</summary>
 		public static string Address { get { return "127.0.0.1:" + Port; } }
 		public static string DataFolder { get; private set; }
+		/// <summary>Held while calls and battle events touch the state.</summary>
+		internal static object Lock { get { return s_lock; } }
 
 		/// <summary>
 		/// Listens on 127.0.0.1:port (0 picks a free port) and returns the bound port. With a data
@@ -66,6 +68,7 @@ namespace GameServer
 				builder.Logging.ClearProviders();
 				builder.WebHost.ConfigureKestrel(options => options.Listen(IPAddress.Loopback, port));
 				WebApplication app = builder.Build();
+				BattleServer.map(app);
 				app.MapPost("/{**path}", (Func<HttpContext, Task>)handle_http);
 				// Started from the thread pool, so a caller's frame-pumped SynchronizationContext cannot block it.
 				Task.Run(() => app.StartAsync()).GetAwaiter().GetResult();
@@ -217,6 +220,7 @@ namespace GameServer
 			CardCalls.register(add);
 			ChestShopCalls.register(add);
 			AchievementArenaCalls.register(add);
+			BattleCalls.register(add);
 			return routes;
 		}
 	}
