@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -22,7 +23,7 @@ namespace VelrerioHost
 		public static readonly string DataRoot = Path.Combine(AppContext.BaseDirectory, "Resources");
 
 		/// <summary>
-		/// With UIManager, BoardManager, PlayerResourceManager and TutorialManager (placed with their values below):
+		/// With UIManager, BoardManager, PlayerResourceManager, ProductManager and TutorialManager (placed with their values below):
 		/// Main and each MonoBehaviourSingleton the code finds with FindObjectOfType (ArtSandbox belongs to the sandbox scene).
 		/// </summary>
 		static readonly Type[] MAIN_SCENE_OBJECTS =
@@ -31,7 +32,7 @@ namespace VelrerioHost
 			typeof(PopupManager), typeof(TooltipManager), typeof(FlyoffManager), typeof(NoticeManager), typeof(SoundManager),
 			typeof(VisualEffectsManager), typeof(WorldObjectManager), typeof(BattleCameraController), typeof(CameraShaker),
 			typeof(CardHelper), typeof(CardManagerPrefabReferences), typeof(CardVisualsManager), typeof(EmoteManager),
-			typeof(InputHandler), typeof(GameplayAutomation), typeof(ProductManager), typeof(ChestManager), typeof(ClanManager),
+			typeof(InputHandler), typeof(GameplayAutomation), typeof(ChestManager), typeof(ClanManager),
 			typeof(ArenaManager), typeof(VIPManager), typeof(RewardManager), typeof(AdManager), typeof(SocialManager),
 			typeof(LeaderboardManager), typeof(GameMetrics), typeof(GameNotificationManager), typeof(NotificationsManager),
 		};
@@ -109,6 +110,43 @@ namespace VelrerioHost
 				resource(PlayerResourceType.VIP, "vip"), resource(PlayerResourceType.VIPTime, "vip_time"),
 			});
 
+			// The battle hand's slots, which WidgetHand.Awake reads from its prefab: four card slots in the grid, each
+			// with its draw Animation, and the tutorial, tower and mana anchors, each with its hide and show effects.
+			WidgetHand hand = (WidgetHand)get(Resources.Load<ScreenBattle>("UI/Screens/ScreenBattle"), "m_player_hand");
+			Transform grid = ((UIGrid)get(hand, "m_grid")).transform;
+			for (int i = grid.childCount; i < 4; i++)
+			{
+				GameObject slot = new GameObject("Card" + i, typeof(Animation));
+				slot.transform.SetParent(grid, false);
+				slot.GetComponent<Animation>().clip = new AnimationClip { name = "draw" };
+			}
+			foreach (Transform anchor in grid.Cast<Transform>().Concat(new[] { "m_anchor_tutorial", "m_tower_card_anchor", "m_mana_coin_anchor" }.Select(x => (Transform)get(hand, x))).Where(x => x.childCount == 0))
+			{
+				foreach (string effect in new[] { "EffectHide", "EffectShow" })
+				{
+					new GameObject(effect, typeof(ParticleSystem)).transform.SetParent(anchor, false);
+				}
+			}
+
+			// The shop screen in the scene (ScreenManager's m_screen_shop) carries its list, a UIScrollableBase, which
+			// ScreenScrollable.Awake looks for beside it: a grid in a scroll view (no row widget: no record names one).
+			ScreenShop shop = (ScreenShop)get(UnityEngine.Object.FindObjectOfType<ScreenManager>(), "m_screen_shop");
+			UIScrollableBase shop_list = shop.gameObject.AddComponent<UIScrollableBase>();
+			GameObject shop_view = new GameObject("ScrollView", typeof(UIPanel), typeof(UIScrollView));
+			shop_view.transform.SetParent(shop.transform, false);
+			set(shop_list, "m_scroll_view", shop_view.GetComponent<UIScrollView>());
+			GameObject shop_grid = new GameObject("Grid", typeof(UIGrid));
+			shop_grid.transform.SetParent(shop_view.transform, false);
+			set(shop_list, "m_grid", shop_grid.GetComponent<UIGrid>());
+
+			// The shop's products (its children), in the lists the editor caches from them (ProductManager.editor_cache).
+			ProductManager products = place<ProductManager>();
+			set(products, "m_products_card", products.GetComponentsInChildren<ProductCard>());
+			set(products, "m_products_chest", products.GetComponentsInChildren<ProductChest>());
+			set(products, "m_products_standard_player_resource", products.GetComponentsInChildren<ProductStandardPlayerResource>());
+			set(products, "m_products_iap_currency_premium", products.GetComponentsInChildren<ProductIAPCurrencyPremium>());
+			set(products, "m_products_iap_subscription", products.GetComponentsInChildren<ProductIAPSubscription>());
+
 			// The tutorial arrow's press tween.
 			TutorialManager tutorials = place<TutorialManager>();
 			TutorialArrow arrow = (TutorialArrow)get(tutorials, "m_arrow_prefab");
@@ -130,7 +168,23 @@ namespace VelrerioHost
 		{
 			GameObject go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/" + type.Name));
 			go.name = type.Name;
+			add_children(go.transform, "Scenes/" + type.Name);
 			return go.GetComponent(type);
+		}
+
+		/// <summary>The object's children as the scene holds them: one data asset each in the folder named after it (e.g. Scenes/ProductManager/Card1.json), in name order.</summary>
+		static void add_children(Transform parent, string folder)
+		{
+			string dir = Path.Combine(Resources.DataRoot, folder);
+			if (!Directory.Exists(dir))
+			{
+				return;
+			}
+			foreach (string file in Directory.GetFiles(dir, "*.json").OrderBy(x => x, StringComparer.Ordinal))
+			{
+				string name = Path.GetFileNameWithoutExtension(file);
+				UnityEngine.Object.Instantiate(Resources.Load<GameObject>(folder + "/" + name), parent, false).name = name;
+			}
 		}
 
 		static object get(object target, string field)

@@ -32,6 +32,8 @@ public static class TapjoyAdapter
 
 	public static void request(string placement_alias)
 	{
+		// Nothing in the game sets ads up before the first video request (AdManager.setup is never called).
+		initialize();
 		TJPlacement placement;
 		if (!s_placements.TryGetValue(placement_alias, out placement))
 		{

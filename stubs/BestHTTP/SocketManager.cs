@@ -75,18 +75,26 @@ namespace BestHTTP.SocketIO
 			Uri server = string.IsNullOrEmpty(server_override) ? new Uri(scheme + "://" + Uri.Authority) : new Uri("http://" + server_override);
 
 			SocketIOClient.SocketIO client = new SocketIOClient.SocketIO(server, io_options);
-			client.OnConnected += (sender, e) => post(client, () =>
+			// The client library may raise the server's first events before OnConnected; the namespace is
+			// connected once any event arrives, so Connect is dispatched first, as BestHTTP reads packets in order.
+			Action open = () =>
 			{
+				if (Socket.IsOpen) return;
 				Socket.IsOpen = true;
 				Socket.dispatch(new Packet(SocketIOEventTypes.Connect, null, null), NO_ARGS);
-			});
+			};
+			client.OnConnected += (sender, e) => post(client, open);
 			client.OnDisconnected += (sender, reason) => post(client, () => on_closed(client, true));
 			client.OnError += (sender, message) => post(client, () => on_error(message));
 			client.OnAny((name, context) =>
 			{
 				string payload = context.RawText;
 				object[] args = decode_args(payload);
-				post(client, () => Socket.dispatch(new Packet(SocketIOEventTypes.Event, name, payload), args));
+				post(client, () =>
+				{
+					open();
+					Socket.dispatch(new Packet(SocketIOEventTypes.Event, name, payload), args);
+				});
 				return Task.CompletedTask;
 			});
 			m_client = client;

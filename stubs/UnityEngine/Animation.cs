@@ -145,22 +145,40 @@ namespace UnityEngine
 	/// <summary>
 	/// Keeps its parameters and the state last played; no controller graph runs. Its controller holds one
 	/// behaviour of each type asked for, and Play tells them that the state was left and entered.
+	/// A controller with no art, as its stand-in data (data files may set it) describes it: the entry state
+	/// (entered on the frame after its behaviours are first asked for), whose blank clip plays through by the
+	/// next frame, back to the default state; and bool parameters that hold their state while true.
 	/// </summary>
 	public class Animator : Behaviour
 	{
 		readonly Dictionary<int, object> m_parameters = new Dictionary<int, object>();
 		[NonSerialized] readonly List<StateMachineBehaviour> m_behaviours = new List<StateMachineBehaviour>();
 		AnimatorStateInfo m_state;
+		[SerializeField] string m_entry_state = "";
+		[SerializeField] string m_default_state = "";
+		[SerializeField] string[] m_bool_parameters = new string[0];
+		[SerializeField] string[] m_bool_states = new string[0];
+		bool m_started;
 
 		public float speed { get; set; } = 1f;
 
 		public AnimatorControllerParameter[] parameters
 		{
-			get { return m_parameters.Keys.Select(k => new AnimatorControllerParameter { nameHash = k }).ToArray(); }
+			get { return m_parameters.Keys.Union(m_bool_parameters.Select(StringToHash)).Select(k => new AnimatorControllerParameter { nameHash = k }).ToArray(); }
 		}
 
 		public T GetBehaviour<T>() where T : StateMachineBehaviour
 		{
+			if (!m_started && !string.IsNullOrEmpty(m_entry_state))
+			{
+				m_started = true;
+				EngineLoop.post(() =>
+				{
+					int entry = StringToHash(m_entry_state);
+					Play(entry);
+					EngineLoop.post(() => { if (m_state.shortNameHash == entry) Play(m_default_state); });
+				});
+			}
 			T found = m_behaviours.OfType<T>().FirstOrDefault();
 			if (found == null)
 			{
@@ -198,7 +216,15 @@ namespace UnityEngine
 
 		public bool GetBool(int id) { return m_parameters.TryGetValue(id, out object v) && v is bool b && b; }
 		public bool GetBool(string name) { return GetBool(StringToHash(name)); }
-		public void SetBool(int id, bool value) { m_parameters[id] = value; }
+		public void SetBool(int id, bool value)
+		{
+			m_parameters[id] = value;
+			int i = Array.FindIndex(m_bool_parameters, x => StringToHash(x) == id);
+			if (i < 0 || i >= m_bool_states.Length) return;
+			int state = StringToHash(m_bool_states[i]);
+			if (value && m_state.shortNameHash != state) Play(state);
+			else if (!value && m_state.shortNameHash == state) Play(m_default_state);
+		}
 		public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
 		public void SetInteger(int id, int value) { m_parameters[id] = value; }
 		public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }

@@ -19,6 +19,8 @@ namespace UnityEngine
 		internal readonly List<Component> m_components = new List<Component>();
 		internal bool m_active_self = true;
 		internal bool m_is_asset;
+		/// <summary>Part of a placeholder prefab (or a copy of one): stands for a prefab part whose art is missing.</summary>
+		internal bool m_placeholder;
 		internal bool m_dont_destroy_on_load;
 		Transform m_transform;
 
@@ -88,14 +90,45 @@ namespace UnityEngine
 			{
 				if (!c.m_engine_destroyed && type.IsInstanceOfType(c)) return c;
 			}
-			return null;
+			return blank_art(type);
+		}
+
+		/// <summary>
+		/// A placeholder part asked for the Animation or Animator its missing art would carry gets a blank one; the
+		/// Animation holds the clips that the part's scripts name in their serialized fields.
+		/// </summary>
+		Component blank_art(Type type)
+		{
+			if (!m_placeholder || (type != typeof(Animation) && type != typeof(Animator))) return null;
+			Component c = AddComponent(type);
+			if (c is Animation animation)
+			{
+				animation.clip = new AnimationClip { name = name };
+				foreach (MonoBehaviour mb in m_components.OfType<MonoBehaviour>().ToArray())
+				{
+					foreach (System.Reflection.FieldInfo f in ObjectCopier.fields_of(mb.GetType(), false).Where(x => x.FieldType == typeof(AnimationClip)))
+					{
+						AnimationClip clip = (AnimationClip)f.GetValue(mb);
+						if (clip != null) animation.AddClip(clip, clip.name);
+					}
+				}
+			}
+			return c;
 		}
 
 		public T[] GetComponents<T>() { return m_components.Where(c => !c.m_engine_destroyed).OfType<T>().ToArray(); }
 
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
-		public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
+		public T GetComponentInChildren<T>(bool includeInactive)
+		{
+			T found = GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+			if (found != null || !m_placeholder || (typeof(T) != typeof(Animation) && typeof(T) != typeof(Animator))) return found;
+			// A part found among the children sits on a child of its own, so hiding it (as callers do) leaves this object shown.
+			GameObject part = new GameObject(name) { m_placeholder = true };
+			part.transform.SetParent(transform, false);
+			return (T)(object)part.blank_art(typeof(T));
+		}
 
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 

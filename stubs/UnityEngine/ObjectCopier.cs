@@ -103,6 +103,7 @@ namespace UnityEngine
 			GameObject copy = new GameObject(source.name);
 			map[source] = copy;
 			copy.m_active_self = source.m_active_self;
+			copy.m_placeholder = source.m_placeholder;
 			copy.layer = source.layer;
 			copy.tag = source.tag;
 			Transform st = source.transform, ct = copy.transform;

@@ -27,7 +27,7 @@ namespace UnityEngine
 	/// "$type", else the class named by the path's last segment. A ScriptableObject gets the fields; a
 	/// MonoBehaviour gives a placeholder prefab (a GameObject carrying it) whose other serialized
 	/// Component/GameObject fields hold blank child objects (an Animation with one blank clip) and
-	/// asset fields (clips, textures, ...) blank assets. Other types give a blank object, null when
+	/// asset fields (clips, textures, ...) blank assets; its parts asked for an Animation or Animator get a blank one. Other types give a blank object, null when
 	/// nothing fits. Loaded assets are cached by path, as Unity does.
 	/// </summary>
 	public static class Resources
@@ -110,10 +110,11 @@ namespace UnityEngine
 			{
 				GameObject prefab = new GameObject(name);
 				if (component == null) return prefab;
+				prefab.m_placeholder = true;
 				Component c = prefab.AddComponent(component);
 				if (data.HasValue) fill(c, data.Value);
 				s_placeholder_objects = 0;
-				fill_blanks(c, PLACEHOLDER_DEPTH, new HashSet<Type>());
+				fill_blanks(c, PLACEHOLDER_DEPTH, new HashSet<Type>(), data);
 				return prefab;
 			}
 			finally
@@ -141,21 +142,26 @@ namespace UnityEngine
 
 		// -- blank placeholders --
 		/// <summary>Gives a placeholder's empty serialized fields what Unity's deserializer would: blank child objects for
-		/// Component/GameObject fields, empty arrays and lists, "" for strings, new instances of serializable classes.</summary>
-		static void fill_blanks(object target, int depth, HashSet<Type> path)
+		/// Component/GameObject fields, empty arrays and lists, "" for strings, new instances of serializable classes.
+		/// A JSON object in the data for a Component field gives that blank child's serialized values; null keeps the field empty.</summary>
+		static void fill_blanks(object target, int depth, HashSet<Type> path, JsonElement? data = null)
 		{
 			Component owner = target as Component;
 			path.Add(target.GetType());
 			foreach (FieldInfo f in ObjectCopier.fields_of(target.GetType(), false))
 			{
 				if (f.GetValue(target) != null) continue;
-				object v = blank_value(f.FieldType, f.Name, owner, depth, path);
+				JsonElement child_data = default;
+				bool has_data = data.HasValue && data.Value.TryGetProperty(f.Name, out child_data);
+				if (has_data && child_data.ValueKind == JsonValueKind.Null) continue;
+				has_data = has_data && child_data.ValueKind == JsonValueKind.Object;
+				object v = blank_value(f.FieldType, f.Name, owner, depth, path, has_data ? child_data : (JsonElement?)null);
 				if (v != null) f.SetValue(target, v);
 			}
 			path.Remove(target.GetType());
 		}
 
-		static object blank_value(Type t, string name, Component owner, int depth, HashSet<Type> path)
+		static object blank_value(Type t, string name, Component owner, int depth, HashSet<Type> path, JsonElement? data = null)
 		{
 			if (t == typeof(string)) return "";
 			if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
@@ -164,12 +170,26 @@ namespace UnityEngine
 			{
 				if (owner == null || depth <= 0 || path.Contains(t) || t.IsAbstract || ++s_placeholder_objects > PLACEHOLDER_MAX_OBJECTS) return null;
 				GameObject child = new GameObject(name);
+				child.m_placeholder = true;
 				child.transform.SetParent(owner.transform, false);
-				if (t == typeof(GameObject)) return child;
+				if (t == typeof(GameObject))
+				{
+					// Data for a GameObject field: its components' serialized values by class name.
+					if (data.HasValue)
+					{
+						foreach (JsonProperty p in data.Value.EnumerateObject())
+						{
+							Type ct = find_type(p.Name);
+							if (ct != null && typeof(Component).IsAssignableFrom(ct)) fill(child.AddComponent(ct), p.Value);
+						}
+					}
+					return child;
+				}
 				if (t == typeof(Transform)) return child.transform;
 				Component c = child.AddComponent(t);
 				if (c is Animation animation) animation.clip = new AnimationClip { name = name };
-				fill_blanks(c, depth - 1, path);
+				if (data.HasValue) fill(c, data.Value);
+				fill_blanks(c, depth - 1, path, data);
 				return c;
 			}
 			if (typeof(Object).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
@@ -211,7 +231,7 @@ namespace UnityEngine
 			if (t.IsEnum) return v.ValueKind == JsonValueKind.String ? Enum.Parse(t, v.GetString()) : Enum.ToObject(t, v.GetInt64());
 			if (t == typeof(bool)) return v.GetBoolean();
 			if (t.IsPrimitive) return Convert.ChangeType(v.GetDouble(), t);
-			if (typeof(Object).IsAssignableFrom(t)) return v.ValueKind == JsonValueKind.String ? Load(v.GetString(), t) : null;
+			if (typeof(Object).IsAssignableFrom(t)) return v.ValueKind == JsonValueKind.String ? Load(v.GetString(), t) : null; // an object: a blank child's values (fill_blanks)
 			if (t.IsArray)
 			{
 				Type e = t.GetElementType();
