@@ -1,7 +1,11 @@
-// The start: does what Unity does for the game (loads its scenes, drives its frames) and takes typed input
-// on stdin: wait SECONDS | click Class.method | show | quit. Without input it runs until quit or end of input.
+// The start: does what Unity does for the game (loads its scenes, drives its frames) and takes typed input on stdin,
+// one command a line (README): wait SECONDS | click Class.method[#N] | tap TARGET | type TARGET TEXT | key escape|menu|return |
+// pause | resume | network off|on | show | quit. Without input it runs until quit or end of input.
+// TARGET: Class[#N] (the N-th active object of the class, counted from 1 in hierarchy order), Class[#N].m_field (the object
+// in that serialized field), or "label text" (the active label showing that text, for list items).
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -12,6 +16,8 @@ namespace VelrerioHost
 {
 	public static class Program
 	{
+		const BindingFlags FIELDS = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
 		public static int Main(string[] args)
 		{
 			Scenes.start(Environment.GetEnvironmentVariable(Scenes.ENV_DATA));
@@ -43,7 +49,7 @@ namespace VelrerioHost
 			return 0;
 		}
 
-		static void run(string line)
+		public static void run(string line)
 		{
 			string[] words = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
 			try
@@ -53,6 +59,12 @@ namespace VelrerioHost
 					case "": break;
 					case "wait": EngineLoop.RunFor(float.Parse(words[1], CultureInfo.InvariantCulture)); break;
 					case "click": click(words[1]); break;
+					case "tap": tap(words[1]); break;
+					case "type": type(words[1]); break;
+					case "key": key(words[1]); break;
+					case "pause": EngineLoop.SetApplicationPaused(true); EngineLoop.RunFrame(); break;
+					case "resume": EngineLoop.SetApplicationPaused(false); EngineLoop.RunFrame(); break;
+					case "network": network(words[1] == "on"); break;
 					case "show": show(); break;
 					case "quit": Application.Quit(); break;
 					default: Console.WriteLine("> unknown command: " + line); break;
@@ -68,13 +80,15 @@ namespace VelrerioHost
 			}
 		}
 
-		/// <summary>Calls the public handler on the active object of the class, as a prefab's button would.</summary>
+		/// <summary>Calls the public handler on the N-th active object of the class, as a prefab's button would.</summary>
 		static void click(string target)
 		{
 			int dot = target.LastIndexOf('.');
+			string method_name = target.Substring(dot + 1);
+			int index = take_index(ref method_name);
 			Type type = typeof(Main).Assembly.GetType(target.Substring(0, Math.Max(dot, 0)));
-			UnityEngine.Object receiver = type == null ? null : UnityEngine.Object.FindObjectOfType(type);
-			MethodInfo method = type?.GetMethod(target.Substring(dot + 1), BindingFlags.Instance | BindingFlags.Public, Type.EmptyTypes);
+			Component receiver = type == null ? null : active(type).ElementAtOrDefault(index);
+			MethodInfo method = type?.GetMethod(method_name, BindingFlags.Instance | BindingFlags.Public, Type.EmptyTypes);
 			if (receiver == null || method == null)
 			{
 				Console.WriteLine("> click: no active " + target);
@@ -85,7 +99,76 @@ namespace VelrerioHost
 			EngineLoop.RunFrame();
 		}
 
-		/// <summary>Prints the open screen and popups with the texts of their labels.</summary>
+		/// <summary>A touch as NGUI's UICamera sends it: press, release and OnClick to the object under it.</summary>
+		static void tap(string target)
+		{
+			GameObject touched = find(target, true);
+			if (touched == null)
+			{
+				Console.WriteLine("> tap: no active " + target);
+				return;
+			}
+			Console.WriteLine("> tap " + target);
+			UICamera.currentTouch = new UICamera.MouseOrTouch { current = touched };
+			UICamera.onPress?.Invoke(touched, true);
+			touched.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+			UICamera.onPress?.Invoke(touched, false);
+			touched.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+			touched.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			UICamera.currentTouch = null;
+			EngineLoop.RunFrame();
+		}
+
+		/// <summary>Types the text into the target's input field as a keyboard does: selected, one character at a time through its validation.</summary>
+		static void type(string words)
+		{
+			string[] parts = words.Split(' ', 2);
+			GameObject target = find(parts[0], false);
+			UIInput field = target == null ? null : target.GetComponentInChildren<UIInput>();
+			if (field == null)
+			{
+				Console.WriteLine("> type: no active input in " + parts[0]);
+				return;
+			}
+			Console.WriteLine("> type " + words);
+			field.isSelected = true;
+			field.value = "";
+			foreach (char c in parts.Length > 1 ? parts[1] : "")
+			{
+				field.value += c;
+				EngineLoop.RunFrame();
+			}
+			field.isSelected = false;
+			EngineLoop.RunFrame();
+		}
+
+		/// <summary>A device key pressed and released (escape = Android back).</summary>
+		static void key(string name)
+		{
+			KeyCode code = name == "escape" ? KeyCode.Escape : name == "menu" ? KeyCode.Menu : name == "return" ? KeyCode.Return : KeyCode.None;
+			if (code == KeyCode.None)
+			{
+				Console.WriteLine("> key: unknown " + name);
+				return;
+			}
+			Console.WriteLine("> key " + name);
+			Input.PressKey(code);
+			EngineLoop.RunFor(3 * EngineLoop.FrameDelta);
+		}
+
+		/// <summary>The device's network off or on: off drops its open connections.</summary>
+		static void network(bool on)
+		{
+			Console.WriteLine("> network " + (on ? "on" : "off"));
+			Application.internetReachability = on ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
+			if (!on)
+			{
+				BestHTTP.SocketIO.SocketManager.DropAll();
+			}
+			EngineLoop.RunFrame();
+		}
+
+		/// <summary>Prints the open screen, popups, other UI (HUDs, tutorials), toasts and the debug widget with the texts of their labels.</summary>
 		static void show()
 		{
 			ScreenBase screen = MonoBehaviourSingleton<ScreenManager>.Instance.debug_get_top_screen();
@@ -95,6 +178,21 @@ namespace VelrerioHost
 			{
 				Console.WriteLine("> popup: " + popup.GetType().Name);
 				print_labels(popup);
+			}
+			foreach (UIBase ui in UnityEngine.Object.FindObjectsOfType<UIBase>().Where(x => !(x is ScreenBase || x is PopupBase || x is Toaster)))
+			{
+				Console.WriteLine("> ui: " + ui.GetType().Name);
+				print_labels(ui);
+			}
+			foreach (ToastBase toast in UnityEngine.Object.FindObjectsOfType<ToastBase>())
+			{
+				Console.WriteLine("> toast: " + toast.GetType().Name);
+				print_labels(toast);
+			}
+			foreach (WidgetDebug widget in UnityEngine.Object.FindObjectsOfType<WidgetDebug>())
+			{
+				Console.WriteLine("> debug: " + widget.GetType().Name);
+				print_labels(widget);
 			}
 		}
 
@@ -107,6 +205,78 @@ namespace VelrerioHost
 			foreach (UILabel label in ui.GetComponentsInChildren<UILabel>().Where(l => !string.IsNullOrEmpty(l.text)))
 			{
 				Console.WriteLine(">   " + label.name + ": " + label.text.Replace("\n", "\\n"));
+			}
+		}
+
+		/// <summary>The object a target names (see the top of this file); for a tap, the nearest one up that takes a click.</summary>
+		static GameObject find(string target, bool clickable)
+		{
+			GameObject found;
+			if (target.StartsWith("\""))
+			{
+				string text = target.Trim('"');
+				found = active(typeof(UILabel)).Cast<UILabel>().FirstOrDefault(x => x.text == text)?.gameObject;
+			}
+			else
+			{
+				int dot = target.IndexOf('.');
+				string class_name = dot < 0 ? target : target.Substring(0, dot);
+				int index = take_index(ref class_name);
+				Type type = typeof(Main).Assembly.GetType(class_name) ?? typeof(UIButton).Assembly.GetType(class_name);
+				Component owner = type == null ? null : active(type).ElementAtOrDefault(index);
+				object value = owner;
+				if (owner != null && dot >= 0)
+				{
+					value = owner.GetType().GetField(target.Substring(dot + 1), FIELDS)?.GetValue(owner);
+				}
+				found = value is Component c ? c.gameObject : value as GameObject;
+			}
+			while (clickable && found != null && found.transform.parent != null && !takes_click(found))
+			{
+				found = found.transform.parent.gameObject;
+			}
+			return found != null && found.activeInHierarchy ? found : null;
+		}
+
+		static bool takes_click(GameObject go)
+		{
+			return go.GetComponents<MonoBehaviour>().Any(x => x.GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null);
+		}
+
+		/// <summary>Takes a trailing "#N" off the name: the N-th (from 1) object; 0-based result.</summary>
+		static int take_index(ref string name)
+		{
+			int hash = name.LastIndexOf('#');
+			if (hash < 0)
+			{
+				return 0;
+			}
+			int index = int.Parse(name.Substring(hash + 1), CultureInfo.InvariantCulture) - 1;
+			name = name.Substring(0, hash);
+			return index;
+		}
+
+		/// <summary>The active and enabled components of the class, in hierarchy order (roots as created, children by sibling index).</summary>
+		static IEnumerable<Component> active(Type type)
+		{
+			List<Component> found = new List<Component>();
+			foreach (GameObject root in UnityEngine.Object.FindObjectsOfType<GameObject>().Where(x => x.transform.parent == null))
+			{
+				collect(root.transform, type, found);
+			}
+			return found;
+		}
+
+		static void collect(Transform node, Type type, List<Component> found)
+		{
+			if (!node.gameObject.activeInHierarchy)
+			{
+				return;
+			}
+			found.AddRange(node.GetComponents<Component>().Where(x => type.IsInstanceOfType(x) && (!(x is Behaviour b) || b.enabled)));
+			foreach (Transform child in node)
+			{
+				collect(child, type, found);
 			}
 		}
 	}

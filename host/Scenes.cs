@@ -128,17 +128,6 @@ namespace VelrerioHost
 				}
 			}
 
-			// The shop screen in the scene (ScreenManager's m_screen_shop) carries its list, a UIScrollableBase, which
-			// ScreenScrollable.Awake looks for beside it: a grid in a scroll view (no row widget: no record names one).
-			ScreenShop shop = (ScreenShop)get(UnityEngine.Object.FindObjectOfType<ScreenManager>(), "m_screen_shop");
-			UIScrollableBase shop_list = shop.gameObject.AddComponent<UIScrollableBase>();
-			GameObject shop_view = new GameObject("ScrollView", typeof(UIPanel), typeof(UIScrollView));
-			shop_view.transform.SetParent(shop.transform, false);
-			set(shop_list, "m_scroll_view", shop_view.GetComponent<UIScrollView>());
-			GameObject shop_grid = new GameObject("Grid", typeof(UIGrid));
-			shop_grid.transform.SetParent(shop_view.transform, false);
-			set(shop_list, "m_grid", shop_grid.GetComponent<UIGrid>());
-
 			// The shop's products (its children), in the lists the editor caches from them (ProductManager.editor_cache).
 			ProductManager products = place<ProductManager>();
 			set(products, "m_products_card", products.GetComponentsInChildren<ProductCard>());
@@ -163,28 +152,12 @@ namespace VelrerioHost
 
 		static T place<T>() where T : Component { return (T)place(typeof(T)); }
 
-		/// <summary>A scene object carrying the class, built as the engine stand-in builds a placeholder prefab (blank children in its serialized references).</summary>
+		/// <summary>A scene object carrying the class, built as the engine stand-in builds a placeholder prefab from Scenes/&lt;Class&gt; (blank children in its serialized references, children from its folder).</summary>
 		static Component place(Type type)
 		{
 			GameObject go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/" + type.Name));
 			go.name = type.Name;
-			add_children(go.transform, "Scenes/" + type.Name);
 			return go.GetComponent(type);
-		}
-
-		/// <summary>The object's children as the scene holds them: one data asset each in the folder named after it (e.g. Scenes/ProductManager/Card1.json), in name order.</summary>
-		static void add_children(Transform parent, string folder)
-		{
-			string dir = Path.Combine(Resources.DataRoot, folder);
-			if (!Directory.Exists(dir))
-			{
-				return;
-			}
-			foreach (string file in Directory.GetFiles(dir, "*.json").OrderBy(x => x, StringComparer.Ordinal))
-			{
-				string name = Path.GetFileNameWithoutExtension(file);
-				UnityEngine.Object.Instantiate(Resources.Load<GameObject>(folder + "/" + name), parent, false).name = name;
-			}
 		}
 
 		static object get(object target, string field)

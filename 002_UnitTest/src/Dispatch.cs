@@ -54,6 +54,11 @@ public class Dispatch
 		string error = null;
 		try
 		{
+			// With the device's network off nothing leaves it.
+			if (UnityEngine.Application.internetReachability == UnityEngine.NetworkReachability.NotReachable)
+			{
+				throw new HttpRequestException("the device has no network");
+			}
 			StringContent content = new StringContent(((IDictionary)body).to_json(), Encoding.UTF8, "application/json");
 			HttpResponseMessage http_response = await s_http_client.PostAsync(m_url, content);
 			string text = await http_response.Content.ReadAsStringAsync();

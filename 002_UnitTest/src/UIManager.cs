@@ -564,6 +564,7 @@ public class UIManager : MonoBehaviourSingleton<UIManager>
 		if (MonoBehaviourSingleton<ScreenManager>.Instance.is_hud_top_requested())
 		{
 			HUDTop.show();
+			Toaster.show();
 		}
 		
 		if (MonoBehaviourSingleton<ScreenManager>.Instance.is_hud_bottom_requested())
@@ -793,10 +794,12 @@ public class UIManager : MonoBehaviourSingleton<UIManager>
 		if (screen.ShowHudTop)
 		{
 			HUDTop.show();
+			Toaster.show();
 		}
 		else if (is_active<HUDTop>())
 		{
 			HUDTop.dismiss();
+			Toaster.dismiss();
 		}
 		
 		if (screen.ShowHudBottom)

@@ -20,6 +20,7 @@ namespace BestHTTP.SocketIO
 	{
 		private const string ENV_SERVER = "VELRERIO_SERVER";
 		private static readonly object[] NO_ARGS = new object[0];
+		private static readonly List<SocketManager> s_managers = new List<SocketManager>();
 
 		private SocketIOClient.SocketIO m_client;
 		private SynchronizationContext m_context;
@@ -47,6 +48,10 @@ namespace BestHTTP.SocketIO
 				return;
 			}
 			m_context = SynchronizationContext.Current;
+			lock (s_managers)
+			{
+				s_managers.Add(this);
+			}
 
 			// Best HTTP takes the full endpoint (e.g. wss://host/socket.io/); SocketIOClient takes the
 			// server and the path apart.
@@ -106,6 +111,23 @@ namespace BestHTTP.SocketIO
 			if (m_client != null)
 			{
 				on_closed(m_client, Socket.IsOpen);
+			}
+		}
+
+		/// <summary>
+		/// Stand-in API: the device lost its network; every open connection drops and reports its disconnect.
+		/// </summary>
+		public static void DropAll()
+		{
+			SocketManager[] managers;
+			lock (s_managers)
+			{
+				managers = s_managers.ToArray();
+				s_managers.Clear();
+			}
+			foreach (SocketManager manager in managers)
+			{
+				manager.Close();
 			}
 		}
 

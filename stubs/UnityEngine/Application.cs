@@ -74,15 +74,10 @@ namespace UnityEngine
 		public static int targetFrameRate { get; set; } = -1;
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
-		/// <summary>The standalone player of the machine it runs on.</summary>
+		/// <summary>The game is built for Android (UNITY_ANDROID): the start plays the device.</summary>
 		public static RuntimePlatform platform
 		{
-			get
-			{
-				if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) return RuntimePlatform.WindowsPlayer;
-				if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX)) return RuntimePlatform.OSXPlayer;
-				return RuntimePlatform.LinuxPlayer;
-			}
+			get { return RuntimePlatform.Android; }
 		}
 
 		/// <summary>The last URL the game asked to open.</summary>

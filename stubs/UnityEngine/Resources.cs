@@ -27,8 +27,11 @@ namespace UnityEngine
 	/// "$type", else the class named by the path's last segment. A ScriptableObject gets the fields; a
 	/// MonoBehaviour gives a placeholder prefab (a GameObject carrying it) whose other serialized
 	/// Component/GameObject fields hold blank child objects (an Animation with one blank clip) and
-	/// asset fields (clips, textures, ...) blank assets; its parts asked for an Animation or Animator get a blank one. Other types give a blank object, null when
-	/// nothing fits. Loaded assets are cached by path, as Unity does.
+	/// asset fields (clips, textures, ...) blank assets; its parts asked for an Animation or Animator get a blank one. A JSON object
+	/// for such a field gives the blank child's values, a JSON array of objects an array's elements, "$components" an object's
+	/// other components (class name: values), and a folder named after the asset its children, one data asset each, in name
+	/// order (e.g. UI/HUD/HUDBottom/Navigation0.json). Other types give a blank object, null when nothing fits. Loaded assets
+	/// are cached by path, as Unity does.
 	/// </summary>
 	public static class Resources
 	{
@@ -81,7 +84,7 @@ namespace UnityEngine
 			if (type == null) type = find_type(name);
 			if (type == null || !typeof(Object).IsAssignableFrom(type))
 			{
-				return requested == typeof(Object) || requested == typeof(GameObject) ? new_prefab(name, null, data) : null;
+				return requested == typeof(Object) || requested == typeof(GameObject) ? new_prefab(path, null, data) : null;
 			}
 			if (typeof(ScriptableObject).IsAssignableFrom(type))
 			{
@@ -94,7 +97,7 @@ namespace UnityEngine
 			}
 			if (typeof(Component).IsAssignableFrom(type))
 			{
-				GameObject prefab = new_prefab(name, type, data);
+				GameObject prefab = new_prefab(path, type, data);
 				return typeof(Component).IsAssignableFrom(requested) ? prefab.GetComponent(type) : prefab;
 			}
 			if (type.GetConstructor(Type.EmptyTypes) == null || type == typeof(GameObject)) return null;
@@ -103,23 +106,55 @@ namespace UnityEngine
 			return blank;
 		}
 
-		static GameObject new_prefab(string name, Type component, JsonElement? data)
+		static GameObject new_prefab(string path, Type component, JsonElement? data)
 		{
+			bool was_asset = GameObject.s_create_as_asset;
 			GameObject.s_create_as_asset = true;
 			try
 			{
-				GameObject prefab = new GameObject(name);
-				if (component == null) return prefab;
-				prefab.m_placeholder = true;
-				Component c = prefab.AddComponent(component);
-				if (data.HasValue) fill(c, data.Value);
+				GameObject prefab = new GameObject(path.Substring(path.LastIndexOf('/') + 1));
 				s_placeholder_objects = 0;
-				fill_blanks(c, PLACEHOLDER_DEPTH, new HashSet<Type>(), data);
+				if (component != null)
+				{
+					prefab.m_placeholder = true;
+					Component c = prefab.AddComponent(component);
+					if (data.HasValue) fill(c, data.Value);
+					fill_blanks(c, PLACEHOLDER_DEPTH, new HashSet<Type>(), data);
+				}
+				add_components(prefab, data);
+				add_children(prefab.transform, path);
 				return prefab;
 			}
 			finally
 			{
-				GameObject.s_create_as_asset = false;
+				GameObject.s_create_as_asset = was_asset;
+			}
+		}
+
+		/// <summary>"$components" in an object's data: the other components on it, by class name, with their serialized values;
+		/// "$active": false, an object saved inactive.</summary>
+		static void add_components(GameObject go, JsonElement? data)
+		{
+			if (data.HasValue && data.Value.TryGetProperty("$active", out JsonElement active) && !active.GetBoolean()) go.SetActive(false);
+			if (!data.HasValue || !data.Value.TryGetProperty("$components", out JsonElement components)) return;
+			foreach (JsonProperty p in components.EnumerateObject())
+			{
+				Type type = find_type(p.Name);
+				Component c = go.GetComponent(type) ?? go.AddComponent(type);
+				fill(c, p.Value);
+				fill_blanks(c, PLACEHOLDER_DEPTH, new HashSet<Type>(), p.Value);
+			}
+		}
+
+		/// <summary>A prefab's children: one data asset each in the folder named after it (e.g. UI/HUD/HUDBottom/Navigation0.json), in name order.</summary>
+		static void add_children(Transform parent, string folder)
+		{
+			string dir = DataRoot == null ? null : Path.Combine(DataRoot, folder);
+			if (dir == null || !Directory.Exists(dir)) return;
+			foreach (string file in Directory.GetFiles(dir, "*.json").OrderBy(x => x, StringComparer.Ordinal))
+			{
+				string name = Path.GetFileNameWithoutExtension(file);
+				Object.Instantiate(Load<GameObject>(folder + "/" + name), parent, false).name = name;
 			}
 		}
 
@@ -154,7 +189,7 @@ namespace UnityEngine
 				JsonElement child_data = default;
 				bool has_data = data.HasValue && data.Value.TryGetProperty(f.Name, out child_data);
 				if (has_data && child_data.ValueKind == JsonValueKind.Null) continue;
-				has_data = has_data && child_data.ValueKind == JsonValueKind.Object;
+				has_data = has_data && (child_data.ValueKind == JsonValueKind.Object || child_data.ValueKind == JsonValueKind.Array);
 				object v = blank_value(f.FieldType, f.Name, owner, depth, path, has_data ? child_data : (JsonElement?)null);
 				if (v != null) f.SetValue(target, v);
 			}
@@ -164,7 +199,16 @@ namespace UnityEngine
 		static object blank_value(Type t, string name, Component owner, int depth, HashSet<Type> path, JsonElement? data = null)
 		{
 			if (t == typeof(string)) return "";
+			if (t.IsArray && data.HasValue && data.Value.ValueKind == JsonValueKind.Array)
+			{
+				// Data for an array of objects: one blank child each, with the element's values.
+				JsonElement[] items = data.Value.EnumerateArray().ToArray();
+				Array a = Array.CreateInstance(t.GetElementType(), items.Length);
+				for (int i = 0; i < items.Length; i++) a.SetValue(blank_value(t.GetElementType(), name + i, owner, depth, path, items[i]), i);
+				return a;
+			}
 			if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+			if (data.HasValue && data.Value.ValueKind != JsonValueKind.Object) data = null;
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
 			if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
 			{
@@ -190,6 +234,7 @@ namespace UnityEngine
 				if (c is Animation animation) animation.clip = new AnimationClip { name = name };
 				if (data.HasValue) fill(c, data.Value);
 				fill_blanks(c, depth - 1, path, data);
+				add_components(child, data);
 				return c;
 			}
 			if (typeof(Object).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
@@ -220,7 +265,10 @@ namespace UnityEngine
 		{
 			foreach (FieldInfo f in ObjectCopier.fields_of(target.GetType(), false))
 			{
-				if (data.TryGetProperty(f.Name, out JsonElement v)) f.SetValue(target, read(v, f.FieldType));
+				if (!data.TryGetProperty(f.Name, out JsonElement v)) continue;
+				// An array of objects given as objects is made of blank children (fill_blanks).
+				if (f.FieldType.IsArray && typeof(Object).IsAssignableFrom(f.FieldType.GetElementType()) && v.ValueKind == JsonValueKind.Array && v.EnumerateArray().Any(x => x.ValueKind == JsonValueKind.Object)) continue;
+				f.SetValue(target, read(v, f.FieldType));
 			}
 		}
 
