@@ -29,7 +29,7 @@ namespace UnityEngine
 	/// Component/GameObject fields hold blank child objects (an Animation with one blank clip) and
 	/// asset fields (clips, textures, ...) blank assets; its parts asked for an Animation or Animator get a blank one. A JSON object
 	/// for such a field gives the blank child's values, a JSON array of objects an array's elements, "$components" an object's
-	/// other components (class name: values), and a folder named after the asset its children, one data asset each, in name
+	/// other components (class name: values), "$children" its children (name: data), and a folder named after the asset its children, one data asset each, in name
 	/// order (e.g. UI/HUD/HUDBottom/Navigation0.json). Other types give a blank object, null when nothing fits. Loaded assets
 	/// are cached by path, as Unity does.
 	/// </summary>
@@ -132,17 +132,36 @@ namespace UnityEngine
 		}
 
 		/// <summary>"$components" in an object's data: the other components on it, by class name, with their serialized values;
-		/// "$active": false, an object saved inactive.</summary>
+		/// "$children": its children by name; "$active": false, an object saved inactive.</summary>
 		static void add_components(GameObject go, JsonElement? data)
 		{
 			if (data.HasValue && data.Value.TryGetProperty("$active", out JsonElement active) && !active.GetBoolean()) go.SetActive(false);
-			if (!data.HasValue || !data.Value.TryGetProperty("$components", out JsonElement components)) return;
-			foreach (JsonProperty p in components.EnumerateObject())
+			if (!data.HasValue) return;
+			if (data.Value.TryGetProperty("$components", out JsonElement components))
 			{
-				Type type = find_type(p.Name);
-				Component c = go.GetComponent(type) ?? go.AddComponent(type);
-				fill(c, p.Value);
-				fill_blanks(c, PLACEHOLDER_DEPTH, new HashSet<Type>(), p.Value);
+				foreach (JsonProperty p in components.EnumerateObject())
+				{
+					Type type = find_type(p.Name);
+					Component c = go.GetComponent(type) ?? go.AddComponent(type);
+					fill(c, p.Value);
+					fill_blanks(c, PLACEHOLDER_DEPTH, new HashSet<Type>(), p.Value);
+				}
+			}
+			if (data.Value.TryGetProperty("$children", out JsonElement children))
+			{
+				// "$children": child name: its data ("$type" names its class), for objects below a field's blank child.
+				foreach (JsonProperty p in children.EnumerateObject())
+				{
+					GameObject child = new GameObject(p.Name) { m_placeholder = true };
+					child.transform.SetParent(go.transform, false);
+					if (p.Value.TryGetProperty("$type", out JsonElement t))
+					{
+						Component c = child.AddComponent(find_type(t.GetString()));
+						fill(c, p.Value);
+						fill_blanks(c, PLACEHOLDER_DEPTH, new HashSet<Type>(), p.Value);
+					}
+					add_components(child, p.Value);
+				}
 			}
 		}
 
