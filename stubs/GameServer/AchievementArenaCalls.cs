@@ -80,7 +80,13 @@ namespace GameServer
 			JsonArray list = new JsonArray();
 			foreach (JsonObject group in groups())
 			{
-				string additional_data = J.text(new JsonObject() { ["reward"] = J.copy(group["reward"]) });
+				// AchievementTier reads each reward amount as a double, as it does progress and target.
+				JsonObject reward = new JsonObject();
+				foreach (KeyValuePair<string, JsonNode> amount in group["reward"] as JsonObject ?? new JsonObject())
+				{
+					reward[amount.Key] = J.dbl(J.num(group["reward"] as JsonObject, amount.Key, 0));
+				}
+				string additional_data = J.text(new JsonObject() { ["reward"] = reward });
 				foreach (JsonObject tier in tiers(group))
 				{
 					string identifier = J.str(tier, "identifier");

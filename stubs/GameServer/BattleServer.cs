@@ -149,8 +149,10 @@ namespace GameServer
 
 		/// <summary>
 		/// Ranked battles move trophies (win +, loss - down to 0), battle counts, the win streak, the
-		/// highest arena and battlesWon quest objectives; training and tutorial battles change nothing.
-		/// Rewards is the answer section the client's BattleRewards and PlayerRankingManager read.
+		/// highest arena and battlesWon quest objectives, and a ranked win puts a ranked chest into a
+		/// free slot; training and tutorial battles change nothing. Ranked and training battles go
+		/// into the player's battle history. Rewards is the answer section the client's BattleRewards
+		/// and PlayerRankingManager read.
 		/// </summary>
 		private static void write_result(BattleMatch match)
 		{
@@ -192,6 +194,15 @@ namespace GameServer
 			if (player.Quest != null)
 			{
 				match.Rewards["quest"] = Rules.chest_json(player.Quest);
+			}
+			JsonObject chest = result == 1 && !match.Training && match.TutorialId == null ? ChestShopCalls.award_ranked_chest(player, match.Arena, match.Token) : null;
+			if (chest != null)
+			{
+				match.Rewards["chest"] = new JsonArray(chest);
+			}
+			if (match.TutorialId == null)
+			{
+				PlayerCalls.record_battle(account, match);
 			}
 			GameData.save_state();
 			GameServerHost.write_log(string.Format("battle {0} over: {1} for {2} ({3:+0;-0;0} trophies)", match.Token, result == 1 ? "win" : result == 0 ? "loss" : "tie", account.PlayerName, trophies));

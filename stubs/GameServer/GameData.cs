@@ -41,6 +41,12 @@ namespace GameServer
 			{
 				State = JsonSerializer.Deserialize<ServerState>(File.ReadAllText(s_state_path), STATE_JSON) ?? new ServerState();
 			}
+			// States saved before tags lost their '#' and before accounts had a country.
+			foreach (Account account in State.Accounts)
+			{
+				account.PlayerTag = account.PlayerTag == null ? null : account.PlayerTag.TrimStart('#');
+				account.Country = account.Country ?? J.str(Defs, "default_country");
+			}
 		}
 
 		public static void save_state()
@@ -84,9 +90,20 @@ namespace GameServer
 			return string.IsNullOrEmpty(username) ? null : State.Accounts.Find(x => x.Username == username);
 		}
 
+		/// <summary>Tags are kept without '#'; a tag asked for with one (as the client shows it) finds the same player.</summary>
 		public static Account find_by_tag(string tag)
 		{
-			return string.IsNullOrEmpty(tag) ? null : State.Accounts.Find(x => x.PlayerTag == tag);
+			return string.IsNullOrEmpty(tag) ? null : State.Accounts.Find(x => x.PlayerTag == tag.TrimStart('#'));
+		}
+
+		public static ClanState find_clan(string tag)
+		{
+			return string.IsNullOrEmpty(tag) ? null : State.Clans.Find(x => x.Tag == tag.TrimStart('#'));
+		}
+
+		public static ClanState clan_of(Account account)
+		{
+			return State.Clans.Find(x => x.Members.Contains(account.GcId));
 		}
 
 		public static Account find_by_service(string id_key, string user_id)
@@ -110,7 +127,8 @@ namespace GameServer
 				Username = username,
 				PasswordHash = password_hash,
 				PlayerName = "Player" + number,
-				PlayerTag = "#" + (number * 7919 + 100000).ToString("X"),
+				PlayerTag = (number * 7919 + 100000).ToString("X"),
+				Country = J.str(Defs, "default_country"),
 				SessionToken = new_token(),
 				Player = new_player(now),
 			};

@@ -217,6 +217,7 @@ namespace GameServer
 			Action<string, bool, Func<Call, JsonObject>> add = (action, needs_session, handler) => routes[action] = new Route() { NeedsSession = needs_session, Handler = handler };
 			AccountCalls.register(add);
 			PlayerCalls.register(add);
+			ClanCalls.register(add);
 			CardCalls.register(add);
 			ChestShopCalls.register(add);
 			AchievementArenaCalls.register(add);

@@ -1,5 +1,5 @@
 // Stand-in for the game's servers: the state the server stand-in keeps (accounts, one player each,
-// store receipts), saved as JSON in the data folder when one is set.
+// clans, store receipts), saved as JSON in the data folder when one is set.
 using System.Collections.Generic;
 
 namespace GameServer
@@ -11,6 +11,8 @@ namespace GameServer
 		/// <summary>vendor_id to gc_id of the account last signed in on that device.</summary>
 		public Dictionary<string, string> Devices = new Dictionary<string, string>();
 		public Dictionary<string, Receipt> Receipts = new Dictionary<string, Receipt>();
+		public int NextClanNumber = 1;
+		public List<ClanState> Clans = new List<ClanState>();
 	}
 
 	internal sealed class Account
@@ -19,7 +21,10 @@ namespace GameServer
 		public string Username;
 		public string PasswordHash;
 		public string PlayerName;
+		/// <summary>The player's tag without a leading '#' (the client shows one).</summary>
 		public string PlayerTag;
+		/// <summary>Country or region id of the countries list; the local leaderboards rank the players and clans of this one.</summary>
+		public string Country;
 		public string SessionToken;
 		/// <summary>Linked sign-in services: id key (facebook_id, gpgs_id, ...) to the service's user id.</summary>
 		public Dictionary<string, string> ServiceIds = new Dictionary<string, string>();
@@ -52,6 +57,12 @@ namespace GameServer
 		public bool CardsFlipped;
 		public long ShopDay = -1;
 		public List<ShopCard> ShopCards = new List<ShopCard>();
+		/// <summary>Ranked chest slots: null where a slot is free.</summary>
+		public List<ChestState> RankedChests = new List<ChestState>();
+		/// <summary>Premium currency and chests given outside the game, until the client consumes them.</summary>
+		public List<PendingItem> Pending = new List<PendingItem>();
+		/// <summary>Finished ranked and training battles, oldest first.</summary>
+		public List<BattleRecord> History = new List<BattleRecord>();
 	}
 
 	internal sealed class OwnedCard
@@ -68,6 +79,8 @@ namespace GameServer
 		public int Arena;
 		/// <summary>Unix seconds when the chest opens; -1 while no timer runs.</summary>
 		public long DisplayAt = -1;
+		/// <summary>The battle a ranked chest was won in.</summary>
+		public string BattleToken;
 		public List<ObjectiveState> Objectives;
 	}
 
@@ -98,5 +111,49 @@ namespace GameServer
 		public string Sku;
 		public bool Valid;
 		public bool Consumed;
+	}
+
+	internal sealed class PendingItem
+	{
+		public string Id;
+		/// <summary>"currency" or "chest".</summary>
+		public string Kind;
+		/// <summary>Currency server id (gems, soft) or chest type.</summary>
+		public string Type;
+		public long Amount;
+		public bool Consumed;
+	}
+
+	internal sealed class BattleRecord
+	{
+		public int Id;
+		public string BattleToken;
+		public bool Training;
+		public int Result;
+		public long Ended;
+		public long Trophies;
+		public long TrophyDelta;
+		public int Tower;
+		public string Cards;
+		public string OpponentName;
+		public long OpponentTrophies;
+		public int OpponentTower;
+		public string OpponentCards;
+	}
+
+	internal sealed class ClanState
+	{
+		public int Id;
+		/// <summary>The clan's tag without a leading '#'.</summary>
+		public string Tag;
+		public string Name;
+		public string Description;
+		public string Icon;
+		/// <summary>Open, Invite or Closed (ClanManager.CLAN_TYPE_*); only open clans take members who join.</summary>
+		public string Type;
+		public long RequiredTrophies;
+		public string Location;
+		/// <summary>Members in joining order; the first is the leader.</summary>
+		public List<string> Members = new List<string>();
 	}
 }

@@ -61,6 +61,19 @@ namespace GameServer
 			return num(obj, key) ?? fallback;
 		}
 
+		/// <summary>A number (or numeric string) with its fraction; the fallback when absent or not numeric.</summary>
+		public static double real(JsonObject obj, string key, double fallback)
+		{
+			JsonValue value = obj == null ? null : obj[key] as JsonValue;
+			double real;
+			string text;
+			if (value != null && (value.TryGetValue<double>(out real) || (value.TryGetValue<string>(out text) && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out real))))
+			{
+				return real;
+			}
+			return fallback;
+		}
+
 		/// <summary>A JSON bool, or "true"/"false", or a number (non-zero is true).</summary>
 		public static bool? flag(JsonObject obj, string key)
 		{

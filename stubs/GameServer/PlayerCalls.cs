@@ -1,6 +1,6 @@
 // Stand-in for the game's servers: the player calls of the REST server stand-in (game data init,
-// currencies, level, ranking, profile, tutorials, leaderboards,
-// clans) and the debug awards and tutorial toggle of the game's debug menu.
+// currencies, level, ranking, profile, tutorials, leaderboards, battle history) and the debug
+// awards and tutorial toggle of the game's debug menu.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,9 +29,7 @@ namespace GameServer
 			add("ftue/npgp_toggle", true, set_tutorials);
 			add("debug/ftue/npgp_toggle", true, set_tutorials);
 			add("leaderboards/get_list", true, leaderboards);
-			add("clans/get_player_clan", true, call => new JsonObject() { ["clan"] = null, ["max_member_count"] = J.num(GameData.Defs, "max_clan_members", 50) });
-			add("clans/search_clans", true, call => new JsonObject() { ["clans"] = new JsonArray() });
-			add("activity/get_battle_history", true, call => new JsonObject() { ["history"] = new JsonArray() });
+			add("activity/get_battle_history", true, battle_history);
 			add("Debug/Currency/AwardCurrency", true, debug_award_currency);
 			add("debug/experience/award_experience", true, call => new JsonObject() { ["leveling"] = Rules.add_xp(call.Player, call.num("amount")) });
 			add("debug/trophies/award_trophies", true, debug_award_trophies);
@@ -67,6 +65,8 @@ namespace GameServer
 		{
 			PlayerState player = account.Player;
 			JsonObject level = Rules.leveling(player, player.Level);
+			ClanState clan = GameData.clan_of(account);
+			JsonObject clan_info = clan == null ? new JsonObject() : new JsonObject() { ["clan_id"] = clan.Id, ["icon"] = clan.Icon, ["name"] = clan.Name, ["clan_role"] = ClanCalls.role(clan, account), ["clan_tag"] = clan.Tag };
 			return new JsonObject()
 			{
 				["profile"] = new JsonObject()
@@ -81,7 +81,7 @@ namespace GameServer
 					["display_name"] = account.PlayerName ?? string.Empty,
 					["player_tag"] = account.PlayerTag,
 					["trophies"] = player.Trophies,
-					["clan"] = new JsonObject(),
+					["clan"] = clan_info,
 					["stats"] = new JsonObject()
 					{
 						["clan"] = new JsonObject() { ["cards_gifted_all_time"] = 0, ["cards_gifted_this_week"] = 0, ["iap_gifted_all_time"] = 0, ["iap_gifted_this_week"] = 0 },
@@ -156,16 +156,95 @@ namespace GameServer
 			return answer;
 		}
 
-		/// <summary>Every player by trophies; no clans exist here.</summary>
+		private static string clan_name(Account account)
+		{
+			ClanState clan = GameData.clan_of(account);
+			return clan == null ? string.Empty : clan.Name;
+		}
+
+		/// <summary>Players and clans by trophies: every one, and those of the caller's country (local).</summary>
 		private static JsonObject leaderboards(Call call)
 		{
-			List<Account> ranked = GameData.State.Accounts.OrderByDescending(x => x.Player.Trophies).ThenBy(x => x.PlayerTag).Take(100).ToList();
+			string country = call.Account.Country;
+			return new JsonObject()
+			{
+				["clans_global"] = ClanCalls.leaderboard(null),
+				["clans_local"] = ClanCalls.leaderboard(country),
+				["players_global"] = player_board(GameData.State.Accounts),
+				["players_local"] = player_board(GameData.State.Accounts.Where(x => x.Country == country)),
+			};
+		}
+
+		private static JsonArray player_board(IEnumerable<Account> accounts)
+		{
+			List<Account> ranked = accounts.OrderByDescending(x => x.Player.Trophies).ThenBy(x => x.PlayerTag).Take(100).ToList();
 			JsonArray players = new JsonArray();
 			for (int i = 0; i < ranked.Count; ++i)
 			{
-				players.Add(new JsonObject() { ["rank"] = i + 1, ["display_name"] = ranked[i].PlayerName, ["clan_name"] = string.Empty, ["trophies"] = ranked[i].Player.Trophies, ["player_tag"] = ranked[i].PlayerTag });
+				players.Add(new JsonObject() { ["rank"] = i + 1, ["display_name"] = ranked[i].PlayerName, ["clan_name"] = clan_name(ranked[i]), ["trophies"] = ranked[i].Player.Trophies, ["player_tag"] = ranked[i].PlayerTag });
 			}
-			return new JsonObject() { ["clans_global"] = new JsonArray(), ["clans_local"] = new JsonArray(), ["players_global"] = players, ["players_local"] = players.DeepClone() };
+			return players;
+		}
+
+		/// <summary>The caller's finished battles, newest first, as BattleInfo reads them (names as "name#tag", decks as JSON text).</summary>
+		private static JsonObject battle_history(Call call)
+		{
+			JsonArray history = new JsonArray();
+			foreach (BattleRecord battle in Enumerable.Reverse(call.Player.History))
+			{
+				history.Add(new JsonObject()
+				{
+					["id"] = battle.Id,
+					["battle_token"] = battle.BattleToken,
+					["battle_type"] = battle.Training ? "training" : "rank",
+					["result"] = battle.Result,
+					["battle_ended"] = battle.Ended,
+					["battle_trophies"] = battle.TrophyDelta,
+					["player_name"] = call.Account.PlayerName + "#" + call.Account.PlayerTag,
+					["clan_name"] = clan_name(call.Account),
+					["trophies"] = battle.Trophies,
+					["tower"] = battle.Tower,
+					["cards"] = battle.Cards,
+					["opponent_name"] = battle.OpponentName + "#",
+					["opponent_clan_name"] = string.Empty,
+					["opponent_trophies"] = battle.OpponentTrophies,
+					["opponent_tower"] = battle.OpponentTower,
+					["opponent_cards"] = battle.OpponentCards,
+				});
+			}
+			return new JsonObject() { ["history"] = history };
+		}
+
+		/// <summary>Keeps a finished ranked or training battle for the battle history (the battle server calls this with its result).</summary>
+		internal static void record_battle(Account account, BattleMatch match)
+		{
+			BattleGame game = match.Game;
+			BattleSide bot = game.Sides[1];
+			List<BattleRecord> history = account.Player.History;
+			long delta = J.num(match.Rewards, "trophies", 0);
+			history.Add(new BattleRecord()
+			{
+				Id = history.Count == 0 ? 1 : history[history.Count - 1].Id + 1,
+				BattleToken = match.Token,
+				Training = match.Training,
+				Result = (int)J.num(match.Rewards, "battleResults", 0),
+				Ended = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
+				Trophies = account.Player.Trophies - delta,
+				TrophyDelta = delta,
+				Tower = game.tower(game.Player).Hp,
+				Cards = deck_text(game.Player),
+				OpponentName = bot.Name,
+				OpponentTrophies = bot.Trophies,
+				OpponentTower = game.tower(bot).Hp,
+				OpponentCards = deck_text(bot),
+			});
+		}
+
+		/// <summary>A side's cards (hand, draw pile, tower) as the JSON text of a deck list.</summary>
+		private static string deck_text(BattleSide side)
+		{
+			IEnumerable<BattleCard> cards = side.Hand.Concat(side.Pile).Concat(new BattleCard[] { side.Tower }).Where(x => x != null);
+			return J.text(new JsonArray(cards.Select(x => (JsonNode)new JsonObject() { ["id"] = x.Id, ["lvl"] = x.Level }).ToArray()));
 		}
 
 		private static JsonObject debug_award_currency(Call call)

@@ -258,6 +258,10 @@ namespace GameServer
 			{
 				json["index"] = "slot" + slot;
 			}
+			if (chest.BattleToken != null)
+			{
+				json["battle_token"] = chest.BattleToken;
+			}
 			if (chest.Objectives != null)
 			{
 				json["objectives"] = new JsonArray(chest.Objectives.Select(x => (JsonNode)new JsonObject()
