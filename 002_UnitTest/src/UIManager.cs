@@ -299,7 +299,7 @@ public class UIManager : MonoBehaviourSingleton<UIManager>
 		{
 			GameHelper.wait_to_call(this, () =>
 			{
-				return;
+				debug_toggle_widget_debug();
 			}, UIManager.UI_REFRESH_RATE);
 		}
 	}

@@ -1482,13 +1482,14 @@ public class WidgetDebug : MonoBehaviour
 		{
 			menu.insert_into_menu(COLOR_ACTIVE + "Automate", delegate
 			{
-
+				MonoBehaviourSingleton<GameplayAutomation>.Instance.stop();
 			});
 		}
 		else
 		{
 			menu.insert_into_menu("Automate", delegate
 			{
+				MonoBehaviourSingleton<GameplayAutomation>.Instance.start();
 				close_popup_list();
 			});
 		}

@@ -29,7 +29,7 @@ namespace UnityEngine
 	/// Component/GameObject fields hold blank child objects (an Animation with one blank clip) and
 	/// asset fields (clips, textures, ...) blank assets; its parts asked for an Animation or Animator get a blank one. A JSON object
 	/// for such a field gives the blank child's values, a JSON array of objects an array's elements, "$components" an object's
-	/// other components (class name: values), "$children" its children (name: data), and a folder named after the asset its children, one data asset each, in name
+	/// other components (class name: values), "$children" its children (name: data), {"$ref": "path"} an object of the same prefab, and a folder named after the asset its children, one data asset each, in name
 	/// order (e.g. UI/HUD/HUDBottom/Navigation0.json). Other types give a blank object, null when nothing fits. Loaded assets
 	/// are cached by path, as Unity does.
 	/// </summary>
@@ -106,8 +106,12 @@ namespace UnityEngine
 			return blank;
 		}
 
+		static List<Action<GameObject>> s_references = new List<Action<GameObject>>();
+
 		static GameObject new_prefab(string path, Type component, JsonElement? data)
 		{
+			List<Action<GameObject>> outer_references = s_references;
+			s_references = new List<Action<GameObject>>();
 			bool was_asset = GameObject.s_create_as_asset;
 			GameObject.s_create_as_asset = true;
 			try
@@ -123,10 +127,12 @@ namespace UnityEngine
 				}
 				add_components(prefab, data);
 				add_children(prefab.transform, path);
+				foreach (Action<GameObject> reference in s_references) reference(prefab);
 				return prefab;
 			}
 			finally
 			{
+				s_references = outer_references;
 				GameObject.s_create_as_asset = was_asset;
 			}
 		}
@@ -287,8 +293,22 @@ namespace UnityEngine
 				if (!data.TryGetProperty(f.Name, out JsonElement v)) continue;
 				// An array of objects given as objects is made of blank children (fill_blanks).
 				if (f.FieldType.IsArray && typeof(Object).IsAssignableFrom(f.FieldType.GetElementType()) && v.ValueKind == JsonValueKind.Array && v.EnumerateArray().Any(x => x.ValueKind == JsonValueKind.Object)) continue;
-				f.SetValue(target, read(v, f.FieldType));
+				if (!deferred(target, f, v)) f.SetValue(target, read(v, f.FieldType));
 			}
+		}
+
+		/// <summary>{"$ref": "path", "$type": "Class"}: an object of the same prefab (path from its root, "" for the root;
+		/// the component of the class, else of the field's type), set once the prefab is built (e.g. an EventDelegate's target).</summary>
+		static bool deferred(object target, FieldInfo f, JsonElement v)
+		{
+			if (v.ValueKind != JsonValueKind.Object || !v.TryGetProperty("$ref", out JsonElement path) || !typeof(Object).IsAssignableFrom(f.FieldType)) return false;
+			Type type = v.TryGetProperty("$type", out JsonElement t) ? find_type(t.GetString()) : f.FieldType;
+			s_references.Add(root =>
+			{
+				Transform node = path.GetString() == "" ? root.transform : root.transform.Find(path.GetString());
+				f.SetValue(target, type == typeof(GameObject) ? (object)node?.gameObject : node?.GetComponent(type));
+			});
+			return true;
 		}
 
 		static object read(JsonElement v, Type t)
@@ -316,7 +336,7 @@ namespace UnityEngine
 			object o = ObjectCopier.create(t);
 			foreach (FieldInfo f in t.IsValueType ? t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) : ObjectCopier.fields_of(t, false))
 			{
-				if (v.TryGetProperty(f.Name, out JsonElement fv)) f.SetValue(o, read(fv, f.FieldType));
+				if (v.TryGetProperty(f.Name, out JsonElement fv) && !deferred(o, f, fv)) f.SetValue(o, read(fv, f.FieldType));
 			}
 			return o;
 		}
