@@ -1,5 +1,6 @@
 // Stands in for the Unity engine: Input, Touch, TouchPhase and KeyCode. The device is the start: it presses keys and the
-// mouse button through the stand-in's own calls (PressKey, SetMouseButton); there are no touches.
+// mouse button through the stand-in's own calls (PressKey, SetMouseButton); the pressed button is also touch 0, the finger
+// of the Android device (whose mouse Unity simulates from it).
 namespace UnityEngine
 {
 	public enum TouchPhase
@@ -41,8 +42,13 @@ namespace UnityEngine
 
 		public static bool multiTouchEnabled { get; set; } = true;
 		public static Vector3 mousePosition { get; set; }
-		public static int touchCount { get { return 0; } }
-		public static Touch GetTouch(int index) { return default(Touch); }
+		public static int touchCount { get { return s_mouse_held || s_mouse_up_frame == Time.frameCount ? 1 : 0; } }
+
+		public static Touch GetTouch(int index)
+		{
+			TouchPhase phase = s_mouse_down_frame == Time.frameCount ? TouchPhase.Began : s_mouse_up_frame == Time.frameCount ? TouchPhase.Ended : TouchPhase.Stationary;
+			return new Touch { fingerId = 0, position = mousePosition, phase = phase };
+		}
 		public static float GetAxis(string axisName) { return 0f; }
 		public static bool GetKey(KeyCode key) { return GetKeyDown(key); }
 		public static bool GetKeyDown(KeyCode key) { return s_key_down_frame.TryGetValue(key, out int frame) && frame == Time.frameCount; }
