@@ -69,10 +69,18 @@ namespace VelrerioHost
 
 		static void build_main()
 		{
+			// The world camera above the board's middle, looking down on it; NGUI's camera as NGUI makes it (orthographic,
+			// its near plane behind the widgets).
 			GameObject camera = new GameObject("Main Camera", typeof(Camera));
 			camera.tag = "MainCamera";
+			camera.transform.position = new Vector3(-3f, 7f, -2f);
+			camera.transform.rotation = Quaternion.Euler(60f, 0f, 0f);
 			GameObject ui_root = new GameObject("UI Root", typeof(UIRoot));
-			new GameObject("Camera", typeof(Camera), typeof(UICamera)).transform.SetParent(ui_root.transform, false);
+			Camera ui_camera = new GameObject("Camera", typeof(Camera), typeof(UICamera)).GetComponent<Camera>();
+			ui_camera.transform.SetParent(ui_root.transform, false);
+			ui_camera.orthographic = true;
+			ui_camera.orthographicSize = 1f;
+			ui_camera.nearClipPlane = -10f;
 			foreach (Type type in MAIN_SCENE_OBJECTS)
 			{
 				place(type);
@@ -100,6 +108,8 @@ namespace VelrerioHost
 				tiles[i].transform.SetParent(board.transform, false);
 			}
 			set(board, "m_board_tile_list", tiles);
+			// The origin tile lies flat, facing up: its plane is the board's (BoardManager.setup).
+			((Transform)get(board, "m_origin_tile")).localRotation = Quaternion.Euler(90f, 0f, 0f);
 
 			// One resource per type, under the ids the server uses.
 			PlayerResourceManager resources = place<PlayerResourceManager>();
