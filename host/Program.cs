@@ -1,6 +1,6 @@
 // The start: does what Unity does for the game (loads its scenes, drives its frames) and takes typed input on stdin,
 // one command a line (README): wait SECONDS | click Class.method[#N] | tap TARGET | type TARGET TEXT | key escape|menu|return |
-// pause | resume | network off|on | show | quit. Without input it runs until quit or end of input.
+// pause | resume | network off|on | drag N|TARGET COL ROW | tile COL ROW | show | quit. Without input it runs until quit or end of input.
 // TARGET: Class[#N] (the N-th active object of the class, counted from 1 in hierarchy order), Class[#N].m_field (the object
 // in that serialized field), or "label text" (the active label showing that text, for list items).
 using System;
@@ -65,6 +65,8 @@ namespace VelrerioHost
 					case "pause": EngineLoop.SetApplicationPaused(true); EngineLoop.RunFrame(); break;
 					case "resume": EngineLoop.SetApplicationPaused(false); EngineLoop.RunFrame(); break;
 					case "network": network(words[1] == "on"); break;
+					case "drag": drag(words[1]); break;
+					case "tile": tile(words[1]); break;
 					case "show": show(); break;
 					case "quit": Application.Quit(); break;
 					default: Console.WriteLine("> unknown command: " + line); break;
@@ -168,6 +170,76 @@ namespace VelrerioHost
 			EngineLoop.RunFrame();
 		}
 
+		/// <summary>
+		/// Drags a battle card to the tile (column, row) as NGUI's UICamera sends it: OnPress on the card at its screen point,
+		/// OnDrag frame by frame to the tile's screen point, OnPress(false) there. The card is the N-th of the local player's
+		/// hand (from 1, as show numbers it) or a TARGET (e.g. WidgetCardManaCoin).
+		/// </summary>
+		static void drag(string words)
+		{
+			string[] parts = words.Split(' ');
+			WidgetCardBase card;
+			if (int.TryParse(parts[0], out int n))
+			{
+				Battle battle = global::Main.BattleManager == null ? null : global::Main.BattleManager.Battle;
+				CardReferenceBase reference = battle?.get_player(BattlePlayerType.Local).Hand.ElementAtOrDefault(n - 1);
+				card = reference == null ? null : active(typeof(WidgetCardExternalBase)).Cast<WidgetCardExternalBase>().FirstOrDefault(x => x.IsBattleCard && x.CardReference == reference);
+			}
+			else
+			{
+				card = find(parts[0], false)?.GetComponent<WidgetCardBase>();
+			}
+			Vector2 to = tile_point(int.Parse(parts[1], CultureInfo.InvariantCulture), int.Parse(parts[2], CultureInfo.InvariantCulture));
+			if (card == null || !card.gameObject.activeInHierarchy)
+			{
+				Console.WriteLine("> drag: no card " + parts[0]);
+				return;
+			}
+			Console.WriteLine("> drag " + words);
+			UICamera.currentCamera = UICamera.first.GetComponent<Camera>();
+			UICamera.lastWorldPosition = card.transform.position;
+			Vector2 from = UICamera.currentCamera.WorldToScreenPoint(UICamera.lastWorldPosition);
+			UICamera.currentTouch = new UICamera.MouseOrTouch { pos = from, current = card.gameObject };
+			UICamera.lastEventPosition = from;
+			UICamera.onPress?.Invoke(card.gameObject, true);
+			card.gameObject.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+			EngineLoop.RunFrame();
+			const int STEPS = 10;
+			for (int i = 1; i <= STEPS; i++)
+			{
+				Vector2 pos = Vector2.Lerp(from, to, (float)i / STEPS);
+				Vector2 delta = pos - UICamera.currentTouch.pos;
+				UICamera.currentTouch.pos = pos;
+				UICamera.lastEventPosition = pos;
+				card.gameObject.SendMessage("OnDrag", delta, SendMessageOptions.DontRequireReceiver);
+				EngineLoop.RunFrame();
+			}
+			UICamera.onPress?.Invoke(card.gameObject, false);
+			card.gameObject.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+			UICamera.currentTouch = null;
+			EngineLoop.RunFrame();
+		}
+
+		/// <summary>A finger pressed and released on the tile (column, row) of the battle board, at the tile's screen point (InputHandler reads it from the engine's Input).</summary>
+		static void tile(string words)
+		{
+			string[] parts = words.Split(' ');
+			Vector2 point = tile_point(int.Parse(parts[0], CultureInfo.InvariantCulture), int.Parse(parts[1], CultureInfo.InvariantCulture));
+			Console.WriteLine("> tile " + words);
+			Input.mousePosition = point;
+			UICamera.lastEventPosition = point;
+			Input.SetMouseButton(true);
+			EngineLoop.RunFrame();
+			Input.SetMouseButton(false);
+			EngineLoop.RunFor(3 * EngineLoop.FrameDelta);
+		}
+
+		/// <summary>The screen point of a board tile (logical column and row) through the world camera.</summary>
+		static Vector2 tile_point(int col, int row)
+		{
+			return global::Main.Camera.WorldToScreenPoint(MonoBehaviourSingleton<BoardManager>.Instance.board_to_world(new IntVector2(col, row)));
+		}
+
 		/// <summary>Prints the open screen, popups, other UI (HUDs, tutorials), toasts and the debug widget with the texts of their labels.</summary>
 		static void show()
 		{
@@ -193,6 +265,33 @@ namespace VelrerioHost
 			{
 				Console.WriteLine("> debug: " + widget.GetType().Name);
 				print_labels(widget);
+			}
+			show_battle();
+		}
+
+		/// <summary>In a battle: whose turn, each player's mana, tower and hand (numbered as drag takes them: card id and mana cost), the units on the board with their tiles and HP.</summary>
+		static void show_battle()
+		{
+			Battle battle = global::Main.BattleManager == null ? null : global::Main.BattleManager.Battle;
+			if (battle == null || battle.UnitManager == null)
+			{
+				return;
+			}
+			Console.WriteLine("> battle: " + battle.BattleType + ", round " + battle.Round + ", " + battle.BattleState + ", turn: " + (battle.PlayerActive == null ? "none" : battle.PlayerActive.BattlePlayerType.ToString()));
+			foreach (BattlePlayerType type in new[] { BattlePlayerType.Local, BattlePlayerType.Enemy })
+			{
+				BattlePlayer player = battle.get_player(type);
+				if (player == null)
+				{
+					continue;
+				}
+				UnitBase tower = battle.UnitManager.SpawnedUnits.Values.FirstOrDefault(x => x.Owner == player && x.UnitType == UnitType.Tower);
+				Console.WriteLine(">   " + type + " " + player.Name + ": mana " + player.ManaCurrent + "/" + player.ManaMax + ", tower " + (tower == null ? "none" : "HP " + tower.CurrentHP + "/" + tower.MaxHP) + (player.HasManaCoin ? ", mana coin" : ""));
+				Console.WriteLine(">     hand: " + string.Join(", ", player.Hand.Select((x, i) => (i + 1) + " " + (x == null ? "-" : x.BaseID + " (" + x.ManaCost + ")"))));
+			}
+			foreach (UnitBase unit in battle.UnitManager.SpawnedUnits.Values.OrderBy(x => x.Owner.BattlePlayerType).ThenBy(x => x.BoardPosition.Col).ThenBy(x => x.BoardPosition.Row))
+			{
+				Console.WriteLine(">   " + (unit.UnitType == UnitType.Tower ? "tower " : "unit ") + unit.CardID + " " + unit.Owner.BattlePlayerType + " at " + unit.BoardPosition.Col + " " + unit.BoardPosition.Row + ": HP " + unit.CurrentHP + "/" + unit.MaxHP + ", attack " + unit.AttackDamageTotal);
 			}
 		}
 
