@@ -69,8 +69,8 @@ namespace VelrerioHost
 
 		static void build_main()
 		{
-			// The world camera above the board's middle, looking down on it; NGUI's camera as NGUI makes it (orthographic,
-			// its near plane behind the widgets).
+			// The world camera above the board's middle, looking down on it; NGUI's camera as NGUI makes it, in the
+			// interface's units (orthographic, the UI Root's 720 units high, its near plane ten sizes behind the widgets).
 			GameObject camera = new GameObject("Main Camera", typeof(Camera));
 			camera.tag = "MainCamera";
 			camera.transform.position = new Vector3(-3f, 7f, -2f);
@@ -79,8 +79,8 @@ namespace VelrerioHost
 			Camera ui_camera = new GameObject("Camera", typeof(Camera), typeof(UICamera)).GetComponent<Camera>();
 			ui_camera.transform.SetParent(ui_root.transform, false);
 			ui_camera.orthographic = true;
-			ui_camera.orthographicSize = 1f;
-			ui_camera.nearClipPlane = -10f;
+			ui_camera.orthographicSize = 360f;
+			ui_camera.nearClipPlane = -3600f;
 			foreach (Type type in MAIN_SCENE_OBJECTS)
 			{
 				place(type);
