@@ -280,16 +280,12 @@ namespace GameServer
 
 		#region Turns and the end
 
-		/// <summary>Mana for the round, one tower ability, units ready, empty hand slots refilled.</summary>
+		/// <summary>Mana for the round, one tower ability, units ready.</summary>
 		private void begin_turn(BattleSide side)
 		{
 			side.Mana = Math.Min(rule("mana_start") + Round * rule("mana_per_round"), rule("mana_max"));
 			side.ManaBonus = 0;
 			side.TowerAttacks = 1;
-			for (int i = 0; i < side.Hand.Count; ++i)
-			{
-				side.Hand[i] = side.Hand[i] ?? draw(side);
-			}
 			foreach (BattleUnit unit in Units.Where(x => x.Owner == side.Id && !x.IsTower))
 			{
 				unit.MoveCount = 1;
@@ -301,6 +297,11 @@ namespace GameServer
 		{
 			BattleSide side = ActiveSide;
 			side.ManaBonus = 0;
+			// The hand's played slots are refilled as the turn ends: the client draws the new cards when the other side's turn begins.
+			for (int i = 0; i < side.Hand.Count; ++i)
+			{
+				side.Hand[i] = side.Hand[i] ?? draw(side);
+			}
 			emit("turn_end_complete", new JsonObject() { ["players"] = players_json() }, side, request);
 			Active = 1 - Active;
 			if (Active == First)
