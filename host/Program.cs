@@ -41,7 +41,7 @@ namespace VelrerioHost
 				}
 				else
 				{
-					EngineLoop.RunFrame();
+				EngineLoop.RunFrame();
 				}
 			}
 			Application.Quit();
@@ -289,9 +289,11 @@ namespace VelrerioHost
 				Console.WriteLine(">   " + type + " " + player.Name + ": mana " + player.ManaCurrent + "/" + player.ManaMax + ", tower " + (tower == null ? "none" : "HP " + tower.CurrentHP + "/" + tower.MaxHP) + (player.HasManaCoin ? ", mana coin" : ""));
 				Console.WriteLine(">     hand: " + string.Join(", ", player.Hand.Select((x, i) => (i + 1) + " " + (x == null ? "-" : x.BaseID + " (" + x.ManaCost + ")"))));
 			}
+			ScreenBattle screen = UnityEngine.Object.FindObjectOfType<ScreenBattle>();
 			foreach (UnitBase unit in battle.UnitManager.SpawnedUnits.Values.OrderBy(x => x.Owner.BattlePlayerType).ThenBy(x => x.BoardPosition.Col).ThenBy(x => x.BoardPosition.Row))
 			{
-				Console.WriteLine(">   " + (unit.UnitType == UnitType.Tower ? "tower " : "unit ") + unit.CardID + " " + unit.Owner.BattlePlayerType + " at " + unit.BoardPosition.Col + " " + unit.BoardPosition.Row + ": HP " + unit.CurrentHP + "/" + unit.MaxHP + ", attack " + unit.AttackDamageTotal);
+				bool selected = screen != null && screen.SelectedUnit != null && screen.SelectedUnit.Unit == unit;
+				Console.WriteLine(">   " + (unit.UnitType == UnitType.Tower ? "tower " : "unit ") + unit.CardID + " " + unit.Owner.BattlePlayerType + " at " + unit.BoardPosition.Col + " " + unit.BoardPosition.Row + ": HP " + unit.CurrentHP + "/" + unit.MaxHP + ", attack " + unit.AttackDamageTotal + (selected ? " (selected)" : ""));
 			}
 		}
 
