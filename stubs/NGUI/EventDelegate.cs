@@ -8,12 +8,20 @@ public class EventDelegate
 {
 	public delegate void Callback();
 
+	/// <summary>An argument a prefab gives the target's method.</summary>
+	[System.Serializable]
+	public class Parameter
+	{
+		public Object obj;
+	}
+
 	/// <summary>Removed from its list after its first call.</summary>
 	public bool oneShot;
 
-	// A delegate wired in a prefab names a method of a target; one made in code holds the callback.
+	// A delegate wired in a prefab names a method of a target and its arguments; one made in code holds the callback.
 	[SerializeField] MonoBehaviour m_target;
 	[SerializeField] string m_method_name;
+	[SerializeField] Parameter[] m_parameters;
 	Callback m_callback;
 
 	public EventDelegate(Callback call)
@@ -38,8 +46,14 @@ public class EventDelegate
 			m_callback();
 			return;
 		}
-		MethodInfo method = m_target.GetType().GetMethod(m_method_name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, System.Type.EmptyTypes, null);
-		method.Invoke(m_target, null);
+		int count = m_parameters == null ? 0 : m_parameters.Length;
+		object[] args = new object[count];
+		for (int i = 0; i < count; i++)
+		{
+			args[i] = m_parameters[i].obj;
+		}
+		MethodInfo method = System.Array.Find(m_target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic), x => x.Name == m_method_name && x.GetParameters().Length == count);
+		method.Invoke(m_target, args);
 	}
 
 	public static void Execute(EventDelegate del)
