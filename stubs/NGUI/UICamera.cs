@@ -61,8 +61,10 @@ public class UICamera : MonoBehaviour
 		s_list.Remove(this);
 	}
 
+	/// <summary>Each frame's event processing raycasts through this camera, which then stays the current one.</summary>
 	void Update()
 	{
+		currentCamera = GetComponent<Camera>();
 		if (Screen.width != m_screen_width || Screen.height != m_screen_height)
 		{
 			m_screen_width = Screen.width;

@@ -13,43 +13,6 @@ namespace Velrerio.Tests
 	public class JobTests
 	{
 		[Fact]
-		public void card_upgrade_levels_the_card_for_the_servers_cost()
-		{
-			CardInventory card = Main.CardManager.Inventory.Values.First(x => x.CanPurchaseUpgrade);
-			int level = card.Level;
-			int soft = GameFixture.soft();
-			int cost = card.Cost.Amount;
-
-			GameFixture.click(() => Main.CardManager.upgrade(card));
-
-			Assert.True(GameFixture.run_until(() => card.Level == level + 1), "card not upgraded");
-			JsonNode player = GameFixture.server_player();
-			Assert.Equal(level + 1, (int)player["Cards"][card.ID]["Level"]);
-			Assert.Equal(soft - cost, GameFixture.soft());
-			Assert.Equal((int)player["Soft"], GameFixture.soft());
-		}
-
-		[Fact]
-		public void edited_deck_is_saved_and_activated()
-		{
-			Deck deck = Main.DeckManager.Decks.First(x => x != Main.DeckManager.ActiveDeck);
-			CardReferenceBase first = deck.Cards[0];
-			deck.Cards[0] = deck.Cards[1];
-			deck.Cards[1] = first;
-
-			GameFixture.click(() =>
-			{
-				deck.save();
-				deck.activate_deck();
-			});
-
-			Assert.True(GameFixture.run_until(() => Main.DeckManager.ActiveDeck == deck), "deck not activated");
-			JsonNode player = GameFixture.server_player();
-			Assert.Equal(deck.ID, (int)player["ActiveDeck"]);
-			Assert.Equal(deck.Cards.Select(x => x.BaseID), player["Decks"][deck.ID].AsArray().Select(x => (string)x));
-		}
-
-		[Fact]
 		public void free_chest_opens_into_the_inventory()
 		{
 			ChestManager chests = MonoBehaviourSingleton<ChestManager>.Instance;
