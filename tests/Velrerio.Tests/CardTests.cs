@@ -132,7 +132,7 @@ namespace Velrerio.Tests
 		static ScreenCardCollection open_collection()
 		{
 			ScreenManager screens = MonoBehaviourSingleton<ScreenManager>.Instance;
-			Assert.True(GameFixture.run_until(() => MonoBehaviourSingleton<UIManager>.Instance.is_active<HUDBottom>() && !screens.IsTransitioning), "no bottom bar");
+			Assert.True(GameFixture.run_until(() => MonoBehaviourSingleton<UIManager>.Instance.is_active<HUDBottom>() && !screens.IsTransitioning), "no bottom bar on " + screens.debug_get_top_screen());
 			Assert.True(tap_navigation<ScreenCardCollection>(2), "card collection not shown");
 			return (ScreenCardCollection)screens.debug_get_top_screen();
 		}

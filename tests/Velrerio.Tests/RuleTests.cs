@@ -26,6 +26,11 @@ namespace Velrerio.Tests
 			Assert.Equal(soft, GameFixture.soft());
 			Assert.Equal(level, (int)player["Cards"][card.ID]["Level"]);
 			Assert.Equal(soft, (int)player["Soft"]);
+
+			// The upgrade showed the upgrading screen, which waits for an answer the refusal never gives: close it.
+			ScreenManager screens = MonoBehaviourSingleton<ScreenManager>.Instance;
+			GameFixture.click(() => screens.get<ScreenCardUpgrading>().dismiss());
+			Assert.True(GameFixture.run_until(() => !(screens.debug_get_top_screen() is ScreenCardUpgrading) && !screens.IsTransitioning), "upgrading screen not closed");
 		}
 	}
 }
