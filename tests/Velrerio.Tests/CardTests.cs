@@ -34,7 +34,7 @@ namespace Velrerio.Tests
 		[Fact]
 		public void collection_card_swaps_into_the_deck()
 		{
-			CardInventory card = Main.CardManager.Inventory.Values.FirstOrDefault(x => x.Card.CardType != CardType.Tower && !Main.DeckManager.ActiveDeck.Cards.Contains(x.Card));
+			CardInventory card = Main.CardManager.Inventory.Values.FirstOrDefault(x => x.Card.CardType != CardType.Tower && !Main.DeckManager.ActiveDeck.Cards.Any(c => c.BaseID == x.ID));
 			if (card == null)
 			{
 				string id = Main.CardManager.DefinitionsExternal.Values.First(x => x.ShowInInventory && x.CardType != CardType.Tower && !Main.CardManager.Inventory.ContainsKey(x.BaseID)).BaseID;
@@ -49,7 +49,7 @@ namespace Velrerio.Tests
 			Program.run("tap PopupCardInfo.m_parent_use");
 			tap(slot(screen, replaced).GetComponentInChildren<WidgetCardExternalBase>().gameObject);
 
-			Assert.True(GameFixture.run_until(() => deck.Cards.Contains(card.Card) && !deck.Cards.Contains(replaced)), "card not swapped in");
+			Assert.True(GameFixture.run_until(() => deck.Cards.Any(x => x.BaseID == card.ID) && !deck.Cards.Any(x => x.BaseID == replaced.BaseID)), "card not swapped in");
 			Assert.True(GameFixture.run_until(() => server_deck(deck).Contains(card.ID)), "deck not saved");
 			Assert.DoesNotContain(replaced.BaseID, server_deck(deck));
 			go_home();
