@@ -52,6 +52,10 @@ namespace VelrerioHost
 			Resources.DataRoot = DataRoot;
 			GameServer.GameServerHost.Start(port, Path.Combine(Application.persistentDataPath, "GameServer"));
 			Environment.SetEnvironmentVariable(ENV_SERVER, GameServer.GameServerHost.Address);
+			// The feedback mail goes to the mail stand-in, overridden as ab_variable_overrides.json does (which may name others).
+			MailServer.MailServerHost.Start();
+			ABVariables.FEEDBACK_SENDER_HOST.set_override_value(MailServer.MailServerHost.Host);
+			ABVariables.FEEDBACK_SENDER_PORT.set_override_value(MailServer.MailServerHost.Port);
 
 			SceneManager.RegisterScene(LOADING, build_loading);
 			SceneManager.RegisterScene(MAIN, build_main);
