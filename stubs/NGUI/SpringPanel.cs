@@ -2,6 +2,7 @@
 using System;
 using UnityEngine;
 
+[RequireComponent(typeof(UIPanel))]
 public class SpringPanel : MonoBehaviour
 {
 	public Action onFinished;

@@ -1,6 +1,7 @@
 // Stands in for NGUI (the interface kit): UIScrollView, a clipped panel whose contents scroll. Written from the callers.
 using UnityEngine;
 
+[RequireComponent(typeof(UIPanel))]
 public class UIScrollView : MonoBehaviour
 {
 	public enum Movement

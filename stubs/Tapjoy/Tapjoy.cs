@@ -1,6 +1,7 @@
 // Stand-in for the Tapjoy Unity SDK (TapjoyUnity: Tapjoy, TJPlacement), the ad and offer wall
-// service. Requests report no fill unless a test sets TJPlacement.StandInFill (a stand-in
-// addition); a filled placement shows and is dismissed at once. Callbacks come on the next frame.
+// service, which has no money in it: a request is filled with a blank placement, which shows and
+// completes (is dismissed) at once; a test may set TJPlacement.StandInFill (a stand-in addition) to
+// false for no fill. Earned currency is never reported from here. Callbacks come on the next frame.
 using System.Threading;
 
 namespace TapjoyUnity
@@ -33,8 +34,8 @@ namespace TapjoyUnity
 		public static event OnContentShowHandler OnContentShow;
 		public static event OnContentDismissHandler OnContentDismiss;
 
-		/// <summary>Stand-in only: whether requests find content.</summary>
-		public static bool StandInFill { get; set; }
+		/// <summary>Stand-in only: whether requests find content (a blank placement); true unless a test says otherwise.</summary>
+		public static bool StandInFill { get; set; } = true;
 
 		private readonly string m_name;
 		private bool m_is_content_available;

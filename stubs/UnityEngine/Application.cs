@@ -88,7 +88,12 @@ namespace UnityEngine
 		/// <summary>The last URL the game asked to open.</summary>
 		internal static string s_opened_url;
 
-		public static void OpenURL(string url) { s_opened_url = url; }
+		/// <summary>Hands the URL on as the device would to its browser or mail app: one line on the console.</summary>
+		public static void OpenURL(string url)
+		{
+			s_opened_url = url;
+			Console.WriteLine("[Application.OpenURL] " + url);
+		}
 
 		public static void CaptureScreenshot(string filename, int superSize) { }
 

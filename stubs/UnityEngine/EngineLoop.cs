@@ -39,6 +39,7 @@ namespace UnityEngine
 		static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
 		static readonly List<KeyValuePair<Object, float>> s_destroy_queue = new List<KeyValuePair<Object, float>>();
 		static readonly List<MonoBehaviour> s_batch = new List<MonoBehaviour>();
+		static readonly List<IAnimationPlayer> s_animation_players = new List<IAnimationPlayer>();
 		static int s_batch_depth;
 		static readonly Dictionary<(Type, string), MethodInfo> s_messages = new Dictionary<(Type, string), MethodInfo>();
 		static readonly EngineSynchronizationContext s_context = new EngineSynchronizationContext();
@@ -73,6 +74,9 @@ namespace UnityEngine
 			{
 				if (!c.m_done && !c.WaitsForEndOfFrame && c.m_last_step_frame != Time.frameCount && c.ready()) c.step();
 			}
+			// Animations and animators advance after Update and the coroutines, sending their events, as Unity's do.
+			s_animation_players.RemoveAll(p => ((Object)p).m_engine_destroyed);
+			foreach (IAnimationPlayer p in s_animation_players.ToArray()) p.engine_update();
 			foreach (MonoBehaviour mb in s_behaviours.ToArray())
 			{
 				if (mb.m_engine_started && mb.isActiveAndEnabled) invoke(mb, "LateUpdate", null);
@@ -157,6 +161,7 @@ namespace UnityEngine
 
 		internal static void on_component_added(Component c)
 		{
+			if (c is IAnimationPlayer player && !c.gameObject.m_is_asset) s_animation_players.Add(player);
 			MonoBehaviour mb = c as MonoBehaviour;
 			if (mb == null || c.gameObject.m_is_asset) return;
 			if (s_batch_depth > 0) s_batch.Add(mb);
@@ -194,6 +199,7 @@ namespace UnityEngine
 			if (go.m_is_asset) return;
 			foreach (Component c in go.m_components.ToArray())
 			{
+				if (c is IAnimationPlayer player && !active) player.engine_disabled();
 				if (c is MonoBehaviour mb && !mb.m_engine_destroyed && go.activeInHierarchy == active)
 				{
 					if (active) { if (s_batch_depth > 0) s_batch.Add(mb); else activate(mb); }

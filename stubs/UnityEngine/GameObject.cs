@@ -75,6 +75,13 @@ namespace UnityEngine
 
 		public Component AddComponent(Type type)
 		{
+			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
+			{
+				foreach (Type required in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+				{
+					if (required != null && !required.IsAbstract && !m_components.Any(x => !x.m_engine_destroyed && required.IsInstanceOfType(x))) AddComponent(required);
+				}
+			}
 			Component c = (Component)Activator.CreateInstance(type, true);
 			c.m_engine_game_object = this;
 			m_components.Add(c);
@@ -95,12 +102,14 @@ namespace UnityEngine
 
 		/// <summary>
 		/// A placeholder part asked for the Animation or Animator its missing art would carry gets a blank one; the
-		/// Animation holds the clips that the part's scripts name in their serialized fields.
+		/// Animation holds the clips that the part's scripts name in their serialized fields, the Animator plays the
+		/// controller named after the part's script where data for it exists (Animator.placeholder_controller).
 		/// </summary>
 		Component blank_art(Type type)
 		{
 			if (!m_placeholder || (type != typeof(Animation) && type != typeof(Animator))) return null;
 			Component c = AddComponent(type);
+			if (c is Animator animator) animator.controller = Animator.placeholder_controller(this);
 			if (c is Animation animation)
 			{
 				animation.clip = new AnimationClip { name = name };

@@ -143,6 +143,7 @@ namespace Velrerio.Tests
 		[Fact]
 		public void video_ad_without_fill_shows_not_ready_and_pays_nothing()
 		{
+			TapjoyUnity.TJPlacement.StandInFill = false;
 			PopupVideoIncent popup = MonoBehaviourSingleton<PopupManager>.Instance.get<PopupVideoIncent>();
 			int gems = GameFixture.gems();
 			PopupBase shown = null;
@@ -156,6 +157,7 @@ namespace Velrerio.Tests
 			finally
 			{
 				PopupBase.on_popup_show_event -= on_show;
+				TapjoyUnity.TJPlacement.StandInFill = true;
 			}
 
 			Assert.False(PopupVideoIncent.Pending, "video paid");
