@@ -87,7 +87,7 @@ public class UnitActionMove : UnitActionBase
     // path gives three entries here.
     this.Path = new List<IntVector2>(path.Count);
     this.Path.Add(old_position);
-    GameHelperVelrerio.update_position_list(this.Path, path);
+    GameHelperVelrerio.update_position_list(this.Path, path, clear: false);
   }
 
   public int MoveCountNew { get; private set; }
