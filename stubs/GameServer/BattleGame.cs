@@ -1,7 +1,9 @@
 // Stand-in for the game's battle server: one battle's rules (a board of tiles with two towers, units
-// deployed from a hand, mana per round, moves, attacks, a bot opponent) computed from the player's
-// deck and level, answered in the event shapes the client's Battle, BattlePlayer and UnitBase parse.
-// Rule values: Data/battle.json; card values: Data/definitions.json.
+// deployed from a hand, mana per round, moves, attacks, a bot opponent; in ranked battles the opening
+// mulligan and the turn timer; in tutorial battles the tutorial's script) computed from the player's
+// deck and level, answered in the event shapes the client's Battle, BattleTutorial, BattlePlayer and
+// UnitBase parse. Rule values: Data/battle.json; card values: Data/definitions.json; tutorial scripts:
+// Data/tutorials.json.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -56,12 +58,16 @@ namespace GameServer
 	{
 		private const int UNIT_TYPE_UNIT = 2;
 		private const int UNIT_TYPE_TOWER = 3;
+		/// <summary>How long a timed-out turn waits for the client's debugTimeoutResume before it is passed anyway.</summary>
+		private const int RESUME_WAIT_MS = 10000;
 		private static JsonObject s_rules;
+		private static JsonObject s_tutorials;
 
 		public BattleSide[] Sides;
 		public List<BattleUnit> Units = new List<BattleUnit>();
 		public int Arena;
 		public bool Training;
+		public bool Tutorial;
 		public int Round;
 		public int Active;
 		public int First;
@@ -75,6 +81,21 @@ namespace GameServer
 		private int m_next_event_id = 1;
 		private JsonArray m_events = new JsonArray();
 		private Random m_random;
+		/// <summary>The first turn has begun (on the player's playerReady, in ranked battles after the mulligan).</summary>
+		private bool m_started;
+		/// <summary>Ranked battles only: the player's opening mulligan is still open (until handMulligan or its time).</summary>
+		private bool m_mulligan;
+		private long m_mulligan_until;
+		/// <summary>Ranked battles only: when the active turn runs out (0: no timer).</summary>
+		private long m_turn_until;
+		/// <summary>turn_timeout was sent; the turn passes on the client's debugTimeoutResume (or after RESUME_WAIT_MS).</summary>
+		private bool m_timed_out;
+		private long m_resume_until;
+		/// <summary>Tutorial battles: the script's steps, the next one, and what it waits for ("sleep" or the forced move's id).</summary>
+		private JsonArray m_script;
+		private int m_script_step = -1;
+		private string m_script_wait;
+		private long m_sleep_until;
 
 		private static JsonObject rules
 		{
@@ -93,24 +114,58 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>The tutorial battles' scripts by tutorial id.</summary>
+		private static JsonObject tutorials
+		{
+			get
+			{
+				if (s_tutorials == null)
+				{
+					string path = Path.Combine(AppContext.BaseDirectory, "GameServer", "Data", "tutorials.json");
+					if (!File.Exists(path))
+					{
+						path = Path.Combine(Path.GetDirectoryName(typeof(BattleGame).Assembly.Location), "GameServer", "Data", "tutorials.json");
+					}
+					s_tutorials = JsonNode.Parse(File.ReadAllText(path)) as JsonObject;
+				}
+				return s_tutorials;
+			}
+		}
+
 		public static int rule(string key) { return (int)J.num(rules, key, 0); }
 		private static int Cols { get { return (int)J.num(rules["board"] as JsonObject, "cols", 7); } }
 		private static int Rows { get { return (int)J.num(rules["board"] as JsonObject, "rows", 5); } }
 		public BattleSide Player { get { return Sides[0]; } }
 		private BattleSide ActiveSide { get { return Sides[Active]; } }
+		/// <summary>Ranked: neither training nor a tutorial; only these have the mulligan and the turn timer.</summary>
+		private bool Ranked { get { return !Training && !Tutorial; } }
 
-		/// <summary>The player's active deck against a bot with the same deck, both with the player's tower.</summary>
-		public static BattleGame create(PlayerState player, string player_id, string player_name, int arena, bool training, int seed, long now)
+		/// <summary>
+		/// The player's active deck against a bot with the same deck, both with the player's tower. A tutorial
+		/// battle with a script deals the script's deck (level 1, in its order) and gives the bot's tower the
+		/// script's hp. The first turn waits for the player's playerReady, a ranked battle's also for the mulligan.
+		/// </summary>
+		public static BattleGame create(PlayerState player, string player_id, string player_name, int arena, bool training, string tutorial_id, int seed, long now)
 		{
 			JsonObject level = Rules.leveling(player, player.Level);
-			List<BattleCard> deck = Rules.deck(player, player.ActiveDeck).Select(x => new BattleCard() { Id = (string)x["id"], Level = (int)x["lvl"] }).ToList();
-			BattleGame game = new BattleGame() { Arena = arena, Training = training, Started = now, m_random = new Random(seed) };
+			JsonObject script = tutorial_id == null ? null : tutorials[tutorial_id] as JsonObject;
+			List<BattleCard> deck = script != null
+				? (script["deck"] as JsonArray).Select(x => new BattleCard() { Id = (string)x, Level = 1 }).ToList()
+				: Rules.deck(player, player.ActiveDeck).Select(x => new BattleCard() { Id = (string)x["id"], Level = (int)x["lvl"] }).ToList();
+			BattleGame game = new BattleGame() { Arena = arena, Training = training, Tutorial = tutorial_id != null, Started = now, m_random = new Random(seed) };
+			game.m_script = script == null ? null : script["steps"] as JsonArray;
 			game.Sides = new BattleSide[]
 			{
 				game.new_side(player_id, player_name, true, false, player.Trophies, deck, level),
 				game.new_side("bot_" + GameData.new_token(), J.str(rules, "bot_name"), false, true, player.Trophies, deck, level),
 			};
-			game.begin_turn(game.Sides[0]);
+			if (script != null)
+			{
+				BattleSide bot = game.Sides[1];
+				bot.TowerHpStart = (int)J.num(script, "enemy_tower_hp", bot.TowerHpStart);
+				game.tower(bot).Hp = game.tower(bot).MaxHp = bot.TowerHpStart;
+			}
+			game.m_mulligan = game.Ranked;
 			return game;
 		}
 
@@ -118,7 +173,11 @@ namespace GameServer
 		{
 			BattleSide side = new BattleSide() { Id = id, Name = name, Left = left, IsBot = is_bot, Trophies = trophies, HasCoin = true, CoinHp = (int)J.num(level, "coin_hp", 0) };
 			side.Tower = deck.FirstOrDefault(x => kind(x) == "tower");
-			side.Pile = deck.Where(x => kind(x) != "tower").OrderBy(x => m_random.Next()).ToList();
+			side.Pile = deck.Where(x => kind(x) != "tower").ToList();
+			if (m_script == null)
+			{
+				side.Pile = side.Pile.OrderBy(x => m_random.Next()).ToList();
+			}
 			for (int i = 0; i < rule("hand_size"); ++i)
 			{
 				side.Hand.Add(draw(side));
@@ -151,17 +210,58 @@ namespace GameServer
 
 		#region Client events
 
-		/// <summary>battle_initialized, round_begin and turn_begin for a new battle; battle_reconnect and game_state after a reconnect.</summary>
+		/// <summary>
+		/// battle_initialized for a new battle (its first turn follows the player's playerReady);
+		/// battle_reconnect and game_state after a reconnect, a turn that timed out meanwhile passed first.
+		/// </summary>
 		public void send_start(bool reconnect)
 		{
+			if (reconnect && m_timed_out)
+			{
+				pass_timed_out_turn(null);
+				Outbox.Clear();
+			}
 			emit(reconnect ? "battle_reconnect" : "battle_initialized", state_json(), null, null);
 			if (reconnect)
 			{
 				emit("game_state", state_json(), null, null);
+			}
+		}
+
+		/// <summary>What runs out with time: a tutorial's sleep, the mulligan, the active turn (turn_timeout while the player is connected, then the wait for debugTimeoutResume).</summary>
+		public void tick(bool connected)
+		{
+			long now = now_ms();
+			if (Over)
+			{
 				return;
 			}
-			emit("round_begin", new JsonObject() { ["round"] = Round }, null, null);
-			emit("turn_begin", state_json(), ActiveSide, null);
+			if (m_script_wait == "sleep" && now >= m_sleep_until)
+			{
+				m_script_wait = null;
+				run_script();
+			}
+			if (m_mulligan && m_mulligan_until > 0 && now >= m_mulligan_until)
+			{
+				m_mulligan = false;
+				emit("mulligan_timeout", new JsonObject(), null, null);
+				first_turn();
+			}
+			if (m_timed_out && now >= m_resume_until)
+			{
+				pass_timed_out_turn(null);
+			}
+			else if (!m_timed_out && m_turn_until > 0 && now >= m_turn_until && !ActiveSide.IsBot)
+			{
+				if (!connected)
+				{
+					pass_timed_out_turn(null);
+					return;
+				}
+				m_timed_out = true;
+				m_resume_until = now + RESUME_WAIT_MS;
+				emit("turn_timeout", new JsonObject(), ActiveSide, null);
+			}
 		}
 
 		/// <summary>Answers one event of the player; every event gets its complete event (or an error on it).</summary>
@@ -174,40 +274,74 @@ namespace GameServer
 				case "cardPlay":
 					JsonArray positions = request["positions"] as JsonArray;
 					int position = positions != null && positions.Count > 0 && positions[0] is JsonValue ? (int)J.num(new JsonObject() { ["p"] = positions[0].DeepClone() }, "p", -1) : -1;
-					action(me, name, request, game => game.play_card(game.Player, J.str(request, "base_id"), (int)J.num(request, "card_level", 0), position));
+					if (action(me, name, request, game => game.play_card(game.Player, J.str(request, "base_id"), (int)J.num(request, "card_level", 0), position)))
+					{
+						script_moved("PLAYER_PLAY_CARD");
+					}
 					break;
 				case "unitMove":
-					action(me, name, request, game => game.move_unit(game.Player, (int)J.num(request, "unit_id", -1), (int)J.num(request, "target_position", -1)));
+					if (action(me, name, request, game => game.move_unit(game.Player, (int)J.num(request, "unit_id", -1), (int)J.num(request, "target_position", -1))))
+					{
+						script_moved("PLAYER_MOVE_UNIT");
+					}
 					break;
 				case "unitAttack":
-					action(me, name, request, game => game.attack_unit(game.Player, (int)J.num(request["performer"] as JsonObject, "id", -1), (int)J.num(request["target"] as JsonObject, "id", -1)));
+					if (action(me, name, request, game => game.attack_unit(game.Player, (int)J.num(request["performer"] as JsonObject, "id", -1), (int)J.num(request["target"] as JsonObject, "id", -1))))
+					{
+						script_moved("PLAYER_ATTACK_UNIT");
+					}
 					break;
 				case "turnEnd":
-					if (Over || ActiveSide != me)
+					if (Over || ActiveSide != me || !m_started || m_timed_out)
 					{
 						reply_error(name, request, Over ? "BATTLE_OVER" : "NOT_YOUR_TURN");
 						break;
 					}
 					end_turn(request);
+					script_moved("PLAYER_END_TURN");
 					break;
 				case "playerManaCoinUse":
-					use_mana_coin(request);
+					if (use_mana_coin(request))
+					{
+						script_moved("PLAYER_MANA_COIN");
+					}
+					break;
+				case "handMulligan":
+					mulligan(request);
 					break;
 				case "playerEmote":
+					// The opponent (the bot) gets the emote and answers with the same one.
 					emit("player_emote_complete", new JsonObject() { ["emote"] = J.str(request, "emote") }, me, request);
+					if (!string.IsNullOrEmpty(J.str(request, "emote")))
+					{
+						emit("player_emote_complete", new JsonObject() { ["emote"] = J.str(request, "emote") }, Sides[1], null);
+					}
 					break;
 				case "gameStateVersionGet":
-					emit("game_state_version_get_complete", new JsonObject() { ["version"] = Version, ["turn_timer_left"] = -1 }, me, request);
+					emit("game_state_version_get_complete", new JsonObject() { ["version"] = Version, ["turn_timer_left"] = turn_time_left() }, me, request);
 					break;
 				case "battleGet":
 					emit("game_state", state_json(), me, request);
 					break;
+				case "playerReady":
+					player_ready(request);
+					break;
+				case "debugTimeoutResume":
+					if (!m_timed_out)
+					{
+						reply_error(name, request, "NO_TURN_TIMEOUT");
+						break;
+					}
+					pass_timed_out_turn(request);
+					break;
 				case "heartbeat":
 				case "disconnectBattle":
-				case "playerReady":
+					emit(complete_name(name), new JsonObject(), me, request);
+					break;
 				case "tutorialClientReady":
 				case "tutorialCancelSleep":
 					emit(complete_name(name), new JsonObject(), me, request);
+					script_wake();
 					break;
 				case "battleResign":
 					emit("battle_resign_complete", new JsonObject(), me, request);
@@ -222,13 +356,13 @@ namespace GameServer
 			}
 		}
 
-		/// <summary>Runs a card play, move or attack (on a copy when the request is a preview) and answers with its events.</summary>
-		private void action(BattleSide side, string name, JsonObject request, Func<BattleGame, string> act)
+		/// <summary>Runs a card play, move or attack (on a copy when the request is a preview) and answers with its events; true when it was done for real.</summary>
+		private bool action(BattleSide side, string name, JsonObject request, Func<BattleGame, string> act)
 		{
-			if (Over || ActiveSide != side)
+			if (Over || ActiveSide != side || !m_started || m_timed_out)
 			{
 				reply_error(name, request, Over ? "BATTLE_OVER" : "NOT_YOUR_TURN");
-				return;
+				return false;
 			}
 			bool preview = J.flag(request, "preview") == true;
 			BattleGame game = preview ? clone() : this;
@@ -237,7 +371,7 @@ namespace GameServer
 			if (error != null)
 			{
 				reply_error(name, request, error);
-				return;
+				return false;
 			}
 			game.Version++;
 			JsonObject data = game.state_json();
@@ -247,6 +381,75 @@ namespace GameServer
 			{
 				check_towers();
 			}
+			return !preview;
+		}
+
+		/// <summary>
+		/// player_ready_complete, then the first turn; while the mulligan is open, mulligan_begin with its time
+		/// left instead (its clock starts at the first one). A tutorial's script starts here.
+		/// </summary>
+		private void player_ready(JsonObject request)
+		{
+			emit("player_ready_complete", new JsonObject(), Player, request);
+			if (!m_started && !m_mulligan)
+			{
+				first_turn();
+			}
+			if (m_mulligan)
+			{
+				if (m_mulligan_until == 0)
+				{
+					m_mulligan_until = now_ms() + rule("mulligan_time_ms");
+				}
+				emit("mulligan_begin", new JsonObject() { ["mulligan_timer"] = Math.Max(0, m_mulligan_until - now_ms()) }, null, null);
+			}
+			if (m_script != null && m_script_step < 0)
+			{
+				m_script_step = 0;
+				run_script();
+			}
+		}
+
+		/// <summary>
+		/// handMulligan: the chosen hand cards (cards_mulliganed, at most mulligan_cards of them) go under the
+		/// pile and their slots are drawn again from its top; the bot keeps its hand; then the first turn.
+		/// </summary>
+		private void mulligan(JsonObject request)
+		{
+			BattleSide side = Player;
+			if (!m_mulligan || Over)
+			{
+				reply_error("handMulligan", request, "MULLIGAN_OVER");
+				return;
+			}
+			JsonArray chosen = request["cards_mulliganed"] as JsonArray ?? new JsonArray();
+			List<int> slots = new List<int>();
+			foreach (JsonObject card in chosen.OfType<JsonObject>())
+			{
+				int slot = Enumerable.Range(0, side.Hand.Count).FirstOrDefault(i => side.Hand[i] != null && !slots.Contains(i) && side.Hand[i].Id == J.str(card, "base_id") && side.Hand[i].Level == (int)J.num(card, "card_level", 0), -1);
+				if (slot < 0)
+				{
+					break;
+				}
+				slots.Add(slot);
+			}
+			if (slots.Count != chosen.Count || slots.Count > rule("mulligan_cards"))
+			{
+				reply_error("handMulligan", request, "INVALID_CARDS");
+				return;
+			}
+			foreach (int slot in slots)
+			{
+				side.Pile.Add(side.Hand[slot]);
+			}
+			foreach (int slot in slots)
+			{
+				side.Hand[slot] = draw(side);
+			}
+			m_mulligan = false;
+			Version++;
+			emit("hand_mulligan_complete", state_json(), side, request);
+			first_turn();
 		}
 
 		private void reply_error(string name, JsonObject request, string error)
@@ -280,9 +483,10 @@ namespace GameServer
 
 		#region Turns and the end
 
-		/// <summary>Mana for the round, one tower ability, units ready, empty hand slots refilled.</summary>
+		/// <summary>Mana for the round, one tower ability, units ready, empty hand slots refilled; a ranked turn's timer starts.</summary>
 		private void begin_turn(BattleSide side)
 		{
+			m_turn_until = Ranked ? now_ms() + rule("turn_time_ms") : 0;
 			side.Mana = Math.Min(rule("mana_start") + Round * rule("mana_per_round"), rule("mana_max"));
 			side.ManaBonus = 0;
 			side.TowerAttacks = 1;
@@ -297,11 +501,41 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>The first turn: on the player's playerReady, in a ranked battle once the mulligan is done.</summary>
+		private void first_turn()
+		{
+			m_started = true;
+			begin_turn(ActiveSide);
+			Version++;
+			emit("round_begin", new JsonObject() { ["round"] = Round }, null, null);
+			emit("turn_begin", state_json(), ActiveSide, null);
+			if (ActiveSide.IsBot)
+			{
+				bot_turn();
+			}
+		}
+
 		private void end_turn(JsonObject request)
 		{
 			BattleSide side = ActiveSide;
 			side.ManaBonus = 0;
 			emit("turn_end_complete", new JsonObject() { ["players"] = players_json() }, side, request);
+			pass_turn();
+		}
+
+		/// <summary>A turn that ran out ends as the client's timeout handling reads it: debug_timeout_resume_complete with the players, then the next turn.</summary>
+		private void pass_timed_out_turn(JsonObject request)
+		{
+			m_timed_out = false;
+			ActiveSide.ManaBonus = 0;
+			emit("debug_timeout_resume_complete", new JsonObject() { ["players"] = players_json() }, Player, request);
+			pass_turn();
+		}
+
+		/// <summary>The other side's turn (a new round when it comes back to the first player; the last round's end ends the battle).</summary>
+		private void pass_turn()
+		{
+			m_turn_until = 0;
 			Active = 1 - Active;
 			if (Active == First)
 			{
@@ -324,13 +558,13 @@ namespace GameServer
 			}
 		}
 
-		private void use_mana_coin(JsonObject request)
+		private bool use_mana_coin(JsonObject request)
 		{
 			BattleSide side = Player;
-			if (Over || ActiveSide != side || !side.HasCoin)
+			if (Over || ActiveSide != side || !m_started || m_timed_out || !side.HasCoin)
 			{
 				reply_error("playerManaCoinUse", request, side.HasCoin ? "NOT_YOUR_TURN" : "MANA_COIN_ALREADY_USED");
-				return;
+				return false;
 			}
 			int gained = rule("mana_coin");
 			side.HasCoin = false;
@@ -348,6 +582,7 @@ namespace GameServer
 			data["mana_after"] = side.Mana;
 			data["gained_mana"] = gained;
 			emit("player_mana_coin_use_complete", data, side, request);
+			return true;
 		}
 
 		private void check_towers()
@@ -379,6 +614,17 @@ namespace GameServer
 		public BattleUnit tower(BattleSide side)
 		{
 			return Units.First(x => x.IsTower && x.Owner == side.Id);
+		}
+
+		/// <summary>Milliseconds left of a timed turn, -1 when no timer runs.</summary>
+		private long turn_time_left()
+		{
+			return m_turn_until > 0 ? Math.Max(0, m_turn_until - now_ms()) : -1;
+		}
+
+		private static long now_ms()
+		{
+			return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 		}
 
 		#endregion
@@ -527,12 +773,69 @@ namespace GameServer
 
 		#endregion
 
+		#region The tutorial script
+
+		/// <summary>
+		/// Sends the script's events in order up to its next wait: a sleep (seconds, cut short when the client
+		/// says it is ready, tutorialClientReady, or skips the wait, tutorialCancelSleep), or after a
+		/// tutorial_move_display the forced move itself.
+		/// </summary>
+		private void run_script()
+		{
+			while (!Over && m_script_wait == null && m_script_step >= 0 && m_script_step < m_script.Count)
+			{
+				JsonObject step = m_script[m_script_step++] as JsonObject;
+				if (step["sleep"] != null)
+				{
+					m_script_wait = "sleep";
+					m_sleep_until = now_ms() + J.num(step, "sleep", 0) * 1000;
+					continue;
+				}
+				JsonObject data = step["data"].DeepClone() as JsonObject;
+				emit(J.str(step, "event"), data, null, null);
+				if (J.str(step, "event") == "tutorial_move_display")
+				{
+					m_script_wait = J.str(data["next_move"] as JsonObject, "id");
+				}
+			}
+		}
+
+		/// <summary>The client is ready (tutorialClientReady) or skips the wait (tutorialCancelSleep): a sleep ends.</summary>
+		private void script_wake()
+		{
+			if (m_script_wait == "sleep")
+			{
+				m_script_wait = null;
+				run_script();
+			}
+		}
+
+		/// <summary>The player made a move: the script goes on when it was the forced one.</summary>
+		private void script_moved(string move)
+		{
+			if (m_script_wait == move)
+			{
+				m_script_wait = null;
+				run_script();
+			}
+		}
+
+		#endregion
+
 		#region The bot
 
-		/// <summary>Plays the unit cards it can afford nearest the enemy tower, attacks what its units reach (the tower first), else moves them closer, then ends its turn.</summary>
+		/// <summary>
+		/// Plays the unit cards it can afford nearest the enemy tower, attacks what its units reach (the tower
+		/// first), else moves them closer, then ends its turn. In a scripted tutorial it only ends its turn.
+		/// </summary>
 		private void bot_turn()
 		{
 			BattleSide bot = ActiveSide;
+			if (m_script != null)
+			{
+				end_turn(null);
+				return;
+			}
 			int enemy_tower = tower(Sides.First(x => x != bot)).Position;
 			for (int i = 0; i < bot.Hand.Count && !Over; ++i)
 			{
@@ -690,9 +993,9 @@ namespace GameServer
 				["round"] = Round,
 				["active_player_id"] = ActiveSide.Id,
 				["first_player_id"] = Sides[First].Id,
-				["show_mulligan"] = false,
-				["mulligan_number_of_cards"] = 0,
-				["turn_timer_left"] = -1,
+				["show_mulligan"] = m_mulligan,
+				["mulligan_number_of_cards"] = Ranked ? rule("mulligan_cards") : 0,
+				["turn_timer_left"] = turn_time_left(),
 				["is_training"] = Training,
 				["board"] = new JsonObject() { ["arena_id"] = Arena, ["board_layout"] = new JsonObject() { ["x"] = Cols, ["y"] = Rows }, ["tiles"] = tiles },
 			};

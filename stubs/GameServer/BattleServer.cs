@@ -1,11 +1,14 @@
 // Stand-in for the game's battle server (EnvironmentManager.BattleURL, socket.io at /socket.io/):
-// the matches that match making makes, the player's connection to one, and the result written back
-// to the player's state when a battle ends. Kept in memory; a server restart ends open battles.
+// the matches that match making makes, the player's connection to one, their clock (turn timers,
+// mulligan, tutorial pauses), and the result written back to the player's state when a battle ends.
+// Kept in memory; a server restart ends open battles.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Threading;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Hosting;
 
 namespace GameServer
 {
@@ -28,6 +31,7 @@ namespace GameServer
 	internal static class BattleServer
 	{
 		public const string PATH = "/socket.io";
+		private const int TICK_MS = 250;
 
 		public static readonly Dictionary<string, BattleMatch> Matches = new Dictionary<string, BattleMatch>();
 		/// <summary>gc_id to the match making request (arena, training) waiting for the next poll.</summary>
@@ -45,6 +49,28 @@ namespace GameServer
 				TutorialServers.Clear();
 			}
 			SocketIoServer.map(app, PATH, on_open, on_event, on_close);
+			Timer ticker = new Timer(x => tick(), null, TICK_MS, TICK_MS);
+			app.Lifetime.ApplicationStopping.Register(() => ticker.Dispose());
+		}
+
+		/// <summary>Lets each open battle's time run (BattleGame.tick) and sends what that says.</summary>
+		private static void tick()
+		{
+			lock (GameServerHost.Lock)
+			{
+				try
+				{
+					foreach (BattleMatch match in Matches.Values.Where(x => x.Game != null && !x.Game.Over).ToList())
+					{
+						match.Game.tick(match.Connection != null);
+						flush(match);
+					}
+				}
+				catch (Exception e)
+				{
+					GameServerHost.write_log("battle clock failed: " + e);
+				}
+			}
 		}
 
 		public static BattleMatch live_match(string gc_id)
@@ -97,7 +123,7 @@ namespace GameServer
 				if (!reconnect)
 				{
 					string name = connection.query("player_name");
-					match.Game = BattleGame.create(account.Player, player_id, string.IsNullOrEmpty(name) ? account.PlayerName : name, match.Arena, match.Training, token.GetHashCode(), DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+					match.Game = BattleGame.create(account.Player, player_id, string.IsNullOrEmpty(name) ? account.PlayerName : name, match.Arena, match.Training, match.TutorialId, token.GetHashCode(), DateTimeOffset.UtcNow.ToUnixTimeSeconds());
 				}
 				match.Game.send_start(reconnect);
 				flush(match);

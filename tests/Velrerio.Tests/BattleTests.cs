@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
@@ -28,11 +29,26 @@ namespace Velrerio.Tests
 			return battle() != null && battle().BattleState == BattleState.TurnIdle && battle().IsLocalPlayerTurn;
 		}
 
-		/// <summary>Home's battle button (find_battle), then frames until the battle waits for the player's first move.</summary>
+		/// <summary>
+		/// Home's battle button (find_battle); the mulligan it opens with is confirmed keeping the whole hand; then
+		/// frames until the battle waits for the player's first move.
+		/// </summary>
 		static BattlePlayer start_ranked_battle()
 		{
 			StartTests.skip_tutorial();
-			GameFixture.click(() => UnityEngine.Object.FindObjectOfType<ScreenHome>().on_find_match_click());
+			bool mulligan = false;
+			Action<double> on_mulligan = x => mulligan = true;
+			Battle.on_battle_mulligan_phase_begin_event += on_mulligan;
+			try
+			{
+				GameFixture.click(() => UnityEngine.Object.FindObjectOfType<ScreenHome>().on_find_match_click());
+				Assert.True(GameFixture.run_until(() => mulligan, 30f), "no mulligan: " + battle()?.BattleState);
+			}
+			finally
+			{
+				Battle.on_battle_mulligan_phase_begin_event -= on_mulligan;
+			}
+			GameFixture.click(() => battle().mulligan(new List<CardReferenceBase>()));
 			Assert.True(GameFixture.run_until(my_turn, 30f), "no battle turn: " + battle()?.BattleState);
 			Assert.Equal(BattleType.Ranked, battle().BattleType);
 			return battle().get_player(BattlePlayerType.Local);
