@@ -125,8 +125,10 @@ namespace VelrerioHost
 			});
 
 			// The battle hand's slots, which WidgetHand.Awake reads from its prefab: four card slots in the grid, each
-			// with its draw Animation, and the tutorial, tower and mana anchors, each with its hide and show effects.
-			WidgetHand hand = (WidgetHand)get(Resources.Load<ScreenBattle>("UI/Screens/ScreenBattle"), "m_player_hand");
+			// with its draw Animation, and the tutorial, tower and mana anchors, each with its hide and show effects. The
+			// mulligan hands its cards and mana coin over to them (WidgetMulligan.on_mulligan_to_hand_complete).
+			ScreenBattle battle = Resources.Load<ScreenBattle>("UI/Screens/ScreenBattle");
+			WidgetHand hand = (WidgetHand)get(battle, "m_player_hand");
 			Transform grid = ((UIGrid)get(hand, "m_grid")).transform;
 			for (int i = grid.childCount; i < 4; i++)
 			{
@@ -141,6 +143,9 @@ namespace VelrerioHost
 					new GameObject(effect, typeof(ParticleSystem)).transform.SetParent(anchor, false);
 				}
 			}
+			WidgetMulligan mulligan = (WidgetMulligan)get(battle, "m_mulligan");
+			set(mulligan, "m_transition_to_hand_tween_targets", grid.Cast<Transform>().ToArray());
+			set(mulligan, "m_transition_to_hand_mana_coin_targets", get(hand, "m_mana_coin_anchor"));
 
 			// The shop's products (its children), in the lists the editor caches from them (ProductManager.editor_cache).
 			ProductManager products = place<ProductManager>();
