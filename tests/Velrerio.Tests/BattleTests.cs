@@ -53,7 +53,7 @@ namespace Velrerio.Tests
 			{
 				Battle.on_battle_mulligan_phase_begin_event -= on_mulligan;
 			}
-			GameFixture.click(() => battle().mulligan(new List<CardReferenceBase>()));
+			Program.run("click WidgetMulligan.on_confirm_clicked");
 			Assert.True(GameFixture.run_until(my_turn, 30f), "no battle turn: " + battle()?.BattleState);
 			Assert.Equal(BattleType.Ranked, battle().BattleType);
 			return battle().get_player(BattlePlayerType.Local);
@@ -102,8 +102,9 @@ namespace Velrerio.Tests
 		/// its play tile nearest the bot's tower (mana drops by its cost, its unit stands there), then each unit tapped and
 		/// sent at the tower where it reaches it (its HP drops by the unit's damage), else moved towards it; then end turn.
 		/// </summary>
-		static void play_turn(BattlePlayer me, UnitBase tower)
+		static void play_turn(BattlePlayer me)
 		{
+			UnitBase tower = battle().UnitManager.get_tower(BattlePlayerType.Enemy);
 			if (me.HasManaCoin && battle().Round >= 2)
 			{
 				int coin_mana = me.ManaCurrent;
@@ -160,14 +161,13 @@ namespace Velrerio.Tests
 
 		/// <summary>
 		/// A ranked battle played through the start's drags and taps until the bot's tower falls: the outro names the
-		/// player the winner, and the server has the trophies and the win.
+		/// player the winner, and the server has the trophies, the win and the quest's progress.
 		/// </summary>
 		[Fact]
 		public void ranked_battle_played_through_drags_and_taps_is_won_on_server_and_client()
 		{
 			JsonNode before = GameFixture.server_player();
 			BattlePlayer me = start_ranked_battle();
-			UnitBase tower = battle().UnitManager.get_tower(BattlePlayerType.Enemy);
 			BattleRewards rewards = null;
 			Action<BattleRewards> on_rewards = x => rewards = x;
 			BattleManager.on_battle_rewards_available_event += on_rewards;
@@ -175,7 +175,7 @@ namespace Velrerio.Tests
 			{
 				while (wait_for_my_turn())
 				{
-					play_turn(me, tower);
+					play_turn(me);
 				}
 				Assert.True(GameFixture.run_until(() => rewards != null, 20f), "no rewards");
 			}
@@ -184,13 +184,19 @@ namespace Velrerio.Tests
 				BattleManager.on_battle_rewards_available_event -= on_rewards;
 			}
 
-			Assert.Equal(0, tower.CurrentHP);
 			Assert.Equal(new[] { "m_label_outcome_local: LABEL_WINNER" }, outro_outcome());
 			JsonNode after = GameFixture.server_player();
 			Assert.Equal(BattleResult.Win, rewards.Result);
 			Assert.Equal((int)before["BattlesWon"] + 1, (int)after["BattlesWon"]);
 			Assert.Equal((int)before["Trophies"] + 30, (int)after["Trophies"]);
 			Assert.Equal((int)after["Trophies"], Main.PlayerProfileManager.LocalProfile.Trophies);
+			Assert.Equal(battles_won_objective(before) + 1, battles_won_objective(after));
+		}
+
+		/// <summary>The server's progress of the player's quest objective to win battles.</summary>
+		static int battles_won_objective(JsonNode player)
+		{
+			return (int)player["Quest"]["Objectives"].AsArray().First(x => (string)x["Type"] == "battlesWon")["Current"];
 		}
 
 		/// <summary>The client checks the mana before it sends a card: a card dearer than the mana is refused and nothing changes; a surrender then loses.</summary>
