@@ -128,11 +128,10 @@ namespace Velrerio.Tests
 			go_home();
 		}
 
-		/// <summary>The bottom bar's cards button (once the bar shows).</summary>
+		/// <summary>The bottom bar's cards button.</summary>
 		static ScreenCardCollection open_collection()
 		{
 			ScreenManager screens = MonoBehaviourSingleton<ScreenManager>.Instance;
-			Assert.True(GameFixture.run_until(() => MonoBehaviourSingleton<UIManager>.Instance.is_active<HUDBottom>() && !screens.IsTransitioning), "no bottom bar on " + screens.debug_get_top_screen());
 			Assert.True(tap_navigation<ScreenCardCollection>(2), "card collection not shown");
 			return (ScreenCardCollection)screens.debug_get_top_screen();
 		}
@@ -143,10 +142,11 @@ namespace Velrerio.Tests
 			Assert.True(tap_navigation<ScreenHome>(3), "home not shown");
 		}
 
-		/// <summary>The bottom bar's N-th button, until its screen has shown.</summary>
+		/// <summary>The bottom bar's N-th button once the bar shows, until its screen has shown.</summary>
 		static bool tap_navigation<T>(int button) where T : ScreenBase
 		{
 			ScreenManager screens = MonoBehaviourSingleton<ScreenManager>.Instance;
+			Assert.True(GameFixture.run_until(() => MonoBehaviourSingleton<UIManager>.Instance.is_active<HUDBottom>() && !screens.IsTransitioning), "no bottom bar on " + screens.debug_get_top_screen());
 			bool shown = false;
 			System.Action<ScreenBase> on_show = x => shown |= x is T;
 			ScreenBase.on_screen_show_event += on_show;
