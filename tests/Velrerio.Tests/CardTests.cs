@@ -122,7 +122,7 @@ namespace Velrerio.Tests
 			UILabel label = (UILabel)field(upgrading, "m_label_player_level");
 			Assert.True(GameFixture.run_until(() => label.text == (level + 1).ToString()), "level-up screen shows " + label.text);
 
-			GameFixture.click(upgrading.on_close_button_click);
+			Program.run("tap ScreenPlayerUpgrading.m_button_close");
 			Assert.True(GameFixture.run_until(() => !(screens.debug_get_top_screen() is ScreenPlayerUpgrading) && !screens.IsTransitioning), "level-up screen not closed");
 			Assert.Equal(level + 1, Main.MetaGamePlayer.Level);
 			go_home();
