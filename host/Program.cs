@@ -227,7 +227,7 @@ namespace VelrerioHost
 				object value = owner;
 				if (owner != null && dot >= 0)
 				{
-					value = owner.GetType().GetField(target.Substring(dot + 1), FIELDS)?.GetValue(owner);
+					value = declared(owner.GetType(), t => t.GetField(target.Substring(dot + 1), FIELDS | BindingFlags.DeclaredOnly))?.GetValue(owner);
 				}
 				found = value is Component c ? c.gameObject : value as GameObject;
 			}
@@ -240,7 +240,21 @@ namespace VelrerioHost
 
 		static bool takes_click(GameObject go)
 		{
-			return go.GetComponents<MonoBehaviour>().Any(x => x.GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null);
+			return go.GetComponents<MonoBehaviour>().Any(x => declared(x.GetType(), t => t.GetMethod("OnClick", FIELDS | BindingFlags.DeclaredOnly, Type.EmptyTypes)) != null);
+		}
+
+		/// <summary>A member of the class or of a base class, private ones too.</summary>
+		static T declared<T>(Type type, Func<Type, T> lookup) where T : MemberInfo
+		{
+			for (; type != null; type = type.BaseType)
+			{
+				T member = lookup(type);
+				if (member != null)
+				{
+					return member;
+				}
+			}
+			return null;
 		}
 
 		/// <summary>Takes a trailing "#N" off the name: the N-th (from 1) object; 0-based result.</summary>

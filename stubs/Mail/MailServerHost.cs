@@ -20,7 +20,9 @@ namespace MailServer
 {
 	public static class MailServerHost
 	{
-		const string CA_SUBJECT = "CN=Velrerio mail stand-in CA";
+		const string CA_NAME = "Velrerio mail stand-in CA";
+		/// <summary>One CA a run, named apart, so that runs side by side never find each other's CA in the shared store.</summary>
+		static readonly string CA_SUBJECT = "CN=" + CA_NAME + " " + Guid.NewGuid().ToString("N");
 
 		static readonly object s_lock = new object();
 		static readonly List<MimeMessage> s_received = new List<MimeMessage>();
@@ -157,7 +159,7 @@ namespace MailServer
 			using (X509Store store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
 			{
 				store.Open(OpenFlags.ReadWrite);
-				foreach (X509Certificate2 old in store.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, CA_SUBJECT, false))
+				foreach (X509Certificate2 old in store.Certificates.Find(X509FindType.FindBySubjectName, CA_NAME, false))
 				{
 					if (old.NotAfter < DateTime.Now)
 					{

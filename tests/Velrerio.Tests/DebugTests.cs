@@ -14,7 +14,7 @@ namespace Velrerio.Tests
 			PopupManager popups = MonoBehaviourSingleton<PopupManager>.Instance;
 			GameplayAutomation automation = MonoBehaviourSingleton<GameplayAutomation>.Instance;
 			Program.run("click HUDBottom.on_settings_click");
-			Assert.True(GameFixture.run_until(() => popups.is_active<PopupSettings>()), "settings not open");
+			Assert.True(GameFixture.run_until(() => popups.is_active<PopupSettings>()), "settings not open: " + GameFixture.open_ui());
 			if (!UIManager.WidgetDebug.IsShowing)
 			{
 				Program.run("click PopupSettings.on_restore_debug_widget");

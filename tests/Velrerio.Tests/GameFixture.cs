@@ -79,6 +79,12 @@ namespace Velrerio.Tests
 			handler();
 		}
 
+		/// <summary>What is open, for a failed check's message.</summary>
+		public static string open_ui()
+		{
+			return string.Join(",", UnityEngine.Object.FindObjectsOfType<UIBase>().Select(x => x.GetType().Name));
+		}
+
 		/// <summary>Runs frames until the condition holds (false after the time).</summary>
 		public static bool run_until(Func<bool> condition, float seconds = 10f)
 		{

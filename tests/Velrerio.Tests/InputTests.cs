@@ -35,7 +35,7 @@ namespace Velrerio.Tests
 		{
 			ScreenManager screens = MonoBehaviourSingleton<ScreenManager>.Instance;
 			UIManager ui = MonoBehaviourSingleton<UIManager>.Instance;
-			Assert.True(GameFixture.run_until(() => ui.is_active<HUDTop>() && ui.is_active<HUDBottom>()), "no bars shown");
+			Assert.True(GameFixture.run_until(() => ui.is_active<HUDTop>() && ui.is_active<HUDBottom>()), "no bars shown: " + GameFixture.open_ui());
 
 			Type[] order = { typeof(ScreenShop), typeof(ScreenCardCollection), typeof(ScreenAchievements), typeof(ScreenLeaderboards), typeof(ScreenHome) };
 			int[] buttons = { 1, 2, 4, 5, 3 };
