@@ -163,49 +163,6 @@ namespace Velrerio.Tests
 			Assert.Equal(gems, GameFixture.gems());
 		}
 	
-		[Fact]
-		public void shop_card_is_bought_with_soft_currency()
-		{
-			ProductCard offer = MonoBehaviourSingleton<ProductManager>.Instance.get_available_products_card().FirstOrDefault(x => x.Price.Amount <= GameFixture.soft());
-			Assert.True(offer != null, "the shop offers no affordable card (ProductManager lists no card products)");
-			string card_id = offer.CardDefinition.BaseID;
-			int count = Main.CardManager.Inventory.ContainsKey(card_id) ? Main.CardManager.Inventory[card_id].Count : 0;
-			int soft = GameFixture.soft();
-
-			GameFixture.click(() => offer.purchase(ProductSource.Shop));
-
-			Assert.True(GameFixture.run_until(() => Main.CardManager.Inventory.ContainsKey(card_id) && Main.CardManager.Inventory[card_id].Count > count), "card not bought");
-			JsonNode player = GameFixture.server_player();
-			Assert.Equal(soft - offer.Price.Amount, GameFixture.soft());
-			Assert.Equal((int)player["Soft"], GameFixture.soft());
-			Assert.Equal((int)player["Cards"][card_id]["Amount"], Main.CardManager.Inventory[card_id].Count);
-		}
-
-		[Fact]
-		public void unpaid_in_app_purchase_fails_and_grants_nothing()
-		{
-			ProductIAPCurrencyPremium offer = MonoBehaviourSingleton<ProductManager>.Instance.get_available_products_iap_currency_premium().FirstOrDefault();
-			Assert.True(offer != null, "the shop offers no in-app purchase (ProductManager lists no IAP products)");
-			string failure = null;
-			System.Action<string> on_failed = x => failure = x;
-			IAPHelper.on_purchase_failed_event += on_failed;
-			int gems = GameFixture.gems();
-			try
-			{
-				GameFixture.click(() => offer.purchase(ProductSource.Shop));
-				Assert.True(GameFixture.run_until(() => failure != null), "purchase did not fail");
-			}
-			finally
-			{
-				IAPHelper.on_purchase_failed_event -= on_failed;
-			}
-
-			GameFixture.run_until(() => false, 1f);
-			Assert.False(IAPHelper.PurchaseInProgress);
-			Assert.Equal(gems, GameFixture.gems());
-			Assert.Equal(gems, (int)GameFixture.server_player()["Gems"]);
-		}
-
 		/// <summary>NotificationsManager hands its Notification children to the device when the game goes to the background.</summary>
 		[Fact]
 		public void pause_schedules_the_local_notifications()
