@@ -27,6 +27,8 @@ namespace Velrerio.Tests
 			Assert.Equal(level + 1, (int)player["Cards"][card.ID]["Level"]);
 			Assert.Equal(soft - cost, GameFixture.soft());
 			Assert.Equal((int)player["Soft"], GameFixture.soft());
+			// The upgrade screen's taps step through its art's animator states: close it as its last tap does.
+			GameFixture.click(MonoBehaviourSingleton<ScreenManager>.Instance.get<ScreenCardUpgrading>().dismiss);
 		}
 
 		[Fact]

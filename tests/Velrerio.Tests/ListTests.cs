@@ -128,13 +128,15 @@ namespace Velrerio.Tests
 			Assert.False(ScreenShop.IsLocked, "multiplayer content still locked");
 		}
 
-		/// <summary>The bottom bar's button to the screen, once the player has it unlocked.</summary>
+		/// <summary>The bottom bar's button to the screen, from home, once the player has it unlocked.</summary>
 		internal static T open<T>(int button) where T : ScreenBase
 		{
+			home();
 			unlock_multiplayer();
+			GameFixture.run_until(() => MonoBehaviourSingleton<UIManager>.Instance.is_active<HUDBottom>() && UnityEngine.Object.FindObjectsOfType<WidgetNavigation>().Length >= button);
 			Program.run("tap WidgetNavigation#" + button);
 			ScreenManager screens = MonoBehaviourSingleton<ScreenManager>.Instance;
-			Assert.True(GameFixture.run_until(() => screens.debug_get_top_screen() is T && !screens.IsTransitioning), typeof(T).Name + " not shown");
+			Assert.True(GameFixture.run_until(() => screens.debug_get_top_screen() is T && !screens.IsTransitioning), typeof(T).Name + " not shown: " + state());
 			return (T)screens.debug_get_top_screen();
 		}
 
@@ -149,10 +151,16 @@ namespace Velrerio.Tests
 				{
 					return !screens.IsTransitioning;
 				}
+				ScreenBase top = screens.debug_get_top_screen();
 				Program.run(MonoBehaviourSingleton<UIManager>.Instance.is_active<HUDBottom>() ? "tap WidgetNavigation#3" : "key escape");
+				if (top == screens.debug_get_top_screen() && !screens.IsTransitioning && !MonoBehaviourSingleton<UIManager>.Instance.is_active<HUDBottom>())
+				{
+					// Screens whose back steps through their art's animator states (chest opening, card upgrading): closed as their last tap does.
+					GameFixture.click(top.dismiss);
+				}
 				return false;
 			}, 15f);
-			Assert.True(screens.debug_get_top_screen() is ScreenHome, "not home: " + screens.debug_get_top_screen());
+			Assert.True(screens.debug_get_top_screen() is ScreenHome, "not home: " + state());
 		}
 
 		/// <summary>The N of a `Class#N` target: the place of the component among the active ones of its class, in hierarchy order.</summary>
@@ -177,6 +185,13 @@ namespace Velrerio.Tests
 			{
 				collect(child, type, found);
 			}
+		}
+
+		/// <summary>What shows: the top screen, the bottom bar, popups and tutorials.</summary>
+		static string state()
+		{
+			return MonoBehaviourSingleton<ScreenManager>.Instance.debug_get_top_screen() + ", bottom bar " + MonoBehaviourSingleton<UIManager>.Instance.is_active<HUDBottom>()
+				+ ", " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<UIBase>().Where(x => x is PopupBase || x is TutorialBase).Select(x => x.GetType().Name));
 		}
 
 		internal static List<string> labels(Component ui)

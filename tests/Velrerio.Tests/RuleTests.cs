@@ -26,6 +26,8 @@ namespace Velrerio.Tests
 			Assert.Equal(soft, GameFixture.soft());
 			Assert.Equal(level, (int)player["Cards"][card.ID]["Level"]);
 			Assert.Equal(soft, (int)player["Soft"]);
+			// The upgrade screen it opened steps through its art's animator states: close it as its last tap does.
+			GameFixture.click(MonoBehaviourSingleton<ScreenManager>.Instance.get<ScreenCardUpgrading>().dismiss);
 		}
 	}
 }
