@@ -76,6 +76,13 @@ namespace Velrerio.Tests
 				Assert.Equal(soft - cost, GameFixture.soft());
 				Assert.Equal((int)player["Soft"], GameFixture.soft());
 				close_upgrading();
+				// XP from other jobs may make this upgrade a level-up: its screen follows, closed as the player closes it.
+				ScreenManager screens = MonoBehaviourSingleton<ScreenManager>.Instance;
+				if (GameFixture.run_until(() => screens.debug_get_top_screen() is ScreenPlayerUpgrading, 1f))
+				{
+					GameFixture.click(((ScreenPlayerUpgrading)screens.debug_get_top_screen()).on_close_button_click);
+					Assert.True(GameFixture.run_until(() => !(screens.debug_get_top_screen() is ScreenPlayerUpgrading) && !screens.IsTransitioning), "level-up screen not closed");
+				}
 				Assert.IsType<ScreenCardCollection>(MonoBehaviourSingleton<ScreenManager>.Instance.debug_get_top_screen());
 			}
 
@@ -137,9 +144,10 @@ namespace Velrerio.Tests
 			return (ScreenCardCollection)screens.debug_get_top_screen();
 		}
 
-		/// <summary>The bottom bar's home button.</summary>
+		/// <summary>The bottom bar's home button (once the bar shows).</summary>
 		static void go_home()
 		{
+			Assert.True(GameFixture.run_until(() => MonoBehaviourSingleton<UIManager>.Instance.is_active<HUDBottom>()), "no bottom bar");
 			Assert.True(tap_navigation<ScreenHome>(3), "home not shown");
 		}
 

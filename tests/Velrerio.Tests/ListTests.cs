@@ -86,7 +86,7 @@ namespace Velrerio.Tests
 			home();
 			Program.run("click ScreenHome.on_training_click");
 			Program.run("click ScreenTrainingMatches.on_practice_battle_click");
-			Assert.True(GameFixture.run_until(() => Main.BattleManager.Battle != null && Main.BattleManager.Battle.BattleState == BattleState.TurnIdle, 30f), "no battle");
+			Assert.True(GameFixture.run_until(() => Main.BattleManager.Battle != null && Main.BattleManager.Battle.BattleState == BattleState.TurnIdle && Main.BattleManager.Battle.IsLocalPlayerTurn && UnityEngine.Object.FindObjectOfType<ScreenBattle>() != null, 30f), "no battle");
 			Program.run("click ScreenBattle.on_surrender_click");
 			Program.run("click PopupSurrender.on_surrender_click");
 			Assert.True(GameFixture.run_until(() => !Main.BattleManager.IsInBattle, 20f), "battle not over");
@@ -153,7 +153,7 @@ namespace Velrerio.Tests
 				}
 				ScreenBase top = screens.debug_get_top_screen();
 				Program.run(MonoBehaviourSingleton<UIManager>.Instance.is_active<HUDBottom>() ? "tap WidgetNavigation#3" : "key escape");
-				if (top == screens.debug_get_top_screen() && !screens.IsTransitioning && !MonoBehaviourSingleton<UIManager>.Instance.is_active<HUDBottom>())
+				if (top != null && top == screens.debug_get_top_screen() && !screens.IsTransitioning && !MonoBehaviourSingleton<UIManager>.Instance.is_active<HUDBottom>())
 				{
 					// Screens whose back steps through their art's animator states (chest opening, card upgrading): closed as their last tap does.
 					GameFixture.click(top.dismiss);
