@@ -76,6 +76,13 @@ namespace Velrerio.Tests
 				Assert.Equal(soft - cost, GameFixture.soft());
 				Assert.Equal((int)player["Soft"], GameFixture.soft());
 				close_upgrading();
+				// XP from other jobs may make this upgrade a level-up: its screen follows, closed as the player closes it.
+				ScreenManager screens = MonoBehaviourSingleton<ScreenManager>.Instance;
+				if (GameFixture.run_until(() => screens.debug_get_top_screen() is ScreenPlayerUpgrading, 1f))
+				{
+					GameFixture.click(((ScreenPlayerUpgrading)screens.debug_get_top_screen()).on_close_button_click);
+					Assert.True(GameFixture.run_until(() => !(screens.debug_get_top_screen() is ScreenPlayerUpgrading) && !screens.IsTransitioning), "level-up screen not closed");
+				}
 				Assert.IsType<ScreenCardCollection>(MonoBehaviourSingleton<ScreenManager>.Instance.debug_get_top_screen());
 			}
 
