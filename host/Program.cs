@@ -1,8 +1,8 @@
 // The start: does what Unity does for the game (loads its scenes, drives its frames) and takes typed input on stdin,
 // one command a line (README): wait SECONDS | click Class.method[#N] | tap TARGET | type TARGET TEXT | key escape|menu|return |
 // pause | resume | network off|on | show | quit. Without input it runs until quit or end of input.
-// TARGET: Class[#N] (the N-th active object of the class, counted from 1 in hierarchy order), Class[#N].m_field (the object
-// in that serialized field), or "label text" (the active label showing that text, for list items).
+// TARGET: Class[#N] (the N-th active object of the class, counted from 1 in hierarchy order), Class[#N].m_field[[K]] (the
+// object in that serialized field, element K from 0 of an array), or "label text" (the active label showing that text).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -227,7 +227,14 @@ namespace VelrerioHost
 				object value = owner;
 				if (owner != null && dot >= 0)
 				{
-					value = declared(owner.GetType(), t => t.GetField(target.Substring(dot + 1), FIELDS | BindingFlags.DeclaredOnly))?.GetValue(owner);
+					string field = target.Substring(dot + 1);
+					int bracket = field.IndexOf('[');
+					string field_name = bracket < 0 ? field : field.Substring(0, bracket);
+					value = declared(owner.GetType(), t => t.GetField(field_name, FIELDS | BindingFlags.DeclaredOnly))?.GetValue(owner);
+					if (bracket >= 0)
+					{
+						value = ((System.Collections.IList)value)[int.Parse(field.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture)];
+					}
 				}
 				found = value is Component c ? c.gameObject : value as GameObject;
 			}

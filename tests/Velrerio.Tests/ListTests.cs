@@ -70,9 +70,7 @@ namespace Velrerio.Tests
 			deck.Cards.Reverse();
 			GameFixture.click(deck.save);
 			Program.run("tap PopupPlayerProfile.m_button_copy_deck");
-			UIButton[] targets = (UIButton[])typeof(PopupPlayerProfile).GetField("m_buttons_copy_deck_target", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(profile);
-			// The tap as the start's `tap` sends it: OnClick to the button, which runs its onClick with UIButton.current set.
-			GameFixture.click(() => targets[1].gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver));
+			Program.run("tap PopupPlayerProfile.m_buttons_copy_deck_target[1]");
 
 			JsonNode rival_deck = rival_account["Player"]["Decks"][(int)rival_account["Player"]["ActiveDeck"]];
 			Assert.True(GameFixture.run_until(() => GameFixture.server_player()["Decks"][1].ToJsonString() == rival_deck.ToJsonString()), "deck not copied");
