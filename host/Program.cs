@@ -1,8 +1,8 @@
 // The start: does what Unity does for the game (loads its scenes, drives its frames) and takes typed input on stdin,
 // one command a line (README): wait SECONDS | click Class.method[#N] | tap TARGET | type TARGET TEXT | key escape|menu|return |
 // pause | resume | network off|on | drag N|TARGET COL ROW | tile COL ROW | show | quit. Without input it runs until quit or end of input.
-// TARGET: Class[#N] (the N-th active object of the class, counted from 1 in hierarchy order), Class[#N].m_field (the object
-// in that serialized field), or "label text" (the active label showing that text, for list items).
+// TARGET: Class[#N] (the N-th active object of the class, counted from 1 in hierarchy order), Class[#N].m_field[[K]] (the
+// object in that serialized field, element K from 0 of an array), or "label text" (the active label showing that text).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -328,7 +328,14 @@ namespace VelrerioHost
 				object value = owner;
 				if (owner != null && dot >= 0)
 				{
-					value = owner.GetType().GetField(target.Substring(dot + 1), FIELDS)?.GetValue(owner);
+					string field = target.Substring(dot + 1);
+					int bracket = field.IndexOf('[');
+					string field_name = bracket < 0 ? field : field.Substring(0, bracket);
+					value = declared(owner.GetType(), t => t.GetField(field_name, FIELDS | BindingFlags.DeclaredOnly))?.GetValue(owner);
+					if (bracket >= 0)
+					{
+						value = ((System.Collections.IList)value)[int.Parse(field.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture)];
+					}
 				}
 				found = value is Component c ? c.gameObject : value as GameObject;
 			}
@@ -341,7 +348,21 @@ namespace VelrerioHost
 
 		static bool takes_click(GameObject go)
 		{
-			return go.GetComponents<MonoBehaviour>().Any(x => x.GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null);
+			return go.GetComponents<MonoBehaviour>().Any(x => declared(x.GetType(), t => t.GetMethod("OnClick", FIELDS | BindingFlags.DeclaredOnly, Type.EmptyTypes)) != null);
+		}
+
+		/// <summary>A member of the class or of a base class, private ones too.</summary>
+		static T declared<T>(Type type, Func<Type, T> lookup) where T : MemberInfo
+		{
+			for (; type != null; type = type.BaseType)
+			{
+				T member = lookup(type);
+				if (member != null)
+				{
+					return member;
+				}
+			}
+			return null;
 		}
 
 		/// <summary>Takes a trailing "#N" off the name: the N-th (from 1) object; 0-based result.</summary>
