@@ -269,7 +269,7 @@ namespace VelrerioHost
 			show_battle();
 		}
 
-		/// <summary>In a battle: whose turn, each player's mana, tower and hand (numbered as drag takes them: card id and mana cost), the units on the board with their tiles and HP.</summary>
+		/// <summary>In a battle: whose turn, each player's mana, tower and hand (numbered as drag takes them: card id and mana cost), the units on the board with their tiles, HP, attack, range and move.</summary>
 		static void show_battle()
 		{
 			Battle battle = global::Main.BattleManager == null ? null : global::Main.BattleManager.Battle;
@@ -293,7 +293,7 @@ namespace VelrerioHost
 			foreach (UnitBase unit in battle.UnitManager.SpawnedUnits.Values.OrderBy(x => x.Owner.BattlePlayerType).ThenBy(x => x.BoardPosition.Col).ThenBy(x => x.BoardPosition.Row))
 			{
 				bool selected = screen != null && screen.SelectedUnit != null && screen.SelectedUnit.Unit == unit;
-				Console.WriteLine(">   " + (unit.UnitType == UnitType.Tower ? "tower " : "unit ") + unit.CardID + " " + unit.Owner.BattlePlayerType + " at " + unit.BoardPosition.Col + " " + unit.BoardPosition.Row + ": HP " + unit.CurrentHP + "/" + unit.MaxHP + ", attack " + unit.AttackDamageTotal + (selected ? " (selected)" : ""));
+				Console.WriteLine(">   " + (unit.UnitType == UnitType.Tower ? "tower " : "unit ") + unit.CardID + " " + unit.Owner.BattlePlayerType + " at " + unit.BoardPosition.Col + " " + unit.BoardPosition.Row + ": HP " + unit.CurrentHP + "/" + unit.MaxHP + ", attack " + unit.AttackDamageTotal + ", range " + unit.AttackRange + ", move " + unit.MoveRange + (selected ? " (selected)" : ""));
 			}
 		}
 

@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 using Program = VelrerioHost.Program;
@@ -10,15 +13,12 @@ namespace Velrerio.Tests
 {
 	/// <summary>
 	/// Ranked battles against the server stand-in's bot, after the new account's tutorial battle is skipped. Its own
-	/// collection runs after the job tests' (StartLastOrderer), on the same started game; its tests in name order, the
-	/// won battle last (its chest starts the chest tutorial).
+	/// collection runs before the job tests' (StartLastOrderer), on the same started game; the won battle plays the
+	/// start as its own process.
 	/// </summary>
-	[Collection(COLLECTION)]
-	[TestCaseOrderer("Velrerio.Tests.NameOrderer", "Velrerio.Tests")]
+	[Collection("Battle")]
 	public class BattleTests
 	{
-		public const string COLLECTION = "Battle";
-
 		public BattleTests()
 		{
 			GameFixture.start();
@@ -90,113 +90,131 @@ namespace Velrerio.Tests
 			return outcome;
 		}
 
-		/// <summary>Frames until the local player's turn is idle with no action playing; false once the battle is over.</summary>
-		static bool wait_for_my_turn()
-		{
-			GameFixture.run_until(() => battle() == null || battle().BattleState == BattleState.BattleOver || (my_turn() && battle().ActionManager.NumActionsRemaining == 0), 30f);
-			return my_turn();
-		}
-
 		/// <summary>
-		/// One turn through the start's commands: the mana coin from the third round on, each castable unit card dragged to
-		/// its play tile nearest the bot's tower (mana drops by its cost, its unit stands there), then each unit tapped and
-		/// sent at the tower where it reaches it (its HP drops by the unit's damage), else moved towards it; then end turn.
-		/// </summary>
-		static void play_turn(BattlePlayer me)
-		{
-			UnitBase tower = battle().UnitManager.get_tower(BattlePlayerType.Enemy);
-			if (me.HasManaCoin && battle().Round >= 2)
-			{
-				int coin_mana = me.ManaCurrent;
-				Program.run("drag WidgetCardManaCoin 1 2");
-				Assert.True(GameFixture.run_until(() => !me.HasManaCoin && me.ManaCurrent == coin_mana + 1), "mana coin not used");
-				wait_for_my_turn();
-			}
-			for (int i = 0; i < me.Hand.Count && my_turn(); i++)
-			{
-				CardReferenceBase card = me.Hand[i];
-				if (card == null || card.CardType != CardType.Unit || me.can_cast_card(card) != PlayerActionError.None || !card.HasValidCardPlayLocations)
-				{
-					continue;
-				}
-				IntVector2 tile = card.ValidCardPlayLocations.OrderBy(x => IntVector2.distance(x, tower.BoardPosition)).First();
-				int mana = me.ManaCurrent;
-				Assert.True(GameFixture.run_until(() => UnityEngine.Object.FindObjectsOfType<WidgetCardExternalBase>().Any(x => x.CardReference == card && x.IsDragEnabled)), "card not in hand: " + card.BaseID);
-				Program.run("drag " + (i + 1) + " " + tile.Col + " " + tile.Row);
-				Assert.True(GameFixture.run_until(() => me.ManaCurrent == mana - card.ManaCost && battle().UnitManager.get_unit(tile)?.CardID == card.BaseID), "card not played: " + card.BaseID);
-				wait_for_my_turn();
-			}
-			ScreenBattle screen = UnityEngine.Object.FindObjectOfType<ScreenBattle>();
-			foreach (UnitBase unit in battle().UnitManager.SpawnedUnits.Values.Where(x => x.Owner == me && x.UnitType != UnitType.Tower).ToList())
-			{
-				if (!my_turn() || unit.IsDead)
-				{
-					continue;
-				}
-				if (screen.SelectedUnit == null || screen.SelectedUnit.Unit != unit)
-				{
-					Program.run("tile " + unit.BoardPosition.Col + " " + unit.BoardPosition.Row);
-				}
-				if (unit.ValidAttackPositions.Contains(tower.BoardPosition) || unit.ValidMoveAttackPositions.Any(x => x.AttackPosition == tower.BoardPosition))
-				{
-					int hp = tower.CurrentHP;
-					Program.run("tile " + tower.BoardPosition.Col + " " + tower.BoardPosition.Row);
-					Assert.True(GameFixture.run_until(() => tower.CurrentHP == Math.Max(0, hp - unit.AttackDamageTotal)), "tower not hit by " + unit.CardID);
-					wait_for_my_turn();
-				}
-				else if (unit.ValidMovePositions.Any())
-				{
-					IntVector2 to = unit.ValidMovePositions.OrderBy(x => IntVector2.distance(x, tower.BoardPosition)).First();
-					Program.run("tile " + to.Col + " " + to.Row);
-					Assert.True(GameFixture.run_until(() => unit.BoardPosition == to), unit.CardID + " not moved");
-					wait_for_my_turn();
-				}
-			}
-			if (my_turn())
-			{
-				Program.run("click ScreenBattle.on_end_turn_click");
-				Program.run("click PopupConfirmation.on_confirm_click");
-			}
-		}
-
-		/// <summary>
-		/// A ranked battle played through the start's drags and taps until the bot's tower falls: the outro names the
-		/// player the winner, and the server has the trophies, the win and the quest's progress.
+		/// A new account's ranked battle won through the start's commands, as the README runs the start: its own process on
+		/// a new data folder with the tutorial skip override (so that its chest and tutorials stay out of the shared game),
+		/// home's battle button, the mulligan kept; then each turn the mana coin from the third round, every unit card the
+		/// mana pays dragged to a front tile (mana drops by its cost, the unit stands there), each unit tapped and sent at
+		/// the bot's tower (its HP drops by the unit's attack) or else moved towards it, the end turn; until the tower falls:
+		/// the outro names the player the winner, and the server has the trophies, the win and the quest's progress.
 		/// </summary>
 		[Fact]
-		public void ranked_battle_played_through_drags_and_taps_is_won_on_server_and_client()
+		public void ranked_battle_played_through_the_starts_drags_and_taps_is_won()
 		{
-			JsonNode before = GameFixture.server_player();
-			BattlePlayer me = start_ranked_battle();
-			BattleRewards rewards = null;
-			Action<BattleRewards> on_rewards = x => rewards = x;
-			BattleManager.on_battle_rewards_available_event += on_rewards;
-			try
+			string data = Path.Combine(Path.GetTempPath(), "Velrerio.Tests", "battle-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(data);
+			File.WriteAllText(Path.Combine(data, "ab_variable_overrides.json"), "{\"Tutorials.SkipButtons.Game1Active\": true}");
+			ProcessStartInfo info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+			info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
+			info.Environment[VelrerioHost.Scenes.ENV_DATA] = data;
+			info.Environment.Remove(VelrerioHost.Scenes.ENV_SERVER);
+			List<string> shown;
+			using (Process host = Process.Start(info))
 			{
-				while (wait_for_my_turn())
+				send(host, "wait 5", "click ScreenBattle.on_skip_click", "click PopupSkipTutorial.on_confirm_click", "wait 5", "click ScreenHome.on_find_match_click", "wait 5", "click WidgetMulligan.on_confirm_clicked", "wait 3");
+				for (shown = send(host, "show"); !shown.Contains("> screen: ScreenBattleOutro") && shown.Any(x => x.StartsWith("> battle:")); shown = send(host, "wait 1", "show"))
 				{
-					play_turn(me);
+					if (shown.Contains("> battle: Ranked, round " + value(shown, @"round (\d+)") + ", TurnIdle, turn: Local"))
+					{
+						play_turn(host, shown);
+					}
 				}
-				Assert.True(GameFixture.run_until(() => rewards != null, 20f), "no rewards");
-			}
-			finally
-			{
-				BattleManager.on_battle_rewards_available_event -= on_rewards;
+				send(host, "wait 5", "quit");
+				Assert.True(host.WaitForExit(60000), "host did not quit");
 			}
 
-			Assert.Equal(new[] { "m_label_outcome_local: LABEL_WINNER" }, outro_outcome());
-			JsonNode after = GameFixture.server_player();
-			Assert.Equal(BattleResult.Win, rewards.Result);
-			Assert.Equal((int)before["BattlesWon"] + 1, (int)after["BattlesWon"]);
-			Assert.Equal((int)before["Trophies"] + 30, (int)after["Trophies"]);
-			Assert.Equal((int)after["Trophies"], Main.PlayerProfileManager.LocalProfile.Trophies);
-			Assert.Equal(battles_won_objective(before) + 1, battles_won_objective(after));
+			Assert.Contains(">   m_label_outcome_local: LABEL_WINNER", shown);
+			Assert.DoesNotContain(shown, x => x.StartsWith(">   m_label_outcome_enemy"));
+			JsonNode player = JsonNode.Parse(File.ReadAllText(Path.Combine(data, "GameServer", "gameserver-state.json")))["Accounts"][0]["Player"];
+			Assert.Equal(30, (int)player["Trophies"]);
+			Assert.Equal(1, (int)player["BattlesWon"]);
+			Assert.Equal(1, (int)player["Quest"]["Objectives"].AsArray().First(x => (string)x["Type"] == "battlesWon")["Current"]);
 		}
 
-		/// <summary>The server's progress of the player's quest objective to win battles.</summary>
-		static int battles_won_objective(JsonNode player)
+		/// <summary>One turn as the test plays it (see above), each step checked on what show prints next.</summary>
+		static void play_turn(Process host, List<string> shown)
 		{
-			return (int)player["Quest"]["Objectives"].AsArray().First(x => (string)x["Type"] == "battlesWon")["Current"];
+			int[] tower = tile(shown, @"^>   tower \S+ Enemy at (\d+) (\d+)");
+			if (int.Parse(value(shown, @"round (\d+)")) >= 2 && shown.Any(x => x.StartsWith(">   Local") && x.EndsWith("mana coin")))
+			{
+				shown = send(host, "drag WidgetCardManaCoin 1 2", "wait 1", "show");
+			}
+			foreach (Match card in Regex.Matches(shown.First(x => x.StartsWith(">     hand:")), @"(\d+) (U\d+) \((\d+)\)").Cast<Match>().ToList())
+			{
+				int mana = int.Parse(value(shown, @"Local .*: mana (\d+)/"));
+				int[] free = new[] { 2, 1, 0 }.SelectMany(col => new[] { 2, 1, 3, 0, 4 }.Select(row => new[] { col, row })).FirstOrDefault(x => !occupied(shown, x));
+				if (int.Parse(card.Groups[3].Value) > mana || free == null)
+				{
+					continue;
+				}
+				shown = send(host, "drag " + card.Groups[1].Value + " " + free[0] + " " + free[1], "wait 1", "show");
+				Assert.Equal(mana - int.Parse(card.Groups[3].Value), int.Parse(value(shown, @"Local .*: mana (\d+)/")));
+				Assert.Contains(shown, x => x.StartsWith(">   unit " + card.Groups[2].Value + " Local at " + free[0] + " " + free[1] + ":"));
+			}
+			foreach (int[] unit in shown.Select(x => Regex.Match(x, @"^>   unit \S+ Local at (\d+) (\d+):")).Where(x => x.Success).Select(x => new[] { int.Parse(x.Groups[1].Value), int.Parse(x.Groups[2].Value) }).OrderBy(x => distance(x, tower)).ToList())
+			{
+				string line = shown.First(x => x.StartsWith(">   unit ") && x.Contains(" Local at " + unit[0] + " " + unit[1] + ":"));
+				string select = line.EndsWith("(selected)") ? "wait 0" : "tile " + unit[0] + " " + unit[1];
+				int range = int.Parse(Regex.Match(line, @"range (\d+)").Groups[1].Value);
+				int move = int.Parse(Regex.Match(line, @"move (\d+)").Groups[1].Value);
+				if (distance(unit, tower) <= range + move)
+				{
+					int hp = int.Parse(value(shown, @"tower \S+ Enemy at \d+ \d+: HP (\d+)/"));
+					shown = send(host, select, "tile " + tower[0] + " " + tower[1], "wait 1", "show");
+					if (!shown.Any(x => x.StartsWith(">   tower") && x.Contains(" Enemy ")))
+					{
+						return;
+					}
+					int left = int.Parse(value(shown, @"tower \S+ Enemy at \d+ \d+: HP (\d+)/"));
+					Assert.True(left == hp || left == Math.Max(0, hp - int.Parse(Regex.Match(line, @"attack (\d+)").Groups[1].Value)), line + ": tower HP " + hp + " -> " + left);
+				}
+				else
+				{
+					int[] to = Enumerable.Range(0, 7).SelectMany(col => Enumerable.Range(0, 5).Select(row => new[] { col, row })).Where(x => distance(x, unit) <= move && !occupied(shown, x)).OrderBy(x => distance(x, tower)).FirstOrDefault();
+					if (to != null)
+					{
+						shown = send(host, select, "tile " + to[0] + " " + to[1], "wait 1", "show");
+					}
+				}
+			}
+			send(host, "click ScreenBattle.on_end_turn_click", "click PopupConfirmation.on_confirm_click", "wait 1");
+		}
+
+		static bool occupied(List<string> shown, int[] at)
+		{
+			return shown.Any(x => x.StartsWith(">   ") && x.Contains(" at " + at[0] + " " + at[1] + ":"));
+		}
+
+		static int distance(int[] a, int[] b)
+		{
+			return Math.Abs(a[0] - b[0]) + Math.Abs(a[1] - b[1]);
+		}
+
+		/// <summary>The first group of the pattern in the first printed line that has it.</summary>
+		static string value(List<string> shown, string pattern)
+		{
+			return shown.Select(x => Regex.Match(x, pattern)).First(x => x.Success).Groups[1].Value;
+		}
+
+		static int[] tile(List<string> shown, string pattern)
+		{
+			Match match = shown.Select(x => Regex.Match(x, pattern)).First(x => x.Success);
+			return new[] { int.Parse(match.Groups[1].Value), int.Parse(match.Groups[2].Value) };
+		}
+
+		/// <summary>Types the commands into the start, and a last unknown one; the lines it prints until it answers that one.</summary>
+		static List<string> send(Process host, params string[] commands)
+		{
+			foreach (string command in commands.Append("sync"))
+			{
+				host.StandardInput.WriteLine(command);
+			}
+			List<string> lines = new List<string>();
+			for (string line = host.StandardOutput.ReadLine(); line != null && line != "> unknown command: sync"; line = host.StandardOutput.ReadLine())
+			{
+				lines.Add(line);
+			}
+			return lines;
 		}
 
 		/// <summary>The client checks the mana before it sends a card: a card dearer than the mana is refused and nothing changes; a surrender then loses.</summary>

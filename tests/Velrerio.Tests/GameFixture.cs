@@ -21,23 +21,13 @@ namespace Velrerio.Tests
 
 	/// <summary>
 	/// The engine stand-in and the game keep their state in statics, so a process starts the game once: the job
-	/// tests play it first, then the battles (a first ranked win brings the chest tutorial, which keeps the player
-	/// on home), then StartTests checks the start and quits it.
+	/// tests play it first, then StartTests checks the start and quits it.
 	/// </summary>
 	public sealed class StartLastOrderer : ITestCollectionOrderer
 	{
 		public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections)
 		{
-			return collections.OrderBy(x => x.DisplayName == StartCollection.NAME ? 3 : x.DisplayName == BattleTests.COLLECTION ? 2 : x.DisplayName == GameCollection.NAME ? 1 : 0);
-		}
-	}
-
-	/// <summary>A class's tests in the order of their names.</summary>
-	public sealed class NameOrderer : Xunit.Sdk.ITestCaseOrderer
-	{
-		public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase
-		{
-			return testCases.OrderBy(x => x.TestMethod.Method.Name, StringComparer.Ordinal);
+			return collections.OrderBy(x => x.DisplayName == StartCollection.NAME ? 2 : x.DisplayName == GameCollection.NAME ? 1 : 0);
 		}
 	}
 
