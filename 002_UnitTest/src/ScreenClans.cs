@@ -93,6 +93,7 @@ public class ScreenClans : ScreenBase {
 			// This subscription is added on every qualifying show and is never removed here, so
 			// repeated shows add the listener again.
 			ClanManager.on_clans_recommended_finished_event += on_clans_recommended_finished_listener;
+			ClanManager.on_clans_search_finished_event += on_clans_recommended_finished_listener;
 			MonoBehaviourSingleton<ClanManager>.Instance.get_recommended_clans();
 		}
 	}
