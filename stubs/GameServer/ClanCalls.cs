@@ -121,7 +121,8 @@ namespace GameServer
 
 		/// <summary>
 		/// Clans whose name holds the phrase (or whose tag it is), that ask at least the given
-		/// trophies, of the given region, with members between the bounds, and (clans_can_join
+		/// trophies, of the given region (the default region, International, is any: the client
+		/// sends its region setting with every search), with members between the bounds, and (clans_can_join
 		/// "true") that the caller can join. Without any filter: the clans the caller can join.
 		/// Highest trophies first.
 		/// </summary>
@@ -142,7 +143,7 @@ namespace GameServer
 				bool joinable = J.flag(call.Data, "clans_can_join") == true;
 				clans = clans.Where(x => (phrase.Length == 0 || x.Name.IndexOf(phrase, StringComparison.OrdinalIgnoreCase) >= 0 || x.Tag == phrase.TrimStart('#'))
 					&& x.RequiredTrophies >= trophies
-					&& (string.IsNullOrEmpty(location) || x.Location == location)
+					&& (string.IsNullOrEmpty(location) || location == J.str(GameData.Defs, "default_country") || x.Location == location)
 					&& x.Members.Count >= members_min && x.Members.Count <= members_max
 					&& (!joinable || can_join(x, call.Account)));
 			}
