@@ -21,8 +21,8 @@ namespace Velrerio.Tests
 			PopupManager popups = MonoBehaviourSingleton<PopupManager>.Instance;
 			string suffix = Guid.NewGuid().ToString("N").Substring(0, 6);
 
-			// A new player names itself first (the home screen asks), then reaches the clans' unlock level
-			// through the debug menu's XP.
+			// A new player names itself first (home asks a moment after it shows), then reaches the clans'
+			// unlock level through the debug menu's XP (100 lands on level 3 from below).
 			GameFixture.run_until(() => false, 2f);
 			if (popups.is_active<PopupDisplayName>())
 			{
@@ -33,10 +33,14 @@ namespace Velrerio.Tests
 			}
 			if (clans.IsLocked)
 			{
-				debug_menu("Resources...", "XP...", "Add...", "+1,000");
-				Assert.True(GameFixture.run_until(() => screens.debug_get_top_screen() is ScreenPlayerUpgrading), "no level up");
-				Program.run("click ScreenPlayerUpgrading.on_close_button_click");
-				Assert.True(GameFixture.run_until(() => !clans.IsLocked && !screens.IsTransitioning), "clans still locked");
+				debug_menu("Resources...", "XP...", "Add...", "+100");
+				Assert.True(GameFixture.run_until(() => !clans.IsLocked), "clans still locked");
+				// The level-up screen shows unless another screen lies over home.
+				if (GameFixture.run_until(() => screens.debug_get_top_screen() is ScreenPlayerUpgrading && !screens.IsTransitioning, 3f))
+				{
+					Program.run("click ScreenPlayerUpgrading.on_close_button_click");
+					Assert.True(GameFixture.run_until(() => !(screens.debug_get_top_screen() is ScreenPlayerUpgrading) && !screens.IsTransitioning), "level-up screen still open");
+				}
 			}
 
 			// A second player, made through the server's own account calls, founds an open clan.
@@ -103,7 +107,12 @@ namespace Velrerio.Tests
 				screens.debug_get_top_screen().dismiss();
 				screens.get<ScreenHome>().show();
 			});
-			Assert.True(GameFixture.run_until(() => screens.debug_get_top_screen() is ScreenHome && !screens.IsTransitioning), "not home");
+			// The level-up screen, if it waited for home, is closed too.
+			if (GameFixture.run_until(() => screens.debug_get_top_screen() is ScreenPlayerUpgrading && !screens.IsTransitioning, 2f))
+			{
+				Program.run("click ScreenPlayerUpgrading.on_close_button_click");
+			}
+			Assert.True(GameFixture.run_until(() => screens.debug_get_top_screen() is ScreenHome && !screens.IsTransitioning), "not home: " + screens.debug_get_top_screen());
 		}
 
 		/// <summary>Opens the debug menu (it reopens on its last page) and taps the items.</summary>
