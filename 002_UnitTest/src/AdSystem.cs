@@ -30,16 +30,18 @@ public static class AdSystem
 
 	private static Dictionary<string, string> s_loaded_providers = new Dictionary<string, string>();
 	private static string s_active_interstitial_alias = null;
+	private static string s_active_interstitial_provider = null;
 	private static string s_active_incentivized_alias = null;
 	private static string s_last_incentivized_alias = null;
 	private static bool s_is_quitting = false;
 
 	/// <summary>
-	/// True while an interstitial or an incentivized ad is on screen or being fetched.
+	/// True while an ad network's interstitial or an incentivized ad is on screen or being fetched;
+	/// the game's own interstitials are popups, whose buttons may start a video.
 	/// </summary>
 	public static bool IsBusy
 	{
-		get { return is_interstitial_active() || s_active_incentivized_alias != null; }
+		get { return (is_interstitial_active() && s_active_interstitial_provider != InternalInterstitialAdapter.PROVIDER_NAME) || s_active_incentivized_alias != null; }
 	}
 
 	public static void initialize()
@@ -155,6 +157,7 @@ public static class AdSystem
 			return;
 		}
 		s_active_interstitial_alias = placement_alias;
+		s_active_interstitial_provider = provider;
 		if (OnInterstitialDisplayedEvent != null)
 		{
 			OnInterstitialDisplayedEvent(provider, placement_alias);
@@ -180,6 +183,19 @@ public static class AdSystem
 		if (s_is_quitting)
 		{
 			Application.Quit();
+		}
+	}
+
+	/// <summary>
+	/// A video watched to the end on the incentivized placement earns one point, as the game's own
+	/// grant for a finished video does (PopupManager.create_video_reward); interstitials' videos and
+	/// the offer wall (paid by earned currency) earn nothing here.
+	/// </summary>
+	public static void report_video_completed(string provider, string placement_alias)
+	{
+		if (placement_alias == s_active_incentivized_alias && placement_alias != ALIAS_OFFER_WALL)
+		{
+			report_reward(provider, 1);
 		}
 	}
 

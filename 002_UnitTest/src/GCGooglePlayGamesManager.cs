@@ -24,6 +24,7 @@ public class GCGooglePlayGamesManager : Singleton<GCGooglePlayGamesManager>
 			return;
 		}
 		IsInitialized = true;
+		MetaGamePlayer.on_player_login_event += on_player_login_listener;
 
 		if (automatic_signin)
 		{
@@ -50,11 +51,31 @@ public class GCGooglePlayGamesManager : Singleton<GCGooglePlayGamesManager>
 		}
 	}
 
+	/// <summary>
+	/// Links the signed-in player to the game account once both are signed in, whichever is first.
+	/// </summary>
+	private void link_account()
+	{
+		if (IsLoggedIn && Singleton<AccountsManager>.Instance.IsLoggedIn)
+		{
+			Singleton<AccountsManager>.Instance.attach_new_social_account(GooglePlayGamesAccountAdapter.ADAPTER_NAME);
+		}
+	}
+
+	private void on_player_login_listener(bool successful)
+	{
+		if (successful)
+		{
+			link_account();
+		}
+	}
+
 	private void on_login_complete(bool success)
 	{
 		IsLoggedIn = success;
 		if (success)
 		{
+			link_account();
 			if (on_login_complete_event != null)
 			{
 				on_login_complete_event();

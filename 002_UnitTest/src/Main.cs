@@ -417,6 +417,7 @@ public class Main : MonoBehaviourSingleton<Main> {
         MonoBehaviourSingleton<VisualEffectsManager>.Instance.setup();
         MonoBehaviourSingleton<WorldObjectManager>.Instance.setup();
         MonoBehaviourSingleton<BoardManager>.Instance.setup();
+        MonoBehaviourSingleton<VIPManager>.Instance.setup();
 
         // Current User Is Already Logged In
         ServerDataLoadProgress = Singleton<AccountsManager>.Instance.IsLoggedIn ? 1 : 0;
@@ -436,6 +437,9 @@ public class Main : MonoBehaviourSingleton<Main> {
 
         try {
             DeviceUtilities.OnAdvertiserIDObtained += on_advertiser_id_obtained_listener;
+            MonoBehaviourSingleton<AdManager>.Instance.setup();
+            MonoBehaviourSingleton<SocialManager>.Instance.setup();
+            GameSocialManager.setup();
         } catch (System.Exception up) {
             return;
         }

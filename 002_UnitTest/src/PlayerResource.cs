@@ -169,6 +169,7 @@ public class PlayerResource
 	{
 		switch (source)
 		{
+			case PlayerResourceSource.AdVideo:
 			case PlayerResourceSource.Battle:
 			case PlayerResourceSource.IAP:
 			case PlayerResourceSource.Tutorial:

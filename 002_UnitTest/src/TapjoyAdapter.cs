@@ -26,13 +26,14 @@ public static class TapjoyAdapter
 		TJPlacement.OnContentReady += on_content_ready_listener;
 		TJPlacement.OnContentShow += on_content_show_listener;
 		TJPlacement.OnContentDismiss += on_content_dismiss_listener;
+		TJPlacement.OnVideoComplete += on_video_complete_listener;
 		Tapjoy.OnEarnedCurrency += on_earned_currency_listener;
 		Tapjoy.Connect();
 	}
 
 	public static void request(string placement_alias)
 	{
-		// Nothing in the game sets ads up before the first video request (AdManager.setup is never called).
+		// AdManager.setup connects only while interstitials are enabled; videos connect here then.
 		initialize();
 		TJPlacement placement;
 		if (!s_placements.TryGetValue(placement_alias, out placement))
@@ -90,6 +91,11 @@ public static class TapjoyAdapter
 	{
 		IsViewShowing = false;
 		AdSystem.report_dismissed(PROVIDER_NAME, placement.GetName());
+	}
+
+	private static void on_video_complete_listener(TJPlacement placement)
+	{
+		AdSystem.report_video_completed(PROVIDER_NAME, placement.GetName());
 	}
 
 	private static void on_earned_currency_listener(string currency_name, int amount)

@@ -1,7 +1,8 @@
 // Stand-in for the Tapjoy Unity SDK (TapjoyUnity: Tapjoy, TJPlacement), the ad and offer wall
-// service, which has no money in it: a request is filled with a blank placement, which shows and
-// completes (is dismissed) at once; a test may set TJPlacement.StandInFill (a stand-in addition) to
-// false for no fill. Earned currency is never reported from here. Callbacks come on the next frame.
+// service, which has no money in it: a request is filled with a blank placement, which shows, plays
+// its blank video to the end and is dismissed at once; a test may set TJPlacement.StandInFill (a
+// stand-in addition) to false for no fill. Earned currency is never reported from here. Callbacks come on the next frame.
+// Connecting and showing print a line each ("[Tapjoy] Connect", "[Tapjoy] Show <placement>").
 using System.Threading;
 
 namespace TapjoyUnity
@@ -17,6 +18,7 @@ namespace TapjoyUnity
 		public static void Connect()
 		{
 			IsConnected = true;
+			System.Console.WriteLine("[Tapjoy] Connect");
 		}
 	}
 
@@ -27,12 +29,14 @@ namespace TapjoyUnity
 		public delegate void OnContentReadyHandler(TJPlacement placement);
 		public delegate void OnContentShowHandler(TJPlacement placement);
 		public delegate void OnContentDismissHandler(TJPlacement placement);
+		public delegate void OnVideoCompleteHandler(TJPlacement placement);
 
 		public static event OnRequestSuccessHandler OnRequestSuccess;
 		public static event OnRequestFailureHandler OnRequestFailure;
 		public static event OnContentReadyHandler OnContentReady;
 		public static event OnContentShowHandler OnContentShow;
 		public static event OnContentDismissHandler OnContentDismiss;
+		public static event OnVideoCompleteHandler OnVideoComplete;
 
 		/// <summary>Stand-in only: whether requests find content (a blank placement); true unless a test says otherwise.</summary>
 		public static bool StandInFill { get; set; } = true;
@@ -79,9 +83,11 @@ namespace TapjoyUnity
 			}
 			m_is_content_available = false;
 			m_is_content_ready = false;
+			System.Console.WriteLine("[Tapjoy] Show " + m_name);
 			post(() =>
 			{
 				if (OnContentShow != null) OnContentShow(this);
+				if (OnVideoComplete != null) OnVideoComplete(this);
 				if (OnContentDismiss != null) OnContentDismiss(this);
 			});
 		}
