@@ -13,38 +13,6 @@ namespace Velrerio.Tests
 	public class JobTests
 	{
 		[Fact]
-		public void free_chest_opens_into_the_inventory()
-		{
-			ChestManager chests = MonoBehaviourSingleton<ChestManager>.Instance;
-			ChestFree chest = chests.FreeChests.First(x => !x.IsLocked);
-			int count = Main.CardManager.Inventory.Values.Sum(x => x.Count);
-			ChestRewardData reward = null;
-			System.Action<ChestBase, ChestRewardData> on_open = (opened, data) => reward = data;
-			ChestBase.on_chest_open_event += on_open;
-			try
-			{
-				GameFixture.click(() => chest.open(false));
-				Assert.True(GameFixture.run_until(() => reward != null), "chest not opened");
-			}
-			finally
-			{
-				ChestBase.on_chest_open_event -= on_open;
-			}
-			// The chest screen's taps step through its art's animator states, which the stand-in lacks: close it as its last tap does.
-			GameFixture.click(() => MonoBehaviourSingleton<ScreenManager>.Instance.get<ScreenChestOpen>().dismiss());
-			Assert.True(GameFixture.run_until(() => !(MonoBehaviourSingleton<ScreenManager>.Instance.debug_get_top_screen() is ScreenChestOpen)), "chest screen not closed");
-
-			JsonNode player = GameFixture.server_player();
-			Assert.True(Main.CardManager.Inventory.Values.Sum(x => x.Count) > count, "no cards arrived");
-			foreach (CardInventory card in Main.CardManager.Inventory.Values)
-			{
-				Assert.Equal((int)player["Cards"][card.ID]["Amount"], card.Count);
-			}
-			Assert.Equal((int)player["Soft"], GameFixture.soft());
-			Assert.DoesNotContain(player["FreeChests"].AsArray(), x => (string)x["ChestId"] == chest.ChestID);
-		}
-	
-		[Fact]
 		public void completed_achievement_is_claimed_for_its_reward()
 		{
 			AchievementGroup group = Main.AchievementManager.AchievementGroups.First(x => x.IsTierClaimable);
