@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
@@ -8,7 +9,7 @@ namespace Velrerio.Tests
 {
 	/// <summary>
 	/// Chests from home's slots: the free slot's tap opens its chest and the chest screen's taps step through it; a won
-	/// ranked battle puts a chest in a ranked slot, whose popup starts its timer and unlocks it for gems.
+	/// ranked battle puts a chest in a ranked slot, whose popup starts its timer and unlocks it for gems (not for too few).
 	/// </summary>
 	[Collection(GameCollection.NAME)]
 	public class ChestTests
@@ -34,6 +35,113 @@ namespace Velrerio.Tests
 				EngineLoop.RunFor(2f);
 			}
 			Assert.True(GameFixture.run_until(() => top_screen() is ScreenHome), "not home");
+		}
+
+		static Battle battle()
+		{
+			return Main.BattleManager.Battle;
+		}
+
+		static bool my_turn()
+		{
+			return battle() != null && battle().BattleState == BattleState.TurnIdle && battle().IsLocalPlayerTurn;
+		}
+
+		static int distance(IntVector2 a, IntVector2 b)
+		{
+			return Math.Abs(a.Col - b.Col) + Math.Abs(a.Row - b.Row);
+		}
+
+		/// <summary>
+		/// Home's battle button, the mulligan keeping the hand, then the player's turns (play_turn) through the battle's
+		/// own calls until the rewards arrive.
+		/// </summary>
+		static BattleRewards play_ranked_battle()
+		{
+			StartTests.skip_tutorial();
+			BattleRewards rewards = null;
+			Action<BattleRewards> on_rewards = x => rewards = x;
+			BattleManager.on_battle_rewards_available_event += on_rewards;
+			try
+			{
+				bool mulligan = false;
+				Action<double> on_mulligan = x => mulligan = true;
+				Battle.on_battle_mulligan_phase_begin_event += on_mulligan;
+				GameFixture.click(() => UnityEngine.Object.FindObjectOfType<ScreenHome>().on_find_match_click());
+				Assert.True(GameFixture.run_until(() => mulligan, 30f), "no mulligan");
+				Battle.on_battle_mulligan_phase_begin_event -= on_mulligan;
+				GameFixture.click(() => battle().mulligan(new List<CardReferenceBase>()));
+				Assert.True(GameFixture.run_until(my_turn, 30f), "no battle turn");
+				Assert.Equal(BattleType.Ranked, battle().BattleType);
+				while (rewards == null)
+				{
+					Assert.True(GameFixture.run_until(() => my_turn() || rewards != null, 30f), "turn did not come back");
+					if (rewards == null)
+					{
+						play_turn();
+					}
+				}
+				return rewards;
+			}
+			finally
+			{
+				BattleManager.on_battle_rewards_available_event -= on_rewards;
+			}
+		}
+
+		static void act(Func<PlayerActionError> action)
+		{
+			if (action() == PlayerActionError.None)
+			{
+				GameFixture.run_until(() => my_turn() || battle() == null || battle().BattleState >= BattleState.BattleEnding, 10f);
+			}
+		}
+
+		/// <summary>
+		/// One turn of a race for the enemy tower: the mana coin spent, the unit cards of most tower damage for their
+		/// mana played nearest the enemy tower while the mana lasts, every unit attacking the tower (moving into range on
+		/// the way), else the enemy unit nearest the own tower, else moving toward the enemy tower; then the turn ends.
+		/// </summary>
+		static void play_turn()
+		{
+			BattlePlayer me = battle().get_player(BattlePlayerType.Local);
+			UnitBase own_tower = battle().UnitManager.get_tower(BattlePlayerType.Local);
+			UnitBase tower = battle().UnitManager.get_tower(BattlePlayerType.Enemy);
+			int mana = me.ManaCurrent;
+			if (me.HasManaCoin && battle().use_mana_coin() == PlayerActionError.None)
+			{
+				GameFixture.run_until(() => me.ManaCurrent > mana);
+			}
+			for (CardReferenceBase card; my_turn() && (card = me.Hand.OfType<CardReferenceUnit>().Where(x => me.can_cast_card(x) == PlayerActionError.None && x.HasValidCardPlayLocations).OrderByDescending(x => (float)x.AttackDamageTower / x.ManaCost).ThenByDescending(x => x.ManaCost).FirstOrDefault()) != null;)
+			{
+				IntVector2 at = card.ValidCardPlayLocations.OrderBy(x => distance(x, tower.BoardPosition)).First();
+				act(() => battle().play_card(card, at));
+			}
+			foreach (UnitBase unit in battle().UnitManager.SpawnedUnits.Values.Where(x => x.Owner == me && x.UnitType != UnitType.Tower).ToList())
+			{
+				if (!my_turn() || tower.CurrentHP <= 0 || unit.CurrentHP <= 0)
+				{
+					continue;
+				}
+				UnitBase[] targets = new[] { tower }.Concat(battle().UnitManager.SpawnedUnits.Values.Where(x => x.Owner != me && x.UnitType != UnitType.Tower).OrderBy(x => distance(x.BoardPosition, own_tower.BoardPosition))).ToArray();
+				UnitBase target = targets.FirstOrDefault(x => battle().attack_unit(unit, x) == PlayerActionError.None);
+				if (target != null)
+				{
+					act(() => PlayerActionError.None);
+				}
+				else if (unit.can_move())
+				{
+					IntVector2 to = unit.ValidMovePositions.OrderBy(x => distance(x, tower.BoardPosition)).FirstOrDefault();
+					if (to != null)
+					{
+						act(() => battle().move_unit(unit, to));
+					}
+				}
+			}
+			if (my_turn())
+			{
+				act(() => { battle().end_turn(); return PlayerActionError.None; });
+			}
 		}
 
 		static void assert_inventory_as_on_server()
@@ -85,6 +193,100 @@ namespace Velrerio.Tests
 			Assert.Equal(0, opened);
 			Assert.True(top_screen() is ScreenHome, "left home");
 			Assert.True(chests.NextFreeChestSecondsRemaining > 0f);
+		}
+
+		/// <summary>A won ranked battle: its chest shows in the outro's reward slot, the outro's home button goes home, where the chest lands in a ranked slot.</summary>
+		static ChestRanked win_ranked_chest()
+		{
+			BattleRewards rewards = play_ranked_battle();
+			Assert.Equal(BattleResult.Win, rewards.Result);
+			Assert.NotNull(rewards.Chest);
+			Assert.True(GameFixture.run_until(() => top_screen() is ScreenBattleOutro), "no battle outro");
+			Assert.NotNull(top_screen().GetComponentInChildren<WidgetChest>());
+			VelrerioHost.Program.run("click ScreenBattleOutro.on_home_click");
+			Assert.True(GameFixture.run_until(() => top_screen() is ScreenHome), "not home");
+			ScreenHome home = (ScreenHome)top_screen();
+			Assert.True(GameFixture.run_until(() => home.RankedChestSlots.Any(x => x.Chest == rewards.Chest)), "chest not in a slot");
+			JsonNode slot = GameFixture.server_player()["RankedChests"].AsArray()[rewards.Chest.SlotNumber];
+			Assert.Equal(rewards.Chest.ChestID, (string)slot["ChestId"]);
+			return (ChestRanked)rewards.Chest;
+		}
+
+		/// <summary>The ranked slot holding the chest, tapped: its popup shows.</summary>
+		static PopupChestRanked tap_slot(ChestRanked chest)
+		{
+			WidgetChestSlotRanked slot = MonoBehaviourSingleton<ScreenManager>.Instance.get<ScreenHome>().RankedChestSlots.First(x => x.Chest == chest);
+			GameFixture.click(slot.on_click);
+			Assert.True(GameFixture.run_until(() => MonoBehaviourSingleton<PopupManager>.Instance.is_active<PopupChestRanked>()), "no chest popup");
+			EngineLoop.RunFor(0.5f);
+			return MonoBehaviourSingleton<PopupManager>.Instance.get_active<PopupChestRanked>();
+		}
+
+		/// <summary>Gems added or taken as the debug menu does it (server and client).</summary>
+		static void award_gems(int delta)
+		{
+			int gems = GameFixture.gems() + delta;
+			PlayerResourceManager resources = MonoBehaviourSingleton<PlayerResourceManager>.Instance;
+			GameFixture.click(() =>
+			{
+				if (delta > 0)
+				{
+					resources.add_amount(PlayerResourceType.CurrencyPremium, delta, PlayerResourceSource.DebugMenu);
+				}
+				else
+				{
+					resources.remove_amount(PlayerResourceType.CurrencyPremium, -delta, PlayerResourceSource.DebugMenu);
+				}
+			});
+			Assert.True(GameFixture.run_until(() => GameFixture.gems() == gems), "gems not awarded");
+		}
+
+		[Fact]
+		public void won_ranked_battle_puts_a_chest_in_a_slot_whose_timer_starts_and_gems_unlock_it()
+		{
+			int gems_before = GameFixture.gems();
+			ChestRanked chest = win_ranked_chest();
+			Assert.True(GameFixture.run_until(() => UnityEngine.Object.FindObjectOfType<TutorialUnlockChest>() != null), "no unlock tutorial");
+
+			// The slot's popup starts the unlock timer, on the server too.
+			tap_slot(chest);
+			VelrerioHost.Program.run("click PopupChestRanked.on_start_unlock_click");
+			Assert.True(GameFixture.run_until(() => chest.IsUnlocking), "timer not started");
+			Assert.True((long)GameFixture.server_player()["RankedChests"].AsArray()[chest.SlotNumber]["DisplayAt"] > DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+
+			// While the unlock tutorial leads, the popup refuses gems: closing it ends the tutorial.
+			if (tap_slot(chest).TutorialLocked)
+			{
+				VelrerioHost.Program.run("click PopupChestRanked.dismiss");
+				Assert.True(GameFixture.run_until(() => UnityEngine.Object.FindObjectOfType<TutorialUnlockChest>() == null), "tutorial not dismissed");
+				tap_slot(chest);
+			}
+
+			// A gem short of the price: the popup refuses and offers gems instead; nothing changes.
+			int cost = chest.UnlockCost;
+			award_gems(cost - 1 - GameFixture.gems());
+			VelrerioHost.Program.run("click PopupChestRanked.on_unlock_premium_click");
+			PopupManager popups = MonoBehaviourSingleton<PopupManager>.Instance;
+			Assert.True(GameFixture.run_until(() => popups.is_active<PopupNotEnoughCurrency>()), "no not-enough-gems popup");
+			EngineLoop.RunFor(1f);
+			Assert.True(chest.IsUnlocking);
+			Assert.Equal(cost - 1, GameFixture.gems());
+			Assert.Equal(cost - 1, (int)GameFixture.server_player()["Gems"]);
+			Assert.Equal(chest.ChestID, (string)GameFixture.server_player()["RankedChests"].AsArray()[chest.SlotNumber]["ChestId"]);
+			VelrerioHost.Program.run("click PopupNotEnoughCurrency.on_dismiss_click");
+
+			// With the price, the popup unlocks it for gems and it opens into the inventory.
+			award_gems(1);
+			int cards = card_count();
+			VelrerioHost.Program.run("click PopupChestRanked.on_unlock_premium_click");
+			tap_through_chest_screen();
+			Assert.True(GameFixture.gems() <= 1, "gems " + GameFixture.gems() + " left of " + cost);
+			Assert.True(card_count() > cards, "no cards arrived");
+			assert_inventory_as_on_server();
+			Assert.DoesNotContain(chest, MonoBehaviourSingleton<ChestManager>.Instance.RankedChests);
+			Assert.DoesNotContain(GameFixture.server_player()["RankedChests"].AsArray(), x => x != null && (string)x["ChestId"] == chest.ChestID);
+			award_gems(gems_before - GameFixture.gems());
+			Assert.False(popups.is_any_active(), "popups left open");
 		}
 	}
 }
