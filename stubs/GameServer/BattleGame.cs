@@ -515,13 +515,18 @@ namespace GameServer
 		{
 			BattleSide side = ActiveSide;
 			side.ManaBonus = 0;
-			// The hand's played slots are refilled as the turn ends: the client draws the new cards when the other side's turn begins.
+			refill_hand(side);
+			emit("turn_end_complete", new JsonObject() { ["players"] = players_json() }, side, request);
+			pass_turn();
+		}
+
+		/// <summary>The hand's played slots are refilled as the turn ends: the client draws the new cards when the other side's turn begins.</summary>
+		private void refill_hand(BattleSide side)
+		{
 			for (int i = 0; i < side.Hand.Count; ++i)
 			{
 				side.Hand[i] = side.Hand[i] ?? draw(side);
 			}
-			emit("turn_end_complete", new JsonObject() { ["players"] = players_json() }, side, request);
-			pass_turn();
 		}
 
 		/// <summary>A turn that ran out ends as the client's timeout handling reads it: debug_timeout_resume_complete with the players, then the next turn.</summary>
@@ -529,6 +534,7 @@ namespace GameServer
 		{
 			m_timed_out = false;
 			ActiveSide.ManaBonus = 0;
+			refill_hand(ActiveSide);
 			emit("debug_timeout_resume_complete", new JsonObject() { ["players"] = players_json() }, Player, request);
 			pass_turn();
 		}
