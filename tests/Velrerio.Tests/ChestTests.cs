@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
@@ -53,12 +52,20 @@ namespace Velrerio.Tests
 		}
 
 		/// <summary>
-		/// Home's battle button, the mulligan keeping the hand, then the player's turns (play_turn) through the battle's
-		/// own calls until the rewards arrive.
+		/// Home's battle button, the mulligan's button keeping the hand, then the player's turns (play_turn) through the
+		/// battle's own calls until the rewards arrive. Once the multiplayer unlock is done, the battle button asks for
+		/// ten cards first: the missing ones are awarded as the debug menu does.
 		/// </summary>
 		static BattleRewards play_ranked_battle()
 		{
 			StartTests.skip_tutorial();
+			if (MonoBehaviourSingleton<TutorialManager>.Instance.has_completed_tutorial<TutorialUnlockedMultiplayer>())
+			{
+				foreach (CardDefinitionExteneralBase card in Main.CardManager.DefinitionsExternal.Values.Where(x => x.ShowInInventory && x.CardType != CardType.Tower && !Main.CardManager.Inventory.ContainsKey(x.BaseID)).Take(Math.Max(0, 10 - Main.CardManager.InventoryCountNonTower)).ToList())
+				{
+					CardTests.award_new_card(card.BaseID);
+				}
+			}
 			BattleRewards rewards = null;
 			Action<BattleRewards> on_rewards = x => rewards = x;
 			BattleManager.on_battle_rewards_available_event += on_rewards;
@@ -70,7 +77,7 @@ namespace Velrerio.Tests
 				GameFixture.click(() => UnityEngine.Object.FindObjectOfType<ScreenHome>().on_find_match_click());
 				Assert.True(GameFixture.run_until(() => mulligan, 30f), "no mulligan");
 				Battle.on_battle_mulligan_phase_begin_event -= on_mulligan;
-				GameFixture.click(() => battle().mulligan(new List<CardReferenceBase>()));
+				VelrerioHost.Program.run("click WidgetMulligan.on_confirm_clicked");
 				Assert.True(GameFixture.run_until(my_turn, 30f), "no battle turn");
 				Assert.Equal(BattleType.Ranked, battle().BattleType);
 				while (rewards == null)
@@ -98,9 +105,9 @@ namespace Velrerio.Tests
 		}
 
 		/// <summary>
-		/// One turn of a race for the enemy tower: the mana coin spent, the unit cards of most tower damage for their
-		/// mana played nearest the enemy tower while the mana lasts, every unit attacking the tower (moving into range on
-		/// the way), else the enemy unit nearest the own tower, else moving toward the enemy tower; then the turn ends.
+		/// One turn of a race for the enemy tower: the mana coin spent, the unit cards of most tower damage for their mana
+		/// played nearest the enemy tower while the mana lasts, every unit attacking the tower (moving into range on the way), else the enemy
+		/// unit nearest the own tower, else moving toward the enemy tower; then the turn ends.
 		/// </summary>
 		static void play_turn()
 		{
