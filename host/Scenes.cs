@@ -73,10 +73,18 @@ namespace VelrerioHost
 
 		static void build_main()
 		{
+			// The world camera above the board's middle, looking down on it; NGUI's camera as NGUI makes it, in the
+			// interface's units (orthographic, the UI Root's 720 units high, its near plane ten sizes behind the widgets).
 			GameObject camera = new GameObject("Main Camera", typeof(Camera));
 			camera.tag = "MainCamera";
+			camera.transform.position = new Vector3(-3f, 7f, -2f);
+			camera.transform.rotation = Quaternion.Euler(60f, 0f, 0f);
 			GameObject ui_root = new GameObject("UI Root", typeof(UIRoot));
-			new GameObject("Camera", typeof(Camera), typeof(UICamera)).transform.SetParent(ui_root.transform, false);
+			Camera ui_camera = new GameObject("Camera", typeof(Camera), typeof(UICamera)).GetComponent<Camera>();
+			ui_camera.transform.SetParent(ui_root.transform, false);
+			ui_camera.orthographic = true;
+			ui_camera.orthographicSize = 360f;
+			ui_camera.nearClipPlane = -3600f;
 			foreach (Type type in MAIN_SCENE_OBJECTS)
 			{
 				place(type);
@@ -104,6 +112,8 @@ namespace VelrerioHost
 				tiles[i].transform.SetParent(board.transform, false);
 			}
 			set(board, "m_board_tile_list", tiles);
+			// The origin tile lies flat, facing up: its plane is the board's (BoardManager.setup).
+			((Transform)get(board, "m_origin_tile")).localRotation = Quaternion.Euler(90f, 0f, 0f);
 
 			// One resource per type, under the ids the server uses.
 			PlayerResourceManager resources = place<PlayerResourceManager>();
@@ -115,8 +125,10 @@ namespace VelrerioHost
 			});
 
 			// The battle hand's slots, which WidgetHand.Awake reads from its prefab: four card slots in the grid, each
-			// with its draw Animation, and the tutorial, tower and mana anchors, each with its hide and show effects.
-			WidgetHand hand = (WidgetHand)get(Resources.Load<ScreenBattle>("UI/Screens/ScreenBattle"), "m_player_hand");
+			// with its draw Animation, and the tutorial, tower and mana anchors, each with its hide and show effects. The
+			// mulligan hands its cards and mana coin over to them (WidgetMulligan.on_mulligan_to_hand_complete).
+			ScreenBattle battle = Resources.Load<ScreenBattle>("UI/Screens/ScreenBattle");
+			WidgetHand hand = (WidgetHand)get(battle, "m_player_hand");
 			Transform grid = ((UIGrid)get(hand, "m_grid")).transform;
 			for (int i = grid.childCount; i < 4; i++)
 			{
@@ -131,6 +143,9 @@ namespace VelrerioHost
 					new GameObject(effect, typeof(ParticleSystem)).transform.SetParent(anchor, false);
 				}
 			}
+			WidgetMulligan mulligan = (WidgetMulligan)get(battle, "m_mulligan");
+			set(mulligan, "m_transition_to_hand_tween_targets", grid.Cast<Transform>().ToArray());
+			set(mulligan, "m_transition_to_hand_mana_coin_targets", get(hand, "m_mana_coin_anchor"));
 
 			// The shop's products (its children), in the lists the editor caches from them (ProductManager.editor_cache).
 			ProductManager products = place<ProductManager>();
