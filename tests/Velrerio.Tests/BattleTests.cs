@@ -38,7 +38,7 @@ namespace Velrerio.Tests
 		/// Home's battle button (find_battle); the mulligan it opens with is confirmed keeping the whole hand; then
 		/// frames until the battle waits for the player's first move.
 		/// </summary>
-		static BattlePlayer start_ranked_battle()
+		internal static BattlePlayer start_ranked_battle()
 		{
 			StartTests.skip_tutorial();
 			bool mulligan = false;
@@ -80,7 +80,7 @@ namespace Velrerio.Tests
 		}
 
 		/// <summary>Runs until the battle outro shows; its shown outcome labels, after its home button went back to home.</summary>
-		static string[] outro_outcome()
+		internal static string[] outro_outcome()
 		{
 			Assert.True(GameFixture.run_until(() => UnityEngine.Object.FindObjectOfType<ScreenBattleOutro>() != null, 20f), "no battle outro");
 			ScreenBattleOutro outro = UnityEngine.Object.FindObjectOfType<ScreenBattleOutro>();
@@ -91,7 +91,7 @@ namespace Velrerio.Tests
 		}
 
 		/// <summary>Frames until the local player's turn is idle with no action playing; false once the battle is over.</summary>
-		static bool wait_for_my_turn()
+		internal static bool wait_for_my_turn()
 		{
 			GameFixture.run_until(() => battle() == null || battle().BattleState == BattleState.BattleOver || (my_turn() && battle().ActionManager.NumActionsRemaining == 0), 30f);
 			return my_turn();
@@ -102,7 +102,7 @@ namespace Velrerio.Tests
 		/// its play tile nearest the bot's tower (mana drops by its cost, its unit stands there), then each unit tapped and
 		/// sent at the tower where it reaches it (its HP drops by the unit's damage), else moved towards it; then end turn.
 		/// </summary>
-		static void play_turn(BattlePlayer me)
+		internal static void play_turn(BattlePlayer me)
 		{
 			UnitBase tower = battle().UnitManager.get_tower(BattlePlayerType.Enemy);
 			if (me.HasManaCoin && battle().Round >= 2)

@@ -241,7 +241,7 @@ namespace Velrerio.Tests
 		}
 
 		/// <summary>A card the player lacks, awarded by the server's debug call and added as the game adds cards it receives.</summary>
-		static void award_new_card(string id)
+		internal static void award_new_card(string id)
 		{
 			Dictionary<string, object> query = new Dictionary<string, object>() { { "card_id", id }, { "amount", 1 } };
 			GameFixture.click(() => RESTfulServerCallManager.send(RESTfulActionType.DebugCardsAwardCards, query, x =>
