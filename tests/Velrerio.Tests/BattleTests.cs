@@ -38,7 +38,7 @@ namespace Velrerio.Tests
 		/// Home's battle button (find_battle); the mulligan it opens with is confirmed keeping the whole hand; then
 		/// frames until the battle waits for the player's first move.
 		/// </summary>
-		static BattlePlayer start_ranked_battle()
+		internal static BattlePlayer start_ranked_battle()
 		{
 			StartTests.skip_tutorial();
 			bool mulligan = false;
@@ -80,7 +80,7 @@ namespace Velrerio.Tests
 		}
 
 		/// <summary>Runs until the battle outro shows; its shown outcome labels, after its home button went back to home.</summary>
-		static string[] outro_outcome()
+		internal static string[] outro_outcome()
 		{
 			Assert.True(GameFixture.run_until(() => UnityEngine.Object.FindObjectOfType<ScreenBattleOutro>() != null, 20f), "no battle outro");
 			ScreenBattleOutro outro = UnityEngine.Object.FindObjectOfType<ScreenBattleOutro>();
@@ -88,6 +88,75 @@ namespace Velrerio.Tests
 			GameFixture.click(() => outro.on_home_click());
 			Assert.True(GameFixture.run_until(() => MonoBehaviourSingleton<ScreenManager>.Instance.debug_get_top_screen() is ScreenHome), "not home");
 			return outcome;
+		}
+
+		/// <summary>Frames until the local player's turn is idle with no action playing; false once the battle is over.</summary>
+		internal static bool wait_for_my_turn()
+		{
+			GameFixture.run_until(() => battle() == null || battle().BattleState == BattleState.BattleOver || (my_turn() && battle().ActionManager.NumActionsRemaining == 0), 30f);
+			return my_turn();
+		}
+
+		/// <summary>
+		/// One turn through the start's commands: the mana coin from the third round on, each castable unit card dragged to
+		/// its play tile nearest the bot's tower (mana drops by its cost, its unit stands there), then each unit tapped and
+		/// sent at the tower where it reaches it (its HP drops by the unit's damage), else moved towards it; then end turn.
+		/// </summary>
+		internal static void play_turn(BattlePlayer me)
+		{
+			UnitBase tower = battle().UnitManager.get_tower(BattlePlayerType.Enemy);
+			if (me.HasManaCoin && battle().Round >= 2)
+			{
+				int coin_mana = me.ManaCurrent;
+				Program.run("drag WidgetCardManaCoin 1 2");
+				Assert.True(GameFixture.run_until(() => !me.HasManaCoin && me.ManaCurrent == coin_mana + 1), "mana coin not used");
+				wait_for_my_turn();
+			}
+			for (int i = 0; i < me.Hand.Count && my_turn(); i++)
+			{
+				CardReferenceBase card = me.Hand[i];
+				if (card == null || card.CardType != CardType.Unit || me.can_cast_card(card) != PlayerActionError.None || !card.HasValidCardPlayLocations)
+				{
+					continue;
+				}
+				IntVector2 tile = card.ValidCardPlayLocations.OrderBy(x => IntVector2.distance(x, tower.BoardPosition)).First();
+				int mana = me.ManaCurrent;
+				Assert.True(GameFixture.run_until(() => UnityEngine.Object.FindObjectsOfType<WidgetCardExternalBase>().Any(x => x.CardReference == card && x.IsDragEnabled)), "card not in hand: " + card.BaseID);
+				Program.run("drag " + (i + 1) + " " + tile.Col + " " + tile.Row);
+				Assert.True(GameFixture.run_until(() => me.ManaCurrent == mana - card.ManaCost && battle().UnitManager.get_unit(tile)?.CardID == card.BaseID), "card not played: " + card.BaseID);
+				wait_for_my_turn();
+			}
+			ScreenBattle screen = UnityEngine.Object.FindObjectOfType<ScreenBattle>();
+			foreach (UnitBase unit in battle().UnitManager.SpawnedUnits.Values.Where(x => x.Owner == me && x.UnitType != UnitType.Tower).ToList())
+			{
+				if (!my_turn() || unit.IsDead)
+				{
+					continue;
+				}
+				if (screen.SelectedUnit == null || screen.SelectedUnit.Unit != unit)
+				{
+					Program.run("tile " + unit.BoardPosition.Col + " " + unit.BoardPosition.Row);
+				}
+				if (unit.ValidAttackPositions.Contains(tower.BoardPosition) || unit.ValidMoveAttackPositions.Any(x => x.AttackPosition == tower.BoardPosition))
+				{
+					int hp = tower.CurrentHP;
+					Program.run("tile " + tower.BoardPosition.Col + " " + tower.BoardPosition.Row);
+					Assert.True(GameFixture.run_until(() => tower.CurrentHP == Math.Max(0, hp - unit.AttackDamageTotal)), "tower not hit by " + unit.CardID);
+					wait_for_my_turn();
+				}
+				else if (unit.ValidMovePositions.Any())
+				{
+					IntVector2 to = unit.ValidMovePositions.OrderBy(x => IntVector2.distance(x, tower.BoardPosition)).First();
+					Program.run("tile " + to.Col + " " + to.Row);
+					Assert.True(GameFixture.run_until(() => unit.BoardPosition == to), unit.CardID + " not moved");
+					wait_for_my_turn();
+				}
+			}
+			if (my_turn())
+			{
+				Program.run("click ScreenBattle.on_end_turn_click");
+				Program.run("click PopupConfirmation.on_confirm_click");
+			}
 		}
 
 		/// <summary>

@@ -27,7 +27,7 @@ namespace Velrerio.Tests
 	{
 		public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections)
 		{
-			return collections.OrderBy(x => x.DisplayName == StartCollection.NAME ? 2 : x.DisplayName == GameCollection.NAME ? 1 : 0);
+			return collections.OrderBy(x => x.DisplayName == StartCollection.NAME ? 3 : x.DisplayName == ArenaTests.COLLECTION ? 2 : x.DisplayName == GameCollection.NAME ? 1 : 0);
 		}
 	}
 
