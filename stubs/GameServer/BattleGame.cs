@@ -483,17 +483,13 @@ namespace GameServer
 
 		#region Turns and the end
 
-		/// <summary>Mana for the round, one tower ability, units ready, empty hand slots refilled; a ranked turn's timer starts.</summary>
+		/// <summary>Mana for the round, one tower ability, units ready; a ranked turn's timer starts.</summary>
 		private void begin_turn(BattleSide side)
 		{
 			m_turn_until = Ranked ? now_ms() + rule("turn_time_ms") : 0;
 			side.Mana = Math.Min(rule("mana_start") + Round * rule("mana_per_round"), rule("mana_max"));
 			side.ManaBonus = 0;
 			side.TowerAttacks = 1;
-			for (int i = 0; i < side.Hand.Count; ++i)
-			{
-				side.Hand[i] = side.Hand[i] ?? draw(side);
-			}
 			foreach (BattleUnit unit in Units.Where(x => x.Owner == side.Id && !x.IsTower))
 			{
 				unit.MoveCount = 1;
@@ -519,8 +515,18 @@ namespace GameServer
 		{
 			BattleSide side = ActiveSide;
 			side.ManaBonus = 0;
+			refill_hand(side);
 			emit("turn_end_complete", new JsonObject() { ["players"] = players_json() }, side, request);
 			pass_turn();
+		}
+
+		/// <summary>The hand's played slots are refilled as the turn ends: the client draws the new cards when the other side's turn begins.</summary>
+		private void refill_hand(BattleSide side)
+		{
+			for (int i = 0; i < side.Hand.Count; ++i)
+			{
+				side.Hand[i] = side.Hand[i] ?? draw(side);
+			}
 		}
 
 		/// <summary>A turn that ran out ends as the client's timeout handling reads it: debug_timeout_resume_complete with the players, then the next turn.</summary>
@@ -528,6 +534,7 @@ namespace GameServer
 		{
 			m_timed_out = false;
 			ActiveSide.ManaBonus = 0;
+			refill_hand(ActiveSide);
 			emit("debug_timeout_resume_complete", new JsonObject() { ["players"] = players_json() }, Player, request);
 			pass_turn();
 		}
