@@ -112,6 +112,7 @@ namespace Velrerio.Tests
 		public void idle_turn_ends_by_its_timer()
 		{
 			start_ranked_battle();
+			int round = battle().Round;
 			Func<string> timer = () => UnityEngine.Object.FindObjectsOfType<UILabel>().FirstOrDefault(x => x.name == "m_label_timer" && x.gameObject.activeInHierarchy && x.text.EndsWith("s"))?.text;
 			bool timed_out = false;
 			Action<Battle, bool, int> on_turn_end = (b, timeout, mana) => timed_out |= timeout;
@@ -125,8 +126,7 @@ namespace Velrerio.Tests
 			{
 				Battle.on_battle_turn_end_event -= on_turn_end;
 			}
-			Assert.False(battle().IsLocalPlayerTurn);
-			Assert.True(GameFixture.run_until(my_turn, 30f), "no next turn");
+			Assert.True(GameFixture.run_until(() => my_turn() && battle().Round > round, 30f), "no next turn: " + battle()?.BattleState);
 			surrender();
 		}
 
