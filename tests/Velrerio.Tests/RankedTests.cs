@@ -30,9 +30,16 @@ namespace Velrerio.Tests
 		static WidgetMulligan find_match()
 		{
 			StartTests.skip_tutorial();
-			// Once multiplayer is unlocked (other tests), the battle button asks for 10 cards first: then its find_battle.
+			// Once multiplayer is unlocked (other tests), the battle button asks for 10 cards first: then what its find_battle does.
 			bool blocked = MonoBehaviourSingleton<TutorialManager>.Instance.has_completed_tutorial<TutorialUnlockedMultiplayer>() && Main.CardManager.InventoryCountNonTower < 10;
-			Program.run(blocked ? "click ScreenHome.find_battle" : "click ScreenHome.on_find_match_click");
+			if (blocked)
+			{
+				GameFixture.click(() => { UnityEngine.Object.FindObjectOfType<ScreenHome>().dismiss(); Main.BattleManager.find_battle(); });
+			}
+			else
+			{
+				Program.run("click ScreenHome.on_find_match_click");
+			}
 			Assert.True(GameFixture.run_until(() => UnityEngine.Object.FindObjectOfType<WidgetMulligan>() != null, 30f), "no mulligan: " + battle()?.BattleState + " " + GameFixture.open_ui() + " (blocked " + blocked + ", ranked chest slots full " + MonoBehaviourSingleton<ChestManager>.Instance.IsRankedChestSlotsFull + ", matchmaking " + Main.BattleManager.IsMatchMaking + ")");
 			// Its show tween ends in on_show_complete_receiver, from when the cards take taps.
 			Program.run("wait 1");
