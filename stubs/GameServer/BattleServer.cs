@@ -176,7 +176,8 @@ namespace GameServer
 		/// <summary>
 		/// Ranked battles move trophies (win +, loss - down to 0), battle counts, the win streak, the
 		/// highest arena and battlesWon quest objectives, and a ranked win puts a ranked chest into a
-		/// free slot; training and tutorial battles change nothing. Ranked and training battles go
+		/// free slot, as a tutorial battle's first win puts its tutorial chest there; training and
+		/// tutorial battles change nothing else. Ranked and training battles go
 		/// into the player's battle history. Rewards is the answer section the client's BattleRewards
 		/// and PlayerRankingManager read.
 		/// </summary>
@@ -222,6 +223,12 @@ namespace GameServer
 				match.Rewards["quest"] = Rules.chest_json(player.Quest);
 			}
 			JsonObject chest = result == 1 && !match.Training && match.TutorialId == null ? ChestShopCalls.award_ranked_chest(player, match.Arena, match.Token) : null;
+			if (result == 1 && match.TutorialId != null && !player.TutorialsWon.Contains(match.TutorialId))
+			{
+				// A tutorial's first win: its chest (the chest type named as the tutorial, e.g. tutorial_1).
+				player.TutorialsWon.Add(match.TutorialId);
+				chest = ChestShopCalls.award_ranked_chest(player, match.Arena, match.Token, match.TutorialId);
+			}
 			if (chest != null)
 			{
 				match.Rewards["chest"] = new JsonArray(chest);

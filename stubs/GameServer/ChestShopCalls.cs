@@ -67,11 +67,12 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Puts a new ranked chest (the definitions' ranked_chest type, its timer not started) of the
-		/// battle's arena into the first free slot; answers it as BattleRewards reads it, null when
-		/// every slot is taken. The battle server calls this for a won ranked battle.
+		/// Puts a new ranked chest (the definitions' ranked_chest type, else the type given, its timer
+		/// not started) of the battle's arena into the first free slot; answers it as BattleRewards
+		/// reads it, null when every slot is taken. The battle server calls this for a won ranked
+		/// battle, and with the tutorial's chest type for a tutorial battle's first win.
 		/// </summary>
-		internal static JsonObject award_ranked_chest(PlayerState player, int arena, string battle_token)
+		internal static JsonObject award_ranked_chest(PlayerState player, int arena, string battle_token, string type = null)
 		{
 			List<ChestState> slots = ranked_slots(player);
 			int slot = slots.IndexOf(null);
@@ -79,7 +80,7 @@ namespace GameServer
 			{
 				return null;
 			}
-			ChestState chest = Rules.new_chest(J.str(GameData.Defs, "ranked_chest"), "ranked", arena, -1);
+			ChestState chest = Rules.new_chest(type ?? J.str(GameData.Defs, "ranked_chest"), "ranked", arena, -1);
 			chest.BattleToken = battle_token;
 			slots[slot] = chest;
 			return Rules.chest_json(chest, slot);
