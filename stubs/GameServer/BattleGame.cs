@@ -132,6 +132,17 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>
+		/// The chest type a tutorial's script awards for its win, while the player's tutorial flag that the script
+		/// names (ftue) is not yet set, i.e. not for a replay of a completed or skipped tutorial; else null.
+		/// </summary>
+		public static string tutorial_chest(PlayerState player, string tutorial_id)
+		{
+			JsonObject script = tutorials[tutorial_id] as JsonObject;
+			string ftue = script == null ? null : J.str(script, "ftue");
+			return ftue == null || (player.Ftue.ContainsKey(ftue) && player.Ftue[ftue]) ? null : J.str(script, "chest");
+		}
+
 		public static int rule(string key) { return (int)J.num(rules, key, 0); }
 		private static int Cols { get { return (int)J.num(rules["board"] as JsonObject, "cols", 7); } }
 		private static int Rows { get { return (int)J.num(rules["board"] as JsonObject, "rows", 5); } }

@@ -176,8 +176,8 @@ namespace GameServer
 		/// <summary>
 		/// Ranked battles move trophies (win +, loss - down to 0), battle counts, the win streak, the
 		/// highest arena and battlesWon quest objectives, and a ranked win puts a ranked chest into a
-		/// free slot, as a tutorial battle's first win puts its tutorial chest there; training and
-		/// tutorial battles change nothing else. Ranked and training battles go
+		/// free slot, as a won tutorial battle not yet completed puts its tutorial chest there; training
+		/// and tutorial battles change nothing else. Ranked and training battles go
 		/// into the player's battle history. Rewards is the answer section the client's BattleRewards
 		/// and PlayerRankingManager read.
 		/// </summary>
@@ -223,11 +223,10 @@ namespace GameServer
 				match.Rewards["quest"] = Rules.chest_json(player.Quest);
 			}
 			JsonObject chest = result == 1 && !match.Training && match.TutorialId == null ? ChestShopCalls.award_ranked_chest(player, match.Arena, match.Token) : null;
-			if (result == 1 && match.TutorialId != null && !player.TutorialsWon.Contains(match.TutorialId))
+			string tutorial_chest = match.TutorialId == null ? null : BattleGame.tutorial_chest(player, match.TutorialId);
+			if (result == 1 && tutorial_chest != null)
 			{
-				// A tutorial's first win: its chest (the chest type named as the tutorial, e.g. tutorial_1).
-				player.TutorialsWon.Add(match.TutorialId);
-				chest = ChestShopCalls.award_ranked_chest(player, match.Arena, match.Token, match.TutorialId);
+				chest = ChestShopCalls.award_ranked_chest(player, match.Arena, match.Token, tutorial_chest);
 			}
 			if (chest != null)
 			{

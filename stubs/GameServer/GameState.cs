@@ -53,8 +53,6 @@ namespace GameServer
 		public List<ChestState> FreeChests = new List<ChestState>();
 		public ChestState Quest;
 		public Dictionary<string, bool> Ftue = new Dictionary<string, bool>();
-		/// <summary>Ids of the tutorial battles won (each one's chest is given once).</summary>
-		public List<string> TutorialsWon = new List<string>();
 		public Dictionary<string, AchievementState> Achievements = new Dictionary<string, AchievementState>();
 		public bool CardsFlipped;
 		public long ShopDay = -1;
