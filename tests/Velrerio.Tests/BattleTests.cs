@@ -170,7 +170,26 @@ namespace Velrerio.Tests
 		[Fact]
 		public void ranked_battle_played_through_the_starts_drags_and_taps_is_won()
 		{
-			string data = Path.Combine(Path.GetTempPath(), "Velrerio.Tests", "battle-" + Guid.NewGuid().ToString("N"));
+			// The bot plays at random and may win a battle: a lost one is played again on a new account, three times at most.
+			string data = null;
+			List<string> shown = new List<string>();
+			for (int attempt = 0; attempt < 3 && !shown.Contains(">   m_label_outcome_local: LABEL_WINNER"); attempt++)
+			{
+				data = Path.Combine(Path.GetTempPath(), "Velrerio.Tests", "battle-" + Guid.NewGuid().ToString("N"));
+				shown = play_ranked_battle(data);
+			}
+
+			Assert.Contains(">   m_label_outcome_local: LABEL_WINNER", shown);
+			Assert.DoesNotContain(shown, x => x.StartsWith(">   m_label_outcome_enemy"));
+			JsonNode player = JsonNode.Parse(File.ReadAllText(Path.Combine(data, "GameServer", "gameserver-state.json")))["Accounts"][0]["Player"];
+			Assert.Equal(30, (int)player["Trophies"]);
+			Assert.Equal(1, (int)player["BattlesWon"]);
+			Assert.Equal(1, (int)player["Quest"]["Objectives"].AsArray().First(x => (string)x["Type"] == "battlesWon")["Current"]);
+		}
+
+		/// <summary>A new account's ranked battle in the start as its own process, played until it ends; what show printed last.</summary>
+		static List<string> play_ranked_battle(string data)
+		{
 			Directory.CreateDirectory(data);
 			File.WriteAllText(Path.Combine(data, "ab_variable_overrides.json"), "{\"Tutorials.SkipButtons.Game1Active\": true}");
 			ProcessStartInfo info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
@@ -191,13 +210,7 @@ namespace Velrerio.Tests
 				send(host, "wait 5", "quit");
 				Assert.True(host.WaitForExit(60000), "host did not quit");
 			}
-
-			Assert.Contains(">   m_label_outcome_local: LABEL_WINNER", shown);
-			Assert.DoesNotContain(shown, x => x.StartsWith(">   m_label_outcome_enemy"));
-			JsonNode player = JsonNode.Parse(File.ReadAllText(Path.Combine(data, "GameServer", "gameserver-state.json")))["Accounts"][0]["Player"];
-			Assert.Equal(30, (int)player["Trophies"]);
-			Assert.Equal(1, (int)player["BattlesWon"]);
-			Assert.Equal(1, (int)player["Quest"]["Objectives"].AsArray().First(x => (string)x["Type"] == "battlesWon")["Current"]);
+			return shown;
 		}
 
 		/// <summary>One turn as the test plays it (see above), each step checked on what show prints next.</summary>
