@@ -379,7 +379,7 @@ namespace VelrerioHost
 		}
 
 		/// <summary>The active and enabled components of the class, in hierarchy order (roots as created, children by sibling index).</summary>
-		static IEnumerable<Component> active(Type type)
+		public static IEnumerable<Component> active(Type type)
 		{
 			List<Component> found = new List<Component>();
 			foreach (GameObject root in UnityEngine.Object.FindObjectsOfType<GameObject>().Where(x => x.transform.parent == null))

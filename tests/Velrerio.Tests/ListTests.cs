@@ -164,25 +164,7 @@ namespace Velrerio.Tests
 		/// <summary>The N of a `Class#N` target: the place of the component among the active ones of its class, in hierarchy order.</summary>
 		internal static int index_of(Component component)
 		{
-			List<Component> found = new List<Component>();
-			foreach (GameObject root in UnityEngine.Object.FindObjectsOfType<GameObject>().Where(x => x.transform.parent == null))
-			{
-				collect(root.transform, component.GetType(), found);
-			}
-			return found.IndexOf(component) + 1;
-		}
-
-		static void collect(Transform node, Type type, List<Component> found)
-		{
-			if (!node.gameObject.activeInHierarchy)
-			{
-				return;
-			}
-			found.AddRange(node.GetComponents<Component>().Where(x => type.IsInstanceOfType(x) && (!(x is Behaviour b) || b.enabled)));
-			foreach (Transform child in node)
-			{
-				collect(child, type, found);
-			}
+			return Program.active(component.GetType()).ToList().IndexOf(component) + 1;
 		}
 
 		/// <summary>What shows: the top screen, the bottom bar, popups and tutorials.</summary>
