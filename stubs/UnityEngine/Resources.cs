@@ -229,7 +229,12 @@ namespace UnityEngine
 				// Data for an array of objects: one blank child each, with the element's values.
 				JsonElement[] items = data.Value.EnumerateArray().ToArray();
 				Array a = Array.CreateInstance(t.GetElementType(), items.Length);
-				for (int i = 0; i < items.Length; i++) a.SetValue(blank_value(t.GetElementType(), name + i, owner, depth, path, items[i]), i);
+				for (int i = 0; i < items.Length; i++)
+				{
+					int index = i;
+					// An element given as {"$ref": ...} is an object of the same prefab (e.g. a toast's own tween).
+					if (!deferred(t.GetElementType(), items[i], x => a.SetValue(x, index))) a.SetValue(blank_value(t.GetElementType(), name + i, owner, depth, path, items[i]), i);
+				}
 				return a;
 			}
 			if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
@@ -301,12 +306,17 @@ namespace UnityEngine
 		/// the component of the class, else of the field's type), set once the prefab is built (e.g. an EventDelegate's target).</summary>
 		static bool deferred(object target, FieldInfo f, JsonElement v)
 		{
-			if (v.ValueKind != JsonValueKind.Object || !v.TryGetProperty("$ref", out JsonElement path) || !typeof(Object).IsAssignableFrom(f.FieldType)) return false;
-			Type type = v.TryGetProperty("$type", out JsonElement t) ? find_type(t.GetString()) : f.FieldType;
+			return deferred(f.FieldType, v, x => f.SetValue(target, x));
+		}
+
+		static bool deferred(Type field_type, JsonElement v, Action<object> set)
+		{
+			if (v.ValueKind != JsonValueKind.Object || !v.TryGetProperty("$ref", out JsonElement path) || !typeof(Object).IsAssignableFrom(field_type)) return false;
+			Type type = v.TryGetProperty("$type", out JsonElement t) ? find_type(t.GetString()) : field_type;
 			s_references.Add(root =>
 			{
 				Transform node = path.GetString() == "" ? root.transform : root.transform.Find(path.GetString());
-				f.SetValue(target, type == typeof(GameObject) ? (object)node?.gameObject : node?.GetComponent(type));
+				set(type == typeof(GameObject) ? (object)node?.gameObject : node?.GetComponent(type));
 			});
 			return true;
 		}

@@ -64,15 +64,22 @@ namespace Velrerio.Tests
 			Arena next = MonoBehaviourSingleton<ArenaManager>.Instance.Arenas.First(x => x.ID == old_arena + 1);
 			int trophies = next.TrophyRangeStart - 10;
 			PlayerResourceManager resources = MonoBehaviourSingleton<PlayerResourceManager>.Instance;
-			GameFixture.click(() => resources.add_amount(PlayerResourceType.Trophy, trophies - resources.get_amount(PlayerResourceType.Trophy), PlayerResourceSource.DebugMenu));
-			Assert.True(GameFixture.run_until(() => (int)GameFixture.server_player()["Trophies"] == trophies), "trophies not set");
-
-			BattlePlayer me = BattleTests.start_ranked_battle();
-			while (BattleTests.wait_for_my_turn())
+			// The bot plays at random: a lost battle is played again, three battles at most.
+			string[] outcome = null;
+			for (int i = 0; i < 3 && (outcome == null || !outcome.Contains("m_label_outcome_local: LABEL_WINNER")); i++)
 			{
-				BattleTests.play_turn(me);
+				skip_tutorial_shown();
+				GameFixture.click(() => resources.add_amount(PlayerResourceType.Trophy, trophies - resources.get_amount(PlayerResourceType.Trophy), PlayerResourceSource.DebugMenu));
+				Assert.True(GameFixture.run_until(() => (int)GameFixture.server_player()["Trophies"] == trophies), "trophies not set");
+
+				BattlePlayer me = BattleTests.start_ranked_battle();
+				while (BattleTests.wait_for_my_turn())
+				{
+					BattleTests.play_turn(me);
+				}
+				outcome = BattleTests.outro_outcome();
 			}
-			Assert.Equal(new[] { "m_label_outcome_local: LABEL_WINNER" }, BattleTests.outro_outcome());
+			Assert.Equal(new[] { "m_label_outcome_local: LABEL_WINNER" }, outcome);
 
 			Assert.True(GameFixture.run_until(() => top() is ScreenArenas, 20f), "no arena screen: " + GameFixture.open_ui());
 			ScreenArenas screen = (ScreenArenas)top();
@@ -87,7 +94,6 @@ namespace Velrerio.Tests
 			skip_tutorial_shown();
 			Program.run("key escape");
 			Assert.True(GameFixture.run_until(() => top() is ScreenHome), "not home: " + GameFixture.open_ui());
-			skip_tutorial_shown();
 		}
 
 		/// <summary>
@@ -120,10 +126,7 @@ namespace Velrerio.Tests
 				}
 			}
 			skip_tutorial_shown();
-			foreach (CardDefinitionExteneralBase card in Main.CardManager.DefinitionsExternal.Values.Where(x => x.ShowInInventory && x.CardType != CardType.Tower && !Main.CardManager.Inventory.ContainsKey(x.BaseID)).Take(10 - Main.CardManager.InventoryCountNonTower).ToList())
-			{
-				CardTests.award_new_card(card.BaseID);
-			}
+			CardTests.award_cards_for_battle();
 		}
 
 		/// <summary>Tutorials of other jobs that show (a won battle's chest starts the chest tutorial), skipped with the debug widget's skip button.</summary>

@@ -47,7 +47,7 @@ namespace Velrerio.Tests
 			try
 			{
 				GameFixture.click(() => UnityEngine.Object.FindObjectOfType<ScreenHome>().on_find_match_click());
-				Assert.True(GameFixture.run_until(() => mulligan, 30f), "no mulligan: " + battle()?.BattleState);
+				Assert.True(GameFixture.run_until(() => mulligan, 30f), "no mulligan: " + battle()?.BattleState + " " + GameFixture.open_ui());
 			}
 			finally
 			{

@@ -252,6 +252,19 @@ namespace Velrerio.Tests
 			Assert.True(GameFixture.run_until(() => Main.CardManager.Inventory.ContainsKey(id)), "card not awarded");
 		}
 
+		/// <summary>Once multiplayer is unlocked, home's battle button asks for 10 cards: those missing, awarded as award_new_card does.</summary>
+		internal static void award_cards_for_battle()
+		{
+			if (!MonoBehaviourSingleton<TutorialManager>.Instance.has_completed_tutorial<TutorialUnlockedMultiplayer>())
+			{
+				return;
+			}
+			foreach (CardDefinitionExteneralBase card in Main.CardManager.DefinitionsExternal.Values.Where(x => x.ShowInInventory && x.CardType != CardType.Tower && !Main.CardManager.Inventory.ContainsKey(x.BaseID)).Take(System.Math.Max(0, 10 - Main.CardManager.InventoryCountNonTower)).ToList())
+			{
+				award_new_card(card.BaseID);
+			}
+		}
+
 		static List<string> server_deck(Deck deck)
 		{
 			return GameFixture.server_player()["Decks"][deck.ID].AsArray().Select(x => (string)x).ToList();

@@ -59,13 +59,7 @@ namespace Velrerio.Tests
 		static BattleRewards play_ranked_battle()
 		{
 			StartTests.skip_tutorial();
-			if (MonoBehaviourSingleton<TutorialManager>.Instance.has_completed_tutorial<TutorialUnlockedMultiplayer>())
-			{
-				foreach (CardDefinitionExteneralBase card in Main.CardManager.DefinitionsExternal.Values.Where(x => x.ShowInInventory && x.CardType != CardType.Tower && !Main.CardManager.Inventory.ContainsKey(x.BaseID)).Take(Math.Max(0, 10 - Main.CardManager.InventoryCountNonTower)).ToList())
-				{
-					CardTests.award_new_card(card.BaseID);
-				}
-			}
+			CardTests.award_cards_for_battle();
 			BattleRewards rewards = null;
 			Action<BattleRewards> on_rewards = x => rewards = x;
 			BattleManager.on_battle_rewards_available_event += on_rewards;

@@ -27,7 +27,9 @@ namespace Velrerio.Tests
 	{
 		public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections)
 		{
-			return collections.OrderBy(x => x.DisplayName == StartCollection.NAME ? 3 : x.DisplayName == ArenaTests.COLLECTION ? 2 : x.DisplayName == GameCollection.NAME ? 1 : 0);
+			// The in-game unit tests run before the game starts, as Main.Start runs them; the new account's battles first.
+			string[] order = { InGameUnitTests.COLLECTION, "Battle", ToastTests.COLLECTION, GameCollection.NAME, ArenaTests.COLLECTION, StartCollection.NAME };
+			return collections.OrderBy(x => Array.IndexOf(order, x.DisplayName));
 		}
 	}
 

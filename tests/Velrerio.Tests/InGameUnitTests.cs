@@ -9,8 +9,11 @@ namespace Velrerio.Tests
 	/// Runs the game's own unit tests through UnitTest.UnitTestManager, as Main.Start does in a
 	/// debug build: inside the main scene, after its objects woke, before anything was set up.
 	/// </summary>
+	[Collection(COLLECTION)]
 	public class InGameUnitTests
 	{
+		public const string COLLECTION = "InGame";
+
 		/// <summary>
 		/// The main scene's objects that the in-game cases reach (as placeholders of their prefabs).
 		/// </summary>
