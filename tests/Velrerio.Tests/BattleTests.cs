@@ -24,12 +24,12 @@ namespace Velrerio.Tests
 			GameFixture.start();
 		}
 
-		static Battle battle()
+		internal static Battle battle()
 		{
 			return Main.BattleManager.Battle;
 		}
 
-		static bool my_turn()
+		internal static bool my_turn()
 		{
 			return battle() != null && battle().BattleState == BattleState.TurnIdle && battle().IsLocalPlayerTurn;
 		}

@@ -16,23 +16,13 @@ namespace Velrerio.Tests
 			GameFixture.start();
 		}
 
-		static Battle battle()
-		{
-			return Main.BattleManager.Battle;
-		}
-
-		static bool my_turn()
-		{
-			return battle() != null && battle().BattleState == BattleState.TurnIdle && battle().IsLocalPlayerTurn;
-		}
-
 		/// <summary>Home's battle button; runs until the mulligan has shown its cards.</summary>
 		static WidgetMulligan find_match()
 		{
 			StartTests.skip_tutorial();
 			CardTests.award_cards_for_battle();
 			Program.run("click ScreenHome.on_find_match_click");
-			Assert.True(GameFixture.run_until(() => UnityEngine.Object.FindObjectOfType<WidgetMulligan>() != null, 30f), "no mulligan: " + battle()?.BattleState + " " + GameFixture.open_ui() + " (ranked chest slots full " + MonoBehaviourSingleton<ChestManager>.Instance.IsRankedChestSlotsFull + ", matchmaking " + Main.BattleManager.IsMatchMaking + ")");
+			Assert.True(GameFixture.run_until(() => UnityEngine.Object.FindObjectOfType<WidgetMulligan>() != null, 30f), "no mulligan: " + BattleTests.battle()?.BattleState + " " + GameFixture.open_ui() + " (ranked chest slots full " + MonoBehaviourSingleton<ChestManager>.Instance.IsRankedChestSlotsFull + ", matchmaking " + Main.BattleManager.IsMatchMaking + ")");
 			// Its show tween ends in on_show_complete_receiver, from when the cards take taps.
 			Program.run("wait 1");
 			return UnityEngine.Object.FindObjectOfType<WidgetMulligan>();
@@ -43,7 +33,7 @@ namespace Velrerio.Tests
 		{
 			find_match();
 			Program.run("click WidgetMulligan.on_confirm_clicked");
-			Assert.True(GameFixture.run_until(my_turn, 30f), "no battle turn: " + battle()?.BattleState);
+			Assert.True(GameFixture.run_until(BattleTests.my_turn, 30f), "no battle turn: " + BattleTests.battle()?.BattleState);
 		}
 
 		/// <summary>The battle screen's surrender and its popup; runs until the outro, whose home button goes home.</summary>
@@ -78,8 +68,8 @@ namespace Velrerio.Tests
 				Battle.on_battle_mulligan_phase_complete_event -= on_complete;
 			}
 			Assert.Equal(2, redrawn.Count);
-			Assert.True(GameFixture.run_until(my_turn, 30f), "no battle turn: " + battle()?.BattleState);
-			Assert.Equal(4, battle().get_player(BattlePlayerType.Local).Hand.Count(x => x != null));
+			Assert.True(GameFixture.run_until(BattleTests.my_turn, 30f), "no battle turn: " + BattleTests.battle()?.BattleState);
+			Assert.Equal(4, BattleTests.battle().get_player(BattlePlayerType.Local).Hand.Count(x => x != null));
 			surrender();
 		}
 
@@ -113,7 +103,7 @@ namespace Velrerio.Tests
 		public void idle_turn_ends_by_its_timer()
 		{
 			start_ranked_battle();
-			int round = battle().Round;
+			int round = BattleTests.battle().Round;
 			Func<string> timer = () => UnityEngine.Object.FindObjectsOfType<UILabel>().FirstOrDefault(x => x.name == "m_label_timer" && x.gameObject.activeInHierarchy && x.text.EndsWith("s"))?.text;
 			bool timed_out = false;
 			Action<Battle, bool, int> on_turn_end = (b, timeout, mana) => timed_out |= timeout;
@@ -127,7 +117,7 @@ namespace Velrerio.Tests
 			{
 				Battle.on_battle_turn_end_event -= on_turn_end;
 			}
-			Assert.True(GameFixture.run_until(() => my_turn() && battle().Round > round, 30f), "no next turn: " + battle()?.BattleState);
+			Assert.True(GameFixture.run_until(() => BattleTests.my_turn() && BattleTests.battle().Round > round, 30f), "no next turn: " + BattleTests.battle()?.BattleState);
 			surrender();
 		}
 
@@ -150,8 +140,8 @@ namespace Velrerio.Tests
 				Assert.True(GameFixture.run_until(() => !MonoBehaviourSingleton<TutorialManager>.Instance.is_any_active()), "name popup still open");
 			}
 			start_ranked_battle();
-			string id = battle().BattleToken;
-			int[] hp = { battle().UnitManager.get_tower(BattlePlayerType.Local).CurrentHP, battle().UnitManager.get_tower(BattlePlayerType.Enemy).CurrentHP };
+			string id = BattleTests.battle().BattleToken;
+			int[] hp = { BattleTests.battle().UnitManager.get_tower(BattlePlayerType.Local).CurrentHP, BattleTests.battle().UnitManager.get_tower(BattlePlayerType.Enemy).CurrentHP };
 			try
 			{
 				Program.run("network off");
@@ -166,9 +156,9 @@ namespace Velrerio.Tests
 			Program.run("click PopupNoInternet.dismiss");
 			Assert.True(GameFixture.run_until(() => popups.is_active<PopupRejoinGame>(), 10f), "no rejoin: " + GameFixture.open_ui());
 			Program.run("click PopupRejoinGame.on_confirm_click");
-			Assert.True(GameFixture.run_until(my_turn, 20f), "not back in battle: " + GameFixture.open_ui());
-			Assert.Equal(id, battle().BattleToken);
-			Assert.Equal(hp, new[] { battle().UnitManager.get_tower(BattlePlayerType.Local).CurrentHP, battle().UnitManager.get_tower(BattlePlayerType.Enemy).CurrentHP });
+			Assert.True(GameFixture.run_until(BattleTests.my_turn, 20f), "not back in battle: " + GameFixture.open_ui());
+			Assert.Equal(id, BattleTests.battle().BattleToken);
+			Assert.Equal(hp, new[] { BattleTests.battle().UnitManager.get_tower(BattlePlayerType.Local).CurrentHP, BattleTests.battle().UnitManager.get_tower(BattlePlayerType.Enemy).CurrentHP });
 			surrender();
 		}
 	}
