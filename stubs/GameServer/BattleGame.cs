@@ -103,12 +103,7 @@ namespace GameServer
 			{
 				if (s_rules == null)
 				{
-					string path = Path.Combine(AppContext.BaseDirectory, "GameServer", "Data", "battle.json");
-					if (!File.Exists(path))
-					{
-						path = Path.Combine(Path.GetDirectoryName(typeof(BattleGame).Assembly.Location), "GameServer", "Data", "battle.json");
-					}
-					s_rules = JsonNode.Parse(File.ReadAllText(path)) as JsonObject;
+					s_rules = JsonNode.Parse(File.ReadAllText(GameServerHost.data_path("battle.json"))) as JsonObject;
 				}
 				return s_rules;
 			}
@@ -121,12 +116,7 @@ namespace GameServer
 			{
 				if (s_tutorials == null)
 				{
-					string path = Path.Combine(AppContext.BaseDirectory, "GameServer", "Data", "tutorials.json");
-					if (!File.Exists(path))
-					{
-						path = Path.Combine(Path.GetDirectoryName(typeof(BattleGame).Assembly.Location), "GameServer", "Data", "tutorials.json");
-					}
-					s_tutorials = JsonNode.Parse(File.ReadAllText(path)) as JsonObject;
+					s_tutorials = JsonNode.Parse(File.ReadAllText(GameServerHost.data_path("tutorials.json"))) as JsonObject;
 				}
 				return s_tutorials;
 			}

@@ -39,7 +39,6 @@ namespace GameServer
 
 		/// <summary>Where log lines go; Console.WriteLine unless set.</summary>
 		public static Action<string> Log { get; set; } = Console.WriteLine;
-		public static bool IsRunning { get { return s_app != null; } }
 		public static int Port { get; private set; }
 		/// <summary>"127.0.0.1:port", the form the client's VELRERIO_SERVER setting takes.</summary>
 		public static string Address { get { return "127.0.0.1:" + Port; } }
@@ -60,7 +59,7 @@ namespace GameServer
 				{
 					throw new InvalidOperationException("GameServer is already running on port " + Port);
 				}
-				GameData.load_definitions(definitions_path ?? default_definitions_path());
+				GameData.load_definitions(definitions_path ?? data_path("definitions.json"));
 				DataFolder = data_folder;
 				GameData.load_state(data_folder);
 
@@ -192,9 +191,10 @@ namespace GameServer
 			return answer;
 		}
 
-		private static string default_definitions_path()
+		/// <summary>A data file of the server stand-in (GameServer/Data beside the running program, else beside this assembly).</summary>
+		internal static string data_path(string file)
 		{
-			string relative = Path.Combine("GameServer", "Data", "definitions.json");
+			string relative = Path.Combine("GameServer", "Data", file);
 			string path = Path.Combine(AppContext.BaseDirectory, relative);
 			if (!File.Exists(path))
 			{
