@@ -16,7 +16,6 @@ namespace Prime31
 		public static Action<GooglePurchase> purchaseSucceededEvent;
 		public static Action<string, int> purchaseFailedEvent;
 		public static Action<GooglePurchase> consumePurchaseSucceededEvent;
-		public static Action<string> consumePurchaseFailedEvent;
 
 		internal static void raise(Action action)
 		{

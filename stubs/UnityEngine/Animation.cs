@@ -504,7 +504,6 @@ namespace UnityEngine
 		public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
 		public void SetTrigger(int id) { set(id, 1f); }
 		public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
-		public void ResetTrigger(int id) { set(id, 0f); }
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{

@@ -126,7 +126,6 @@ namespace UnityEngine
 		public static void LogError(object message) { write(message, LogType.Error, null); }
 		public static void LogError(object message, Object context) { write(message, LogType.Error, null); }
 		public static void LogException(Exception exception) { write(exception.GetType().Name + ": " + exception.Message, LogType.Exception, exception.StackTrace); }
-		public static void LogFormat(string format, params object[] args) { write(string.Format(format, args), LogType.Log, null); }
 		public static void Break() { }
 
 		static void write(object message, LogType type, string stack_trace)

@@ -50,7 +50,6 @@ namespace UnityEngine
 			return new Touch { fingerId = 0, position = mousePosition, phase = phase };
 		}
 		public static float GetAxis(string axisName) { return 0f; }
-		public static bool GetKey(KeyCode key) { return GetKeyDown(key); }
 		public static bool GetKeyDown(KeyCode key) { return s_key_down_frame.TryGetValue(key, out int frame) && frame == Time.frameCount; }
 		public static bool GetKeyUp(KeyCode key) { return s_key_up_frame.TryGetValue(key, out int frame) && frame == Time.frameCount; }
 		public static bool GetMouseButton(int button) { return button == 0 && s_mouse_held; }

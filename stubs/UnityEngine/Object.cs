@@ -19,7 +19,6 @@ namespace UnityEngine
 			set { m_name = value; }
 		}
 
-		public int GetInstanceID() { return m_instance_id; }
 
 		public override string ToString() { return (name ?? "") + " (" + GetType().FullName + ")"; }
 
@@ -105,6 +104,5 @@ namespace UnityEngine
 
 		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)ObjectCopier.instantiate(original, parent, worldPositionStays); }
 
-		internal Object clone_shallow() { return (Object)MemberwiseClone(); }
 	}
 }

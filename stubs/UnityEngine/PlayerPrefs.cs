@@ -41,11 +41,6 @@ namespace UnityEngine
 			lock (typeof(PlayerPrefs)) { values[key] = value; }
 		}
 
-		public static bool HasKey(string key)
-		{
-			lock (typeof(PlayerPrefs)) { return values.ContainsKey(key); }
-		}
-
 		public static void DeleteAll()
 		{
 			lock (typeof(PlayerPrefs))

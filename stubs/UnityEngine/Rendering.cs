@@ -27,7 +27,6 @@ namespace UnityEngine
 		}
 
 		public void SetPixels(Color[] colors) { m_pixels = (Color[])colors.Clone(); }
-		public Color[] GetPixels() { return (Color[])m_pixels.Clone(); }
 		public void Apply() { }
 	}
 
@@ -68,7 +67,6 @@ namespace UnityEngine
 		public void SetTextureScale(string name, Vector2 value) { m_properties[Shader.PropertyToID(name + "_ST")] = value; }
 		public void EnableKeyword(string keyword) { m_keywords.Add(keyword); }
 		public void DisableKeyword(string keyword) { m_keywords.Remove(keyword); }
-		public bool IsKeywordEnabled(string keyword) { return m_keywords.Contains(keyword); }
 	}
 
 	public sealed class MaterialPropertyBlock
@@ -156,7 +154,6 @@ namespace UnityEngine
 			m_positions[index] = position;
 		}
 
-		public Vector3 GetPosition(int index) { return m_positions[index]; }
 	}
 
 	public class ParticleSystem : Component

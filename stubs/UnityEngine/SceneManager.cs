@@ -26,8 +26,6 @@ namespace UnityEngine.SceneManagement
 			else s_scenes.Add(new KeyValuePair<string, Action>(name, builder));
 		}
 
-		public static int sceneCountInBuildSettings { get { return s_scenes.Count; } }
-
 		public static Scene GetActiveScene() { return s_active; }
 
 		/// <summary>As in Unity, the load happens at the start of the next frame.</summary>
