@@ -8,7 +8,7 @@ using UnityEngine;
 public class GCPopupList : MonoBehaviour
 {
 	/// <summary>
-	/// Inactive label copied for each item; each copy's button calls on_item_click.
+	/// Inactive label copied for each item; its button calls on_item_click.
 	/// </summary>
 	[SerializeField] private UILabel m_label_template = null;
 	[SerializeField] private UISprite m_background = null;
@@ -66,9 +66,6 @@ public class GCPopupList : MonoBehaviour
 			label_object.transform.localPosition = new Vector3(0f, -i * m_item_height, 0f);
 			UILabel label = label_object.GetComponent<UILabel>();
 			label.text = items[i];
-			UIButton button = label_object.GetComponent<UIButton>() ?? label_object.AddComponent<UIButton>();
-			button.onClick.Clear();
-			EventDelegate.Add(button.onClick, new EventDelegate(on_item_click));
 			label_object.SetActive(true);
 			m_labels.Add(label);
 		}
