@@ -56,14 +56,14 @@ public class ABTestManager : Singleton<ABTestManager>
 				if (value is ABVariableBase)
 				{
 					ABVariableBase variable = (ABVariableBase)value;
-					list.Add(new ABVariableData(field_info.Name, variable.Name, variable.DashboardValue));
+					list.Add(new ABVariableData(field_info.Name, variable.Name, variable.get_value(VariableValueType.Current)));
 				}
 				else if (value is ABVariableBase[])
 				{
 					ABVariableBase[] variables = (ABVariableBase[])value;
 					for (int i = 0; i < variables.Length; ++i)
 					{
-						list.Add(new ABVariableData(field_info.Name + "[" + i + "]", variables[i].Name, variables[i].DashboardValue));
+						list.Add(new ABVariableData(field_info.Name + "[" + i + "]", variables[i].Name, variables[i].get_value(VariableValueType.Current)));
 					}
 				}
 			}

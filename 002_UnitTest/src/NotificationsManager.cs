@@ -22,6 +22,11 @@ public class NotificationsManager : MonoBehaviourSingleton<NotificationsManager>
 		}
 	}
 
+	private void Start()
+	{
+		m_notifications_enabled = Main.NotificationsOn;
+	}
+
 	private void OnApplicationPause(bool paused)
 	{
 		if (paused)

@@ -322,7 +322,7 @@ public class ScreenHome : ScreenBase {
 		// The old preview goes back to the pool before the new one is created, so at most one
 		// preview exists.
 		pool_arena_preview();
-		m_widget_arena_preview = ResourceManager.create<WidgetArenaPreview>(resourceID, m_arena_anchor, reset_transform:true);
+		m_widget_arena_preview = ResourceManager.create<WidgetArenaPreview>(resourceID, m_arena_anchor, reset_transform:false);
 		m_widget_arena_preview.gameObject.SetActive(true);
 
         // Keeps the previous arena, so a change such as 3 to 4 can open ScreenArenas with (3, 4).

@@ -99,7 +99,10 @@ public class SoundManager : MonoBehaviourSingleton<SoundManager>
 
 		music.LastPlayTime = Time.time;
 		m_music = music;
-		m_music_clip = music.AudioClipToPlay;
+		if (!MuteMusic)
+		{
+			m_music_clip = music.AudioClipToPlay;
+		}
 	}
 
 	/// <summary>

@@ -46,11 +46,13 @@ public class WidgetArena : ResourceBase
 			{
 				break;
 			}
+			m_card_slots[index].gameObject.SetActive(true);
 			m_card_slots[index++].set_card(Main.CardManager.get_card_reference(base_id, 1));
 		}
 		for (; index < m_card_slots.Length; ++index)
 		{
 			m_card_slots[index].set_card(null);
+			m_card_slots[index].gameObject.SetActive(false);
 		}
 
 		set_active(false);

@@ -37,6 +37,7 @@ namespace Velrerio.Tests
 				WidgetArena row = row_of(screen, arena.ID);
 				Assert.Equal(arena.TrophyRangeStart.ToString(), ((UILabel)field(row, "m_label_trophies")).text);
 				Assert.Equal(arena.ArenaCards.Keys, row.GetComponentsInChildren<WidgetCardSlotArena>().Where(x => x.CardReference != null).Select(x => x.CardReference.BaseID));
+				Assert.DoesNotContain(row.GetComponentsInChildren<WidgetCardSlotArena>(), x => x.CardReference == null);
 			}
 			WidgetCardSlotArena[] slots = screen.GetComponentsInChildren<WidgetCardSlotArena>();
 			int index = Array.FindIndex(slots, x => x.CardReference != null && x.GetComponentInParent<WidgetArena>().ArenaID == Main.PlayerProfileManager.LocalProfile.ArenaID);

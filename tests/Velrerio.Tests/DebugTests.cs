@@ -13,19 +13,7 @@ namespace Velrerio.Tests
 		{
 			PopupManager popups = MonoBehaviourSingleton<PopupManager>.Instance;
 			GameplayAutomation automation = MonoBehaviourSingleton<GameplayAutomation>.Instance;
-			Program.run("click HUDBottom.on_settings_click");
-			Assert.True(GameFixture.run_until(() => popups.is_active<PopupSettings>()), "settings not open: " + GameFixture.open_ui());
-			if (!UIManager.WidgetDebug.IsShowing)
-			{
-				Program.run("click PopupSettings.on_restore_debug_widget");
-			}
-			GameFixture.click(() => popups.get<PopupSettings>().dismiss());
-			Program.run("click WidgetDebug.on_debug_click");
-			// The menu reopens on its last page.
-			for (int i = 0; i < 3 && !label_shown("Automation..."); i++)
-			{
-				Program.run("tap \"...Go Back\"");
-			}
+			open_menu();
 			Program.run("tap \"Automation...\"");
 			Program.run("tap \"Automate\"");
 			try
@@ -37,6 +25,36 @@ namespace Velrerio.Tests
 			finally
 			{
 				GameFixture.click(() => automation.stop());
+			}
+		}
+
+		/// <summary>A Leanplum variable's page shows the value that the variable has.</summary>
+		[Fact]
+		public void leanplum_variable_page_shows_the_variables_value()
+		{
+			open_menu();
+			Program.run("tap \"Leanplum...\"");
+			Program.run("tap \"Variables...\"");
+			Program.run("tap \"Clans\"");
+			Assert.True(label_shown("DashboardValue: " + ABVariables.CLANS_UNLOCK_LEVEL.Value), "variable page not shown");
+		}
+
+		/// <summary>Settings, the widget restored, its menu opened on its first page (it reopens on its last).</summary>
+		static void open_menu()
+		{
+			PopupManager popups = MonoBehaviourSingleton<PopupManager>.Instance;
+			SettingsTests.give_display_name();
+			Program.run("click HUDBottom.on_settings_click");
+			Assert.True(GameFixture.run_until(() => popups.is_active<PopupSettings>()), "settings not open: " + GameFixture.open_ui());
+			if (!UIManager.WidgetDebug.IsShowing)
+			{
+				Program.run("click PopupSettings.on_restore_debug_widget");
+			}
+			GameFixture.click(() => popups.get<PopupSettings>().dismiss());
+			Program.run("click WidgetDebug.on_debug_click");
+			for (int i = 0; i < 4 && !label_shown("Automation..."); i++)
+			{
+				Program.run("tap \"...Go Back\"");
 			}
 		}
 

@@ -95,21 +95,5 @@ namespace Velrerio.Tests
 			Assert.False(AdSystem.IsBusy);
 			Assert.Equal(gems, GameFixture.gems());
 		}
-	
-		/// <summary>NotificationsManager hands its Notification children to the device when the game goes to the background.</summary>
-		[Fact]
-		public void pause_schedules_the_local_notifications()
-		{
-			EngineLoop.SetApplicationPaused(true);
-			try
-			{
-				Assert.NotEmpty(AndroidNotificationManager.ScheduledNotifications);
-			}
-			finally
-			{
-				EngineLoop.SetApplicationPaused(false);
-			}
-			Assert.Empty(AndroidNotificationManager.ScheduledNotifications);
-		}
 	}
 }

@@ -94,8 +94,40 @@ namespace Velrerio.Tests
 			}
 		}
 
+		/// <summary>
+		/// Notifications switched on in settings are handed to the device when the game goes to the background and taken
+		/// back when it returns; switched off, none are.
+		/// </summary>
+		[Fact]
+		public void notifications_switched_on_in_settings_are_scheduled_in_the_background()
+		{
+			PopupManager popups = MonoBehaviourSingleton<PopupManager>.Instance;
+			give_display_name();
+			Program.run("click HUDBottom.on_settings_click");
+			Assert.True(GameFixture.run_until(() => popups.is_active<PopupSettings>()), "settings not shown");
+			if (!Main.NotificationsOn)
+			{
+				// Off as saved (a new account's default), from the start on.
+				Program.run("pause");
+				Assert.Empty(AndroidNotificationManager.ScheduledNotifications);
+				Program.run("resume");
+				Program.run("click PopupSettings.on_notifications_click");
+			}
+			Program.run("pause");
+			Assert.NotEmpty(AndroidNotificationManager.ScheduledNotifications);
+			Program.run("resume");
+			Assert.Empty(AndroidNotificationManager.ScheduledNotifications);
+
+			Program.run("click PopupSettings.on_notifications_click");
+			Program.run("pause");
+			Assert.Empty(AndroidNotificationManager.ScheduledNotifications);
+			Program.run("resume");
+			Program.run("click PopupSettings.dismiss");
+			Assert.True(GameFixture.run_until(() => !popups.is_active<PopupSettings>()), "settings still open");
+		}
+
 		/// <summary>The name that the display name tutorial asks for once the tutorial battles are done, given first as a player would.</summary>
-		static void give_display_name()
+		internal static void give_display_name()
 		{
 			PopupManager popups = MonoBehaviourSingleton<PopupManager>.Instance;
 			if (MonoBehaviourSingleton<TutorialManager>.Instance.has_completed_tutorial<TutorialDisplayName>() || !GameFixture.run_until(() => popups.is_active<PopupDisplayName>(), 5f))
