@@ -173,6 +173,11 @@ public static class AdSystem
 			{
 				OnIncentivizedDismissedEvent(placement_alias, null);
 			}
+			if (placement_alias == ALIAS_OFFER_WALL)
+			{
+				// Closing the offer wall ends its redirect as the game's own decline does: a grant of nothing.
+				report_reward(provider, 0);
+			}
 			return;
 		}
 		s_active_interstitial_alias = null;

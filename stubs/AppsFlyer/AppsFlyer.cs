@@ -1,5 +1,6 @@
 // Stand-in for the AppsFlyer attribution SDK's static API as the game calls it. It keeps the
-// tracked event ids in TrackedEvents (a stand-in addition) instead of sending them.
+// tracked event ids in TrackedEvents (a stand-in addition) instead of sending them, and prints one
+// line per event ("[AppsFlyer] Track <event>"), as the Leanplum stand-in does.
 using System.Collections.Generic;
 
 public static class AppsFlyer
@@ -9,5 +10,6 @@ public static class AppsFlyer
 	public static void track_event(string event_id)
 	{
 		TrackedEvents.Add(event_id);
+		System.Console.WriteLine("[AppsFlyer] Track " + event_id);
 	}
 }

@@ -37,6 +37,21 @@ namespace Velrerio.Tests
 		}
 
 		[Fact]
+		public void offer_wall_closed_without_a_reward_lets_the_pending_rewards_popup_show()
+		{
+			ListTests.open<ScreenShop>(1);
+			PopupManager popups = MonoBehaviourSingleton<PopupManager>.Instance;
+			int gems = GameFixture.gems();
+			Program.run("click ScreenShop.on_offer_wall_click");
+			Assert.True(GameFixture.run_until(() => popups.is_active<PopupCurrencyPremiumRewards>()), "no popup after the offer wall");
+			Program.run("click PopupCurrencyPremiumRewards.on_collect_click");
+			Assert.True(GameFixture.run_until(() => !popups.is_any_active(false)), "rewards popup not closed");
+			Assert.Equal(gems, GameFixture.gems());
+			Assert.Equal(gems, (int)GameFixture.server_player()["Gems"]);
+			ListTests.home();
+		}
+
+		[Fact]
 		public void vip_screen_lists_the_data_levels_and_a_vip_video_grants_vip_time()
 		{
 			ListTests.home();
