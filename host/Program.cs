@@ -240,7 +240,7 @@ namespace VelrerioHost
 			return global::Main.Camera.WorldToScreenPoint(MonoBehaviourSingleton<BoardManager>.Instance.board_to_world(new IntVector2(col, row)));
 		}
 
-		/// <summary>Prints the open screen, popups, other UI (HUDs, tutorials), toasts and the debug widget with the texts of their labels.</summary>
+		/// <summary>Prints the open screen, popups, other UI (HUDs, tutorials), toasts, flyoffs and the debug widget with the texts of their labels.</summary>
 		static void show()
 		{
 			ScreenBase screen = MonoBehaviourSingleton<ScreenManager>.Instance.debug_get_top_screen();
@@ -260,6 +260,11 @@ namespace VelrerioHost
 			{
 				Console.WriteLine("> toast: " + toast.GetType().Name);
 				print_labels(toast);
+			}
+			foreach (FlyoffBase flyoff in UnityEngine.Object.FindObjectsOfType<FlyoffBase>())
+			{
+				Console.WriteLine("> flyoff: " + flyoff.GetType().Name);
+				print_labels(flyoff);
 			}
 			foreach (WidgetDebug widget in UnityEngine.Object.FindObjectsOfType<WidgetDebug>())
 			{

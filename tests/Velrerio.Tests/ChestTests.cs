@@ -173,6 +173,7 @@ namespace Velrerio.Tests
 
 				Assert.True(card_count() > cards, "no cards arrived");
 				Assert.True(GameFixture.soft() > soft, "no gold arrived");
+				Assert.True(GameFixture.run_until(() => GameFixture.top_bar_shows(PlayerResourceType.CurrencySoft)), "top bar gold not counted up");
 				assert_inventory_as_on_server();
 				Assert.DoesNotContain(GameFixture.server_player()["FreeChests"].AsArray(), x => (string)x["ChestId"] == chest.ChestID);
 			}
@@ -184,7 +185,7 @@ namespace Velrerio.Tests
 			try
 			{
 				VelrerioHost.Program.run("tap WidgetChestSlotFree");
-				Assert.NotNull(UnityEngine.Object.FindObjectOfType<FlyoffScreenTextUpLarge>());
+				Assert.Contains(UnityEngine.Object.FindObjectOfType<FlyoffScreenTextUpLarge>().GetComponentsInChildren<UILabel>(), x => x.text.StartsWith("DESCRIPTION_CHEST_FREE_UNAVAILABLE"));
 				EngineLoop.RunFor(2f);
 			}
 			finally
@@ -247,6 +248,7 @@ namespace Velrerio.Tests
 		{
 			int gems_before = GameFixture.gems();
 			ChestRanked chest = win_ranked_chest();
+			Assert.True(GameFixture.run_until(() => GameFixture.top_bar_shows(PlayerResourceType.Trophy)), "top bar trophies not counted up");
 			Assert.True(GameFixture.run_until(() => UnityEngine.Object.FindObjectOfType<TutorialUnlockChest>() != null), "no unlock tutorial");
 
 			// The slot's popup starts the unlock timer, on the server too.
@@ -255,8 +257,12 @@ namespace Velrerio.Tests
 			Assert.True(GameFixture.run_until(() => chest.IsUnlocking), "timer not started");
 			Assert.True((long)GameFixture.server_player()["RankedChests"].AsArray()[chest.SlotNumber]["DisplayAt"] > DateTimeOffset.UtcNow.ToUnixTimeSeconds());
 
+			// One ranked chest unlocks at a time: the popup shows no unlock while this one runs.
+			PopupChestRanked popup = tap_slot(chest);
+			Assert.False(popup.DisplayUnlockAvailable.activeInHierarchy, "unlock offered while a chest unlocks");
+
 			// While the unlock tutorial leads, the popup refuses gems: closing it ends the tutorial.
-			if (tap_slot(chest).TutorialLocked)
+			if (popup.TutorialLocked)
 			{
 				VelrerioHost.Program.run("click PopupChestRanked.dismiss");
 				Assert.True(GameFixture.run_until(() => UnityEngine.Object.FindObjectOfType<TutorialUnlockChest>() == null), "tutorial not dismissed");

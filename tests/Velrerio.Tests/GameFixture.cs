@@ -121,5 +121,13 @@ namespace Velrerio.Tests
 		{
 			return MonoBehaviourSingleton<PlayerResourceManager>.Instance.get_amount(PlayerResourceType.CurrencyPremium);
 		}
+
+		/// <summary>Whether the top bar's widget of the resource shows the player's amount (once its count has run).</summary>
+		public static bool top_bar_shows(PlayerResourceType type)
+		{
+			string amount = StringDefinitions.double_to_string(MonoBehaviourSingleton<PlayerResourceManager>.Instance.get_amount(type), 0, true);
+			WidgetPlayerResource widget = UIManager.HUDTop.get_widget(type);
+			return widget != null && widget.GetComponentsInChildren<UILabel>().Any(x => x.text == amount);
+		}
 	}
 }

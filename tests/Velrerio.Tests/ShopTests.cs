@@ -104,6 +104,7 @@ namespace Velrerio.Tests
 			Program.run("tap WidgetProductPlayerResource#" + ListTests.index_of(gold) + ".m_button_purchase");
 			confirm();
 			Assert.True(GameFixture.run_until(() => GameFixture.soft() == soft && GameFixture.gems() == gems), "gold not bought");
+			Assert.True(GameFixture.run_until(() => GameFixture.top_bar_shows(PlayerResourceType.CurrencySoft) && GameFixture.top_bar_shows(PlayerResourceType.CurrencyPremium)), "top bar not counted");
 			Assert.Equal(soft, (int)GameFixture.server_player()["Soft"]);
 			Assert.Equal(gems, (int)GameFixture.server_player()["Gems"]);
 
