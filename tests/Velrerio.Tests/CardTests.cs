@@ -84,6 +84,7 @@ namespace Velrerio.Tests
 					Assert.True(GameFixture.run_until(() => !(screens.debug_get_top_screen() is ScreenPlayerUpgrading) && !screens.IsTransitioning), "level-up screen not closed");
 				}
 				Assert.IsType<ScreenCardCollection>(MonoBehaviourSingleton<ScreenManager>.Instance.debug_get_top_screen());
+				Assert.True(GameFixture.run_until(() => GameFixture.top_bar_shows(PlayerResourceType.XP) && GameFixture.top_bar_shows(PlayerResourceType.CurrencySoft)), "top bar not counted");
 			}
 
 			CardInventory poor = Main.CardManager.Inventory.Values.First(x => !x.Card.IsMaxLevel);
