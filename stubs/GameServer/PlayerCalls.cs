@@ -35,17 +35,18 @@ namespace GameServer
 			add("debug/trophies/award_trophies", true, debug_award_trophies);
 		}
 
-		/// <summary>Gems to soft currency at the definitions' rate; exchange "false" only quotes.</summary>
+		/// <summary>Gems for the soft currency that item_cost (the total a purchase needs) lacks, at the definitions' rate; exchange "false" only quotes.</summary>
 		private static JsonObject exchange_currency(Call call)
 		{
 			string from = call.str("exchange_from");
 			string to = call.str("exchange_to");
-			long amount = call.num("item_cost");
+			long item_cost = call.num("item_cost");
 			long per_gem = J.num(GameData.Defs, "exchange_soft_per_gem", 10);
-			if (from != "gems" || to != "soft" || amount <= 0 || per_gem <= 0)
+			if (from != "gems" || to != "soft" || item_cost <= 0 || per_gem <= 0)
 			{
 				throw new CallError(GameServerHost.CODE_INVALID_DATA, string.Format("cannot exchange {0} to {1}", from, to));
 			}
+			long amount = Math.Max(0, item_cost - call.Player.Soft);
 			long cost = (amount + per_gem - 1) / per_gem;
 			if (J.flag(call.Data, "exchange") != true)
 			{
@@ -66,6 +67,7 @@ namespace GameServer
 			PlayerState player = account.Player;
 			JsonObject level = Rules.leveling(player, player.Level);
 			ClanState clan = GameData.clan_of(account);
+			List<BattleRecord> ranked = player.History.Where(x => !x.Training).ToList();
 			JsonObject clan_info = clan == null ? new JsonObject() : new JsonObject() { ["clan_id"] = clan.Id, ["icon"] = clan.Icon, ["name"] = clan.Name, ["clan_role"] = ClanCalls.role(clan, account), ["clan_tag"] = clan.Tag };
 			return new JsonObject()
 			{
@@ -86,7 +88,7 @@ namespace GameServer
 					{
 						["clan"] = new JsonObject() { ["cards_gifted_all_time"] = 0, ["cards_gifted_this_week"] = 0, ["iap_gifted_all_time"] = 0, ["iap_gifted_this_week"] = 0 },
 						["legendary"] = new JsonObject() { ["best_season_trophies"] = 0, ["last_season_trophies"] = 0, ["total_trophies_earned"] = 0 },
-						["standard"] = new JsonObject() { ["battles_won"] = player.BattlesWon, ["cards_found"] = player.Cards.Count, ["highest_trophy_count"] = player.Trophies, ["towers_destroyed"] = 0 },
+						["standard"] = new JsonObject() { ["battles_won"] = player.BattlesWon, ["cards_found"] = player.Cards.Count, ["highest_trophy_count"] = Math.Max(player.Trophies, ranked.Select(x => Math.Max(x.Trophies, x.Trophies + x.TrophyDelta)).DefaultIfEmpty(0).Max()), ["towers_destroyed"] = ranked.Count(x => x.OpponentTower <= 0) },
 						["tournament"] = new JsonObject() { ["cards_won"] = 0, ["tournament_played"] = 0, ["tournament_won"] = 0 },
 					},
 				},

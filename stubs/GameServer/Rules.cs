@@ -278,7 +278,8 @@ namespace GameServer
 
 		/// <summary>
 		/// Gives the player what a chest of this type holds in this arena: currencies between the
-		/// definition's bounds and total_cards copies of the arena's cards, rarity minimums first.
+		/// definition's bounds and total_cards copies: the cards the definition names (a tutorial chest's), then the
+		/// arena's cards, rarity minimums first.
 		/// Answers {currencies, card_inventory, items} as the client's chest and shop code read them.
 		/// </summary>
 		public static JsonObject open_chest(PlayerState player, string type, int arena)
@@ -296,6 +297,11 @@ namespace GameServer
 			List<string> pool = arena_cards(arena);
 			Dictionary<string, long> cards = new Dictionary<string, long>();
 			long remaining = J.num(def, "total_cards", 0);
+			foreach (KeyValuePair<string, JsonNode> card in def["cards"] as JsonObject ?? new JsonObject())
+			{
+				cards[card.Key] = (long)card.Value;
+				remaining -= (long)card.Value;
+			}
 			foreach (string rarity_name in new string[] { "legendary", "epic", "rare" })
 			{
 				long count = Math.Min(remaining, J.num(def, rarity_name + "_min_total", 0));

@@ -67,19 +67,21 @@ namespace Velrerio.Tests
 				close<PopupProductCard>();
 			}
 
-			// All the stock of a card costs more than the soft currency: the shortfall is bought with gems.
+			// All the stock of a card costs more than the soft currency: only the shortfall is bought with gems (10 gold a gem).
 			WidgetProductCard dear = rows<WidgetProductCard>(shop).First(x => x.Product.Inventory > 0 && x.Product.PriceBulk.Amount > GameFixture.soft());
 			string dear_id = dear.Product.CardDefinition.BaseID;
 			int dear_count = card_count(dear_id) + dear.Product.Inventory;
-			int before = GameFixture.gems();
+			int left = GameFixture.gems() - (dear.Product.PriceBulk.Amount - GameFixture.soft() + 9) / 10;
 			Program.run("tap WidgetProductCard#" + ListTests.index_of(dear) + ".m_button_purchase");
 			Program.run("tap PopupProductCard.m_button_purchase_bulk");
 			PopupNotEnoughCurrency short_popup = popups.get<PopupNotEnoughCurrency>();
 			Assert.True(GameFixture.run_until(() => short_popup.IsShowing && short_popup.PriceStatus == PriceStatus.Affordable), "no gems-for-gold offer");
 			Program.run("tap PopupNotEnoughCurrency.m_button_soft_for_premium");
 			Assert.True(GameFixture.run_until(() => card_count(dear_id) == dear_count), "stock not bought after the exchange");
-			Assert.True(GameFixture.gems() < before, "no gems paid");
-			Assert.Equal(GameFixture.gems(), (int)GameFixture.server_player()["Gems"]);
+			Assert.Equal(left, GameFixture.gems());
+			Assert.Equal(left, (int)GameFixture.server_player()["Gems"]);
+			Assert.Equal(0, GameFixture.soft());
+			Assert.Equal(0, (int)GameFixture.server_player()["Soft"]);
 			close<PopupProductCard>();
 			gems = GameFixture.gems();
 
