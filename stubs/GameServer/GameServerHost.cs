@@ -37,21 +37,17 @@ namespace GameServer
 		private static readonly object s_lock = new object();
 		private static WebApplication s_app;
 
-		/// <summary>Where log lines go; Console.WriteLine unless set.</summary>
-		public static Action<string> Log { get; set; } = Console.WriteLine;
 		public static int Port { get; private set; }
 		/// <summary>"127.0.0.1:port", the form the client's VELRERIO_SERVER setting takes.</summary>
 		public static string Address { get { return "127.0.0.1:" + Port; } }
-		public static string DataFolder { get; private set; }
 		/// <summary>Held while calls and battle events touch the state.</summary>
 		internal static object Lock { get { return s_lock; } }
 
 		/// <summary>
 		/// Listens on 127.0.0.1:port (0 picks a free port) and returns the bound port. With a data
 		/// folder, accounts and players are loaded from it and saved to it after every call.
-		/// definitions_path defaults to GameServer/Data/definitions.json beside the assembly.
 		/// </summary>
-		public static int Start(int port = 0, string data_folder = null, string definitions_path = null)
+		public static int Start(int port = 0, string data_folder = null)
 		{
 			lock (s_lock)
 			{
@@ -59,8 +55,7 @@ namespace GameServer
 				{
 					throw new InvalidOperationException("GameServer is already running on port " + Port);
 				}
-				GameData.load_definitions(definitions_path ?? data_path("definitions.json"));
-				DataFolder = data_folder;
+				GameData.load_definitions(data_path("definitions.json"));
 				GameData.load_state(data_folder);
 
 				WebApplicationBuilder builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions() { Args = new string[0], ContentRootPath = AppContext.BaseDirectory });
@@ -113,11 +108,7 @@ namespace GameServer
 
 		internal static void write_log(string line)
 		{
-			Action<string> log = Log;
-			if (log != null)
-			{
-				log("[GameServer] " + line);
-			}
+			Console.WriteLine("[GameServer] " + line);
 		}
 
 		private static async Task handle_http(HttpContext context)

@@ -40,15 +40,6 @@ public static class Localization
 		}
 	}
 
-	/// <summary>Loads a language's texts and selects it.</summary>
-	public static void Set(string languageName, Dictionary<string, string> dictionary)
-	{
-		load();
-		s_languages[languageName] = dictionary;
-		s_language = null;
-		language = languageName;
-	}
-
 	/// <summary>True when the selected language has a text for the key.</summary>
 	public static bool Exists(string key)
 	{

@@ -28,9 +28,6 @@ namespace UnityEngine
 		/// <summary>Seconds each frame advances the clock.</summary>
 		public static float FrameDelta { get; set; } = 1f / 30f;
 
-		/// <summary>When true, RunFor and RunUntil keep frames in step with the wall clock.</summary>
-		public static bool RealTime { get; set; } = true;
-
 		/// <summary>Set once Application.Quit has run.</summary>
 		public static bool QuitRequested { get; internal set; }
 
@@ -111,11 +108,8 @@ namespace UnityEngine
 			while (!condition())
 			{
 				if (Time.unscaledTime >= end - FrameDelta * 0.5f) return condition();
-				if (RealTime)
-				{
-					double ahead = (Time.unscaledTime - start) - watch.Elapsed.TotalSeconds;
-					if (ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
-				}
+				double ahead = (Time.unscaledTime - start) - watch.Elapsed.TotalSeconds;
+				if (ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
 				RunFrame();
 			}
 			return true;

@@ -14,7 +14,6 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
 		public TouchPhase phase { get; set; }
 	}
@@ -47,7 +46,7 @@ namespace UnityEngine
 		public static Touch GetTouch(int index)
 		{
 			TouchPhase phase = s_mouse_down_frame == Time.frameCount ? TouchPhase.Began : s_mouse_up_frame == Time.frameCount ? TouchPhase.Ended : TouchPhase.Stationary;
-			return new Touch { fingerId = 0, position = mousePosition, phase = phase };
+			return new Touch { position = mousePosition, phase = phase };
 		}
 		public static float GetAxis(string axisName) { return 0f; }
 		public static bool GetKeyDown(KeyCode key) { return s_key_down_frame.TryGetValue(key, out int frame) && frame == Time.frameCount; }

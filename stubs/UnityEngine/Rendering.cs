@@ -59,8 +59,6 @@ namespace UnityEngine
 		public Texture mainTexture { get; set; }
 		public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
 		public void SetFloat(int nameID, float value) { m_properties[nameID] = value; }
-		public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
-		public float GetFloat(int nameID) { return m_properties.TryGetValue(nameID, out object v) && v is float f ? f : 0f; }
 		public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
 		public void SetVector(int nameID, Vector4 value) { m_properties[nameID] = value; }
 		public void SetColor(string name, Color value) { m_properties[Shader.PropertyToID(name)] = value; }
