@@ -243,7 +243,8 @@ namespace VelrerioHost
 		/// <summary>Prints the open screen, popups, other UI (HUDs, tutorials), toasts and the debug widget with the texts of their labels.</summary>
 		static void show()
 		{
-			ScreenBase screen = MonoBehaviourSingleton<ScreenManager>.Instance.debug_get_top_screen();
+			ScreenManager screens = MonoBehaviourSingleton<ScreenManager>.Instance;
+			ScreenBase screen = screens == null ? null : screens.debug_get_top_screen();
 			Console.WriteLine("> screen: " + (screen == null ? "none" : screen.GetType().Name));
 			print_labels(screen);
 			foreach (PopupBase popup in UnityEngine.Object.FindObjectsOfType<PopupBase>())

@@ -187,54 +187,92 @@ namespace Velrerio.Tests
 			Assert.Equal(1, (int)player["Quest"]["Objectives"].AsArray().First(x => (string)x["Type"] == "battlesWon")["Current"]);
 		}
 
-		/// <summary>A new account's ranked battle in the start as its own process, played until it ends; what show printed last.</summary>
+		/// <summary>
+		/// A new account's ranked battle in the start as its own process, each step once show prints what it needs, played
+		/// until the outro shows or the ranked battle is gone (at most half an hour); what show printed last.
+		/// </summary>
 		static List<string> play_ranked_battle(string data)
 		{
 			Directory.CreateDirectory(data);
 			File.WriteAllText(Path.Combine(data, "ab_variable_overrides.json"), "{\"Tutorials.SkipButtons.Game1Active\": true}");
-			ProcessStartInfo info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-			info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
-			info.Environment[VelrerioHost.Scenes.ENV_DATA] = data;
-			info.Environment.Remove(VelrerioHost.Scenes.ENV_SERVER);
 			List<string> shown;
-			using (Process host = Process.Start(info))
+			using (HostProcess host = new HostProcess(data))
 			{
-				send(host, "wait 5", "click ScreenBattle.on_skip_click", "click PopupSkipTutorial.on_confirm_click", "wait 5", "click ScreenHome.on_find_match_click", "wait 5", "click WidgetMulligan.on_confirm_clicked", "wait 3");
-				for (shown = send(host, "show"); !shown.Contains("> screen: ScreenBattleOutro") && shown.Any(x => x.StartsWith("> battle:")); shown = send(host, "wait 1", "show"))
+				host.show_until(x => x.Contains("> screen: ScreenBattle") && x.Any(y => y.StartsWith("> battle: Tutorial")), "tutorial battle");
+				host.send("click ScreenBattle.on_skip_click");
+				host.show_until(x => x.Contains("> popup: PopupSkipTutorial"), "skip popup");
+				host.send("click PopupSkipTutorial.on_confirm_click");
+				host.show_until(x => x.Contains("> screen: ScreenHome"), "home");
+				host.send("click ScreenHome.on_find_match_click");
+				host.show_until(x => x.Any(y => y.StartsWith(">   m_label_mulligan:")), "mulligan");
+				host.send("click WidgetMulligan.on_confirm_clicked");
+				host.show_until(x => my_turn(x), "first turn");
+				// The kept cards move into the hand (tweens on the game's clock) before they can be dragged.
+				shown = host.send("wait 3", "show");
+				Stopwatch watch = Stopwatch.StartNew();
+				for (; !shown.Contains("> screen: ScreenBattleOutro") && shown.Any(x => x.StartsWith("> battle: Ranked,")); shown = host.send("wait 1", "show"))
 				{
-					if (shown.Contains("> battle: Ranked, round " + value(shown, @"round (\d+)") + ", TurnIdle, turn: Local"))
+					Assert.True(watch.Elapsed.TotalMinutes < 30, "battle not over in 30 minutes");
+					if (my_turn(shown))
 					{
 						play_turn(host, shown);
 					}
 				}
-				send(host, "wait 5", "quit");
-				Assert.True(host.WaitForExit(60000), "host did not quit");
+				host.send("wait 5");
+				host.quit();
 			}
 			return shown;
 		}
 
+		/// <summary>Whether show printed the ranked battle in the player's turn, waiting for a move (TurnIdle) or for the server's answer to one (TurnBusy).</summary>
+		static bool my_turn(List<string> shown, string state = "TurnIdle")
+		{
+			return shown.Any(x => x.StartsWith("> battle: Ranked, round ") && x.EndsWith(", " + state + ", turn: Local"));
+		}
+
+		/// <summary>After a move: what show prints once the move is done, or the player's turn is over (its timer too).</summary>
+		static List<string> after_move(HostProcess host, Func<List<string>, bool> done)
+		{
+			return host.show_until(x => done(x) || !my_turn(x) && !my_turn(x, "TurnBusy"), "end of the move");
+		}
+
 		/// <summary>One turn as the test plays it (see above), each step checked on what show prints next.</summary>
-		static void play_turn(Process host, List<string> shown)
+		static void play_turn(HostProcess host, List<string> shown)
 		{
 			int[] tower = tile(shown, @"^>   tower \S+ Enemy at (\d+) (\d+)");
 			if (int.Parse(value(shown, @"round (\d+)")) >= 2 && shown.Any(x => x.StartsWith(">   Local") && x.EndsWith("mana coin")))
 			{
-				shown = send(host, "drag WidgetCardManaCoin 1 2", "wait 1", "show");
+				host.send("drag WidgetCardManaCoin 1 2", "wait 1");
+				shown = after_move(host, x => my_turn(x));
 			}
 			foreach (Match card in Regex.Matches(shown.First(x => x.StartsWith(">     hand:")), @"(\d+) (U\d+) \((\d+)\)").Cast<Match>().ToList())
 			{
+				if (!my_turn(shown))
+				{
+					return;
+				}
 				int mana = int.Parse(value(shown, @"Local .*: mana (\d+)/"));
 				int[] free = new[] { 2, 1, 0 }.SelectMany(col => new[] { 2, 1, 3, 0, 4 }.Select(row => new[] { col, row })).FirstOrDefault(x => !occupied(shown, x));
 				if (int.Parse(card.Groups[3].Value) > mana || free == null)
 				{
 					continue;
 				}
-				shown = send(host, "drag " + card.Groups[1].Value + " " + free[0] + " " + free[1], "wait 1", "show");
+				string unit = ">   unit " + card.Groups[2].Value + " Local at " + free[0] + " " + free[1] + ":";
+				host.send("drag " + card.Groups[1].Value + " " + free[0] + " " + free[1], "wait 1");
+				shown = after_move(host, x => x.Any(y => y.StartsWith(unit)));
+				if (!my_turn(shown))
+				{
+					return;
+				}
 				Assert.Equal(mana - int.Parse(card.Groups[3].Value), int.Parse(value(shown, @"Local .*: mana (\d+)/")));
-				Assert.Contains(shown, x => x.StartsWith(">   unit " + card.Groups[2].Value + " Local at " + free[0] + " " + free[1] + ":"));
+				Assert.Contains(shown, x => x.StartsWith(unit));
 			}
 			foreach (int[] unit in shown.Select(x => Regex.Match(x, @"^>   unit \S+ Local at (\d+) (\d+):")).Where(x => x.Success).Select(x => new[] { int.Parse(x.Groups[1].Value), int.Parse(x.Groups[2].Value) }).OrderBy(x => distance(x, tower)).ToList())
 			{
+				if (!my_turn(shown))
+				{
+					return;
+				}
 				string line = shown.First(x => x.StartsWith(">   unit ") && x.Contains(" Local at " + unit[0] + " " + unit[1] + ":"));
 				string select = line.EndsWith("(selected)") ? "wait 0" : "tile " + unit[0] + " " + unit[1];
 				int range = int.Parse(Regex.Match(line, @"range (\d+)").Groups[1].Value);
@@ -242,7 +280,8 @@ namespace Velrerio.Tests
 				if (distance(unit, tower) <= range + move)
 				{
 					int hp = int.Parse(value(shown, @"tower \S+ Enemy at \d+ \d+: HP (\d+)/"));
-					shown = send(host, select, "tile " + tower[0] + " " + tower[1], "wait 1", "show");
+					host.send(select, "tile " + tower[0] + " " + tower[1], "wait 1");
+					shown = after_move(host, x => my_turn(x));
 					if (!shown.Any(x => x.StartsWith(">   tower") && x.Contains(" Enemy ")))
 					{
 						return;
@@ -255,11 +294,15 @@ namespace Velrerio.Tests
 					int[] to = Enumerable.Range(0, 7).SelectMany(col => Enumerable.Range(0, 5).Select(row => new[] { col, row })).Where(x => distance(x, unit) <= move && !occupied(shown, x)).OrderBy(x => distance(x, tower)).FirstOrDefault();
 					if (to != null)
 					{
-						shown = send(host, select, "tile " + to[0] + " " + to[1], "wait 1", "show");
+						host.send(select, "tile " + to[0] + " " + to[1], "wait 1");
+						shown = after_move(host, x => my_turn(x));
 					}
 				}
 			}
-			send(host, "click ScreenBattle.on_end_turn_click", "click PopupConfirmation.on_confirm_click", "wait 1");
+			if (my_turn(shown))
+			{
+				host.send("click ScreenBattle.on_end_turn_click", "click PopupConfirmation.on_confirm_click", "wait 1");
+			}
 		}
 
 		static bool occupied(List<string> shown, int[] at)
@@ -284,35 +327,32 @@ namespace Velrerio.Tests
 			return new[] { int.Parse(match.Groups[1].Value), int.Parse(match.Groups[2].Value) };
 		}
 
-		/// <summary>Types the commands into the start, and a last unknown one; the lines it prints until it answers that one.</summary>
-		static List<string> send(Process host, params string[] commands)
-		{
-			foreach (string command in commands.Append("sync"))
-			{
-				host.StandardInput.WriteLine(command);
-			}
-			List<string> lines = new List<string>();
-			for (string line = host.StandardOutput.ReadLine(); line != null && line != "> unknown command: sync"; line = host.StandardOutput.ReadLine())
-			{
-				lines.Add(line);
-			}
-			return lines;
-		}
-
-		/// <summary>The client checks the mana before it sends a card: a card dearer than the mana is refused and nothing changes; a surrender then loses.</summary>
+		/// <summary>
+		/// The client checks the mana before it sends a card: a card dearer than the mana, dragged to the board, is refused
+		/// (the server never answers it) and nothing changes; a surrender then loses.
+		/// </summary>
 		[Fact]
 		public void card_dearer_than_the_mana_is_refused_and_the_turn_stays()
 		{
 			BattlePlayer me = start_ranked_battle();
 			CardReferenceBase card = me.Hand.First(x => x != null && x.ManaCost > me.ManaCurrent);
+			IntVector2 tile = card.ValidCardPlayLocations.FirstOrDefault() ?? new IntVector2(0, 0);
 			CardReferenceBase[] hand = me.Hand.ToArray();
 			int mana = me.ManaCurrent;
-			PlayerActionError error = PlayerActionError.None;
+			List<PlayerActionError> errors = new List<PlayerActionError>();
+			Action<CardReferenceBase, IntVector2, PlayerActionError> on_error = (x, y, z) => errors.Add(z);
+			Battle.on_battle_card_play_error_event += on_error;
+			try
+			{
+				Program.run("drag " + (Array.IndexOf(hand, card) + 1) + " " + tile.Col + " " + tile.Row);
+				EngineLoop.RunFor(1f);
+			}
+			finally
+			{
+				Battle.on_battle_card_play_error_event -= on_error;
+			}
 
-			GameFixture.click(() => error = battle().play_card(card, card.ValidCardPlayLocations.FirstOrDefault() ?? new IntVector2(0, 0)));
-			EngineLoop.RunFor(1f);
-
-			Assert.Equal(PlayerActionError.NotEnoughMana, error);
+			Assert.All(errors, x => Assert.Equal(PlayerActionError.NotEnoughMana, x));
 			Assert.Equal(hand, me.Hand.ToArray());
 			Assert.Equal(mana, me.ManaCurrent);
 			Assert.True(my_turn(), "turn left: " + battle().BattleState);

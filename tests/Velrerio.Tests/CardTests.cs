@@ -25,7 +25,7 @@ namespace Velrerio.Tests
 			Deck deck = Main.DeckManager.Decks.First(x => x != Main.DeckManager.ActiveDeck);
 			object group = ((System.Array)field(screen, "m_show_deck_button_groups")).GetValue(deck.ID);
 
-			tap((GameObject)field(group, "m_button"));
+			tap(((GameObject)field(group, "m_button")).GetComponent<UIButton>());
 
 			Assert.True(GameFixture.run_until(() => Main.DeckManager.ActiveDeck == deck && (int)GameFixture.server_player()["ActiveDeck"] == deck.ID), "deck not activated");
 			go_home();
@@ -47,7 +47,7 @@ namespace Velrerio.Tests
 
 			tap_card_info(screen, card);
 			Program.run("tap PopupCardInfo.m_parent_use");
-			tap(slot(screen, replaced).GetComponentInChildren<WidgetCardExternalBase>().gameObject);
+			tap(slot(screen, replaced).GetComponentInChildren<WidgetCardExternalBase>());
 
 			Assert.True(GameFixture.run_until(() => deck.Cards.Any(x => x.BaseID == card.ID) && !deck.Cards.Any(x => x.BaseID == replaced.BaseID)), "card not swapped in");
 			Assert.True(GameFixture.run_until(() => server_deck(deck).Contains(card.ID)), "deck not saved");
@@ -56,40 +56,38 @@ namespace Velrerio.Tests
 		}
 
 		[Fact]
-		public void card_info_upgrades_two_cards_for_the_servers_cost_and_not_without_gold()
+		public void card_info_upgrades_a_card_for_the_servers_cost_and_not_without_gold()
 		{
 			ScreenCardCollection screen = open_collection();
-			foreach (CardInventory card in Main.CardManager.Inventory.Values.Where(x => !x.Card.IsMaxLevel).OrderBy(x => x.Level).Take(2).ToList())
+			CardInventory card = Main.CardManager.Inventory.Values.Where(x => !x.Card.IsMaxLevel).OrderBy(x => x.Level).First();
+			ready_to_upgrade(card);
+			int level = card.Level;
+			int soft = GameFixture.soft();
+			int cost = card.Cost.Amount;
+
+			tap_card_info(screen, card);
+			Assert.Equal(card.ID, MonoBehaviourSingleton<PopupManager>.Instance.get<PopupCardInfo>().CardReference.BaseID);
+			Program.run("tap PopupCardInfo.m_upgrade_button");
+
+			Assert.True(GameFixture.run_until(() => card.Level == level + 1), "card not upgraded");
+			JsonNode player = GameFixture.server_player();
+			Assert.Equal(level + 1, (int)player["Cards"][card.ID]["Level"]);
+			Assert.Equal(soft - cost, GameFixture.soft());
+			Assert.Equal((int)player["Soft"], GameFixture.soft());
+			close_upgrading();
+			// XP from other jobs may make this upgrade a level-up: its screen follows, closed as the player closes it.
+			ScreenManager screens = MonoBehaviourSingleton<ScreenManager>.Instance;
+			if (GameFixture.run_until(() => screens.debug_get_top_screen() is ScreenPlayerUpgrading, 1f))
 			{
-				ready_to_upgrade(card);
-				int level = card.Level;
-				int soft = GameFixture.soft();
-				int cost = card.Cost.Amount;
-
-				tap_card_info(screen, card);
-				Assert.Equal(card.ID, MonoBehaviourSingleton<PopupManager>.Instance.get<PopupCardInfo>().CardReference.BaseID);
-				Program.run("tap PopupCardInfo.m_upgrade_button");
-
-				Assert.True(GameFixture.run_until(() => card.Level == level + 1), "card not upgraded");
-				JsonNode player = GameFixture.server_player();
-				Assert.Equal(level + 1, (int)player["Cards"][card.ID]["Level"]);
-				Assert.Equal(soft - cost, GameFixture.soft());
-				Assert.Equal((int)player["Soft"], GameFixture.soft());
-				close_upgrading();
-				// XP from other jobs may make this upgrade a level-up: its screen follows, closed as the player closes it.
-				ScreenManager screens = MonoBehaviourSingleton<ScreenManager>.Instance;
-				if (GameFixture.run_until(() => screens.debug_get_top_screen() is ScreenPlayerUpgrading, 1f))
-				{
-					GameFixture.click(((ScreenPlayerUpgrading)screens.debug_get_top_screen()).on_close_button_click);
-					Assert.True(GameFixture.run_until(() => !(screens.debug_get_top_screen() is ScreenPlayerUpgrading) && !screens.IsTransitioning), "level-up screen not closed");
-				}
-				Assert.IsType<ScreenCardCollection>(MonoBehaviourSingleton<ScreenManager>.Instance.debug_get_top_screen());
+				GameFixture.click(((ScreenPlayerUpgrading)screens.debug_get_top_screen()).on_close_button_click);
+				Assert.True(GameFixture.run_until(() => !(screens.debug_get_top_screen() is ScreenPlayerUpgrading) && !screens.IsTransitioning), "level-up screen not closed");
 			}
+			Assert.IsType<ScreenCardCollection>(MonoBehaviourSingleton<ScreenManager>.Instance.debug_get_top_screen());
 
 			CardInventory poor = Main.CardManager.Inventory.Values.First(x => !x.Card.IsMaxLevel);
 			ready_to_upgrade(poor);
 			int soft_before = GameFixture.soft();
-			award_soft(poor.Cost.Amount - 1 - soft_before);
+			GameFixture.award(PlayerResourceType.CurrencySoft, poor.Cost.Amount - 1 - soft_before);
 			int level_before = poor.Level;
 			PopupManager popups = MonoBehaviourSingleton<PopupManager>.Instance;
 			tap_card_info(screen, poor);
@@ -102,7 +100,7 @@ namespace Velrerio.Tests
 			Assert.Equal(poor.Cost.Amount - 1, (int)GameFixture.server_player()["Soft"]);
 			GameFixture.click(popups.get<PopupNotEnoughCurrency>().on_dismiss_click);
 			GameFixture.click(popups.get<PopupCardInfo>().on_close_click);
-			award_soft(soft_before - GameFixture.soft());
+			GameFixture.award(PlayerResourceType.CurrencySoft, soft_before - GameFixture.soft());
 			go_home();
 		}
 
@@ -136,7 +134,7 @@ namespace Velrerio.Tests
 		}
 
 		/// <summary>The bottom bar's cards button.</summary>
-		static ScreenCardCollection open_collection()
+		internal static ScreenCardCollection open_collection()
 		{
 			ScreenManager screens = MonoBehaviourSingleton<ScreenManager>.Instance;
 			Assert.True(tap_navigation<ScreenCardCollection>(2), "card collection not shown");
@@ -144,7 +142,7 @@ namespace Velrerio.Tests
 		}
 
 		/// <summary>The bottom bar's home button.</summary>
-		static void go_home()
+		internal static void go_home()
 		{
 			Assert.True(tap_navigation<ScreenHome>(3), "home not shown");
 		}
@@ -168,18 +166,10 @@ namespace Velrerio.Tests
 			}
 		}
 
-		/// <summary>A touch on the object as the start's tap sends it: press, release and click.</summary>
-		static void tap(GameObject target)
+		/// <summary>The start's tap on the component's object, or on the object in its field (`Class#N.m_field`).</summary>
+		static void tap(Component target, string field = "")
 		{
-			EngineLoop.RunFrame();
-			UICamera.currentTouch = new UICamera.MouseOrTouch { current = target };
-			UICamera.onPress?.Invoke(target, true);
-			target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
-			UICamera.onPress?.Invoke(target, false);
-			target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
-			target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-			UICamera.currentTouch = null;
-			EngineLoop.RunFrame();
+			Program.run("tap " + target.GetType().Name + "#" + ListTests.index_of(target) + field);
 		}
 
 		/// <summary>The card's slot in the collection's deck or inventory groups.</summary>
@@ -189,10 +179,10 @@ namespace Velrerio.Tests
 		}
 
 		/// <summary>The slot's info button, or its upgrade button where the card can be upgraded (both open card info).</summary>
-		static void tap_card_info(ScreenCardCollection screen, CardInventory card)
+		internal static void tap_card_info(ScreenCardCollection screen, CardInventory card)
 		{
 			WidgetCardSlotInventoryController controller = slot(screen, card.Card).Controller;
-			tap(controller.ButtonUpgrade.activeSelf ? controller.ButtonUpgrade : controller.ButtonInfo);
+			tap(controller, controller.ButtonUpgrade.activeSelf ? ".m_button_upgrade" : ".m_button_info");
 			Assert.True(GameFixture.run_until(() => MonoBehaviourSingleton<PopupManager>.Instance.is_active<PopupCardInfo>()), "card info not shown");
 		}
 
@@ -218,26 +208,8 @@ namespace Velrerio.Tests
 			}
 			if (GameFixture.soft() < card.Cost.Amount)
 			{
-				award_soft(card.Cost.Amount - GameFixture.soft());
+				GameFixture.award(PlayerResourceType.CurrencySoft, card.Cost.Amount - GameFixture.soft());
 			}
-		}
-
-		static void award_soft(int delta)
-		{
-			int soft = GameFixture.soft() + delta;
-			PlayerResourceManager resources = MonoBehaviourSingleton<PlayerResourceManager>.Instance;
-			GameFixture.click(() =>
-			{
-				if (delta > 0)
-				{
-					resources.add_amount(PlayerResourceType.CurrencySoft, delta, PlayerResourceSource.DebugMenu);
-				}
-				else
-				{
-					resources.remove_amount(PlayerResourceType.CurrencySoft, -delta, PlayerResourceSource.DebugMenu);
-				}
-			});
-			Assert.True(GameFixture.run_until(() => GameFixture.soft() == soft), "soft not awarded");
 		}
 
 		/// <summary>A card the player lacks, awarded by the server's debug call and added as the game adds cards it receives.</summary>

@@ -36,25 +36,10 @@ namespace Velrerio.Tests
 			Assert.True(GameFixture.run_until(() => top_screen() is ScreenHome), "not home");
 		}
 
-		static Battle battle()
-		{
-			return Main.BattleManager.Battle;
-		}
-
-		static bool my_turn()
-		{
-			return battle() != null && battle().BattleState == BattleState.TurnIdle && battle().IsLocalPlayerTurn;
-		}
-
-		static int distance(IntVector2 a, IntVector2 b)
-		{
-			return Math.Abs(a.Col - b.Col) + Math.Abs(a.Row - b.Row);
-		}
-
 		/// <summary>
-		/// Home's battle button, the mulligan's button keeping the hand, then the player's turns (play_turn) through the
-		/// battle's own calls until the rewards arrive. Once the multiplayer unlock is done, the battle button asks for
-		/// ten cards first: the missing ones are awarded as the debug menu does.
+		/// Home's battle button, the mulligan's button keeping the hand, then the player's turns through the start's drags and
+		/// taps (BattleTests') until the rewards arrive. Once the multiplayer unlock is done, the battle button asks for ten
+		/// cards first: the missing ones are awarded as the debug menu does.
 		/// </summary>
 		static BattleRewards play_ranked_battle()
 		{
@@ -65,83 +50,17 @@ namespace Velrerio.Tests
 			BattleManager.on_battle_rewards_available_event += on_rewards;
 			try
 			{
-				bool mulligan = false;
-				Action<double> on_mulligan = x => mulligan = true;
-				Battle.on_battle_mulligan_phase_begin_event += on_mulligan;
-				GameFixture.click(() => UnityEngine.Object.FindObjectOfType<ScreenHome>().on_find_match_click());
-				Assert.True(GameFixture.run_until(() => mulligan, 30f), "no mulligan");
-				Battle.on_battle_mulligan_phase_begin_event -= on_mulligan;
-				VelrerioHost.Program.run("click WidgetMulligan.on_confirm_clicked");
-				Assert.True(GameFixture.run_until(my_turn, 30f), "no battle turn");
-				Assert.Equal(BattleType.Ranked, battle().BattleType);
-				while (rewards == null)
+				BattlePlayer me = BattleTests.start_ranked_battle();
+				while (BattleTests.wait_for_my_turn())
 				{
-					Assert.True(GameFixture.run_until(() => my_turn() || rewards != null, 30f), "turn did not come back");
-					if (rewards == null)
-					{
-						play_turn();
-					}
+					BattleTests.play_turn(me);
 				}
+				Assert.True(GameFixture.run_until(() => rewards != null, 30f), "no rewards");
 				return rewards;
 			}
 			finally
 			{
 				BattleManager.on_battle_rewards_available_event -= on_rewards;
-			}
-		}
-
-		static void act(Func<PlayerActionError> action)
-		{
-			if (action() == PlayerActionError.None)
-			{
-				GameFixture.run_until(() => my_turn() || battle() == null || battle().BattleState >= BattleState.BattleEnding, 10f);
-			}
-		}
-
-		/// <summary>
-		/// One turn of a race for the enemy tower: the mana coin spent, the unit cards of most tower damage for their mana
-		/// played nearest the enemy tower while the mana lasts, every unit attacking the tower (moving into range on the way), else the enemy
-		/// unit nearest the own tower, else moving toward the enemy tower; then the turn ends.
-		/// </summary>
-		static void play_turn()
-		{
-			BattlePlayer me = battle().get_player(BattlePlayerType.Local);
-			UnitBase own_tower = battle().UnitManager.get_tower(BattlePlayerType.Local);
-			UnitBase tower = battle().UnitManager.get_tower(BattlePlayerType.Enemy);
-			int mana = me.ManaCurrent;
-			if (me.HasManaCoin && battle().use_mana_coin() == PlayerActionError.None)
-			{
-				GameFixture.run_until(() => me.ManaCurrent > mana);
-			}
-			for (CardReferenceBase card; my_turn() && (card = me.Hand.OfType<CardReferenceUnit>().Where(x => me.can_cast_card(x) == PlayerActionError.None && x.HasValidCardPlayLocations).OrderByDescending(x => (float)x.AttackDamageTower / x.ManaCost).ThenByDescending(x => x.ManaCost).FirstOrDefault()) != null;)
-			{
-				IntVector2 at = card.ValidCardPlayLocations.OrderBy(x => distance(x, tower.BoardPosition)).First();
-				act(() => battle().play_card(card, at));
-			}
-			foreach (UnitBase unit in battle().UnitManager.SpawnedUnits.Values.Where(x => x.Owner == me && x.UnitType != UnitType.Tower).ToList())
-			{
-				if (!my_turn() || tower.CurrentHP <= 0 || unit.CurrentHP <= 0)
-				{
-					continue;
-				}
-				UnitBase[] targets = new[] { tower }.Concat(battle().UnitManager.SpawnedUnits.Values.Where(x => x.Owner != me && x.UnitType != UnitType.Tower).OrderBy(x => distance(x.BoardPosition, own_tower.BoardPosition))).ToArray();
-				UnitBase target = targets.FirstOrDefault(x => battle().attack_unit(unit, x) == PlayerActionError.None);
-				if (target != null)
-				{
-					act(() => PlayerActionError.None);
-				}
-				else if (unit.can_move())
-				{
-					IntVector2 to = unit.ValidMovePositions.OrderBy(x => distance(x, tower.BoardPosition)).FirstOrDefault();
-					if (to != null)
-					{
-						act(() => battle().move_unit(unit, to));
-					}
-				}
-			}
-			if (my_turn())
-			{
-				act(() => { battle().end_turn(); return PlayerActionError.None; });
 			}
 		}
 
@@ -196,10 +115,18 @@ namespace Velrerio.Tests
 			Assert.True(chests.NextFreeChestSecondsRemaining > 0f);
 		}
 
-		/// <summary>A won ranked battle: its chest shows in the outro's reward slot, the outro's home button goes home, where the chest lands in a ranked slot.</summary>
+		/// <summary>
+		/// A won ranked battle (the bot plays at random: a lost one is played again, three at most): its chest shows in the
+		/// outro's reward slot, the outro's home button goes home, where the chest lands in a ranked slot.
+		/// </summary>
 		static ChestRanked win_ranked_chest()
 		{
 			BattleRewards rewards = play_ranked_battle();
+			for (int i = 1; i < 3 && rewards.Result != BattleResult.Win; i++)
+			{
+				BattleTests.outro_outcome();
+				rewards = play_ranked_battle();
+			}
 			Assert.Equal(BattleResult.Win, rewards.Result);
 			Assert.NotNull(rewards.Chest);
 			Assert.True(GameFixture.run_until(() => top_screen() is ScreenBattleOutro), "no battle outro");
@@ -221,25 +148,6 @@ namespace Velrerio.Tests
 			Assert.True(GameFixture.run_until(() => MonoBehaviourSingleton<PopupManager>.Instance.is_active<PopupChestRanked>()), "no chest popup");
 			EngineLoop.RunFor(0.5f);
 			return MonoBehaviourSingleton<PopupManager>.Instance.get_active<PopupChestRanked>();
-		}
-
-		/// <summary>Gems added or taken as the debug menu does it (server and client).</summary>
-		static void award_gems(int delta)
-		{
-			int gems = GameFixture.gems() + delta;
-			PlayerResourceManager resources = MonoBehaviourSingleton<PlayerResourceManager>.Instance;
-			GameFixture.click(() =>
-			{
-				if (delta > 0)
-				{
-					resources.add_amount(PlayerResourceType.CurrencyPremium, delta, PlayerResourceSource.DebugMenu);
-				}
-				else
-				{
-					resources.remove_amount(PlayerResourceType.CurrencyPremium, -delta, PlayerResourceSource.DebugMenu);
-				}
-			});
-			Assert.True(GameFixture.run_until(() => GameFixture.gems() == gems), "gems not awarded");
 		}
 
 		[Fact]
@@ -265,7 +173,7 @@ namespace Velrerio.Tests
 
 			// A gem short of the price: the popup refuses and offers gems instead; nothing changes.
 			int cost = chest.UnlockCost;
-			award_gems(cost - 1 - GameFixture.gems());
+			GameFixture.award(PlayerResourceType.CurrencyPremium, cost - 1 - GameFixture.gems());
 			VelrerioHost.Program.run("click PopupChestRanked.on_unlock_premium_click");
 			PopupManager popups = MonoBehaviourSingleton<PopupManager>.Instance;
 			Assert.True(GameFixture.run_until(() => popups.is_active<PopupNotEnoughCurrency>()), "no not-enough-gems popup");
@@ -277,7 +185,7 @@ namespace Velrerio.Tests
 			VelrerioHost.Program.run("click PopupNotEnoughCurrency.on_dismiss_click");
 
 			// With the price, the popup unlocks it for gems and it opens into the inventory.
-			award_gems(1);
+			GameFixture.award(PlayerResourceType.CurrencyPremium, 1);
 			int cards = card_count();
 			VelrerioHost.Program.run("click PopupChestRanked.on_unlock_premium_click");
 			tap_through_chest_screen();
@@ -286,7 +194,7 @@ namespace Velrerio.Tests
 			assert_inventory_as_on_server();
 			Assert.DoesNotContain(chest, MonoBehaviourSingleton<ChestManager>.Instance.RankedChests);
 			Assert.DoesNotContain(GameFixture.server_player()["RankedChests"].AsArray(), x => x != null && (string)x["ChestId"] == chest.ChestID);
-			award_gems(gems_before - GameFixture.gems());
+			GameFixture.award(PlayerResourceType.CurrencyPremium, gems_before - GameFixture.gems());
 			Assert.False(popups.is_any_active(), "popups left open");
 		}
 	}

@@ -121,5 +121,24 @@ namespace Velrerio.Tests
 		{
 			return MonoBehaviourSingleton<PlayerResourceManager>.Instance.get_amount(PlayerResourceType.CurrencyPremium);
 		}
+
+		/// <summary>The resource added or taken as the debug menu does it (server and client).</summary>
+		public static void award(PlayerResourceType type, int delta)
+		{
+			PlayerResourceManager resources = MonoBehaviourSingleton<PlayerResourceManager>.Instance;
+			int amount = resources.get_amount(type) + delta;
+			click(() =>
+			{
+				if (delta > 0)
+				{
+					resources.add_amount(type, delta, PlayerResourceSource.DebugMenu);
+				}
+				else
+				{
+					resources.remove_amount(type, -delta, PlayerResourceSource.DebugMenu);
+				}
+			});
+			Assert.True(run_until(() => resources.get_amount(type) == amount), type + " not awarded");
+		}
 	}
 }

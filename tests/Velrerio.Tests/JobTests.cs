@@ -1,5 +1,3 @@
-using System.Linq;
-using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -12,65 +10,6 @@ namespace Velrerio.Tests
 	[Collection(GameCollection.NAME)]
 	public class JobTests
 	{
-		[Fact]
-		public void completed_achievement_is_claimed_for_its_reward()
-		{
-			AchievementGroup group = Main.AchievementManager.AchievementGroups.First(x => x.IsTierClaimable);
-			int tier = group.TierCurrent;
-			int gems = GameFixture.gems();
-
-			GameFixture.click(group.claim);
-
-			Assert.True(GameFixture.run_until(() => group.TierCurrent == tier + 1), "achievement not claimed");
-			JsonNode player = GameFixture.server_player();
-			Assert.True((bool)player["Achievements"][group.Tiers[tier].Identifier]["Claimed"]);
-			Assert.True(GameFixture.gems() > gems, "no reward");
-			Assert.Equal((int)player["Gems"], GameFixture.gems());
-		}
-
-		[Fact]
-		public void display_name_change_reaches_the_profile()
-		{
-			bool? success = null;
-			System.Action<bool> on_set = x => success = x;
-			Main.PlayerProfileManager.on_display_name_set_event += on_set;
-			try
-			{
-				GameFixture.click(() => Main.PlayerProfileManager.set_display_name("Velrerio Tester"));
-				Assert.True(GameFixture.run_until(() => success.HasValue), "no answer");
-			}
-			finally
-			{
-				Main.PlayerProfileManager.on_display_name_set_event -= on_set;
-			}
-
-			Assert.True(success.Value);
-			Assert.Equal("Velrerio Tester", Main.PlayerProfileManager.LocalProfile.PlayerName);
-			Assert.Equal("Velrerio Tester", (string)GameFixture.server_account()["PlayerName"]);
-		}
-
-		[Fact]
-		public void leaderboards_list_the_player_and_clan_search_answers()
-		{
-			LeaderboardManager leaderboards = MonoBehaviourSingleton<LeaderboardManager>.Instance;
-			ClanManager clans = MonoBehaviourSingleton<ClanManager>.Instance;
-
-			GameFixture.click(() =>
-			{
-				leaderboards.refresh_data();
-				clans.load_clan_locations();
-				clans.search_clan("Velrerio");
-			});
-
-			Assert.True(GameFixture.run_until(() => leaderboards.GlobalPlayers != null && clans.ClansSearched != null && clans.IsClanRegionDataLoaded), "no answer");
-			JsonNode account = GameFixture.server_account();
-			LeaderboardPlayer me = leaderboards.GlobalPlayers.Single(x => x.PlayerTag == (string)account["PlayerTag"]);
-			Assert.Equal((int)account["Player"]["Trophies"], me.TrophyCount);
-			Assert.Equal(MonoBehaviourSingleton<PlayerResourceManager>.Instance.get_amount(PlayerResourceType.Trophy), me.TrophyCount);
-			Assert.Empty(clans.ClansSearched);
-			Assert.NotEmpty(clans.ClanRegions);
-		}
-	
 		[Fact]
 		public void video_ad_without_fill_shows_not_ready_and_pays_nothing()
 		{

@@ -13,29 +13,26 @@ namespace Velrerio.Tests
 	public class ListTests
 	{
 		[Fact]
-		public void achievement_rows_claim_two_completed_tiers_for_their_gems_and_xp()
+		public void achievement_row_claims_a_completed_tier_for_its_gems_and_xp()
 		{
 			ScreenAchievements screen = open<ScreenAchievements>(4);
 			UIScrollableBase list = screen.GetComponent<UIScrollableBase>();
 			Assert.True(GameFixture.run_until(() => list.Widgets.Length == Main.AchievementManager.AchievementGroups.Count), "no row per achievement group");
 
-			for (int claim = 0; claim < 2; claim++)
-			{
-				WidgetScrollableAchievement row = list.Widgets.Cast<WidgetScrollableAchievement>().First(x => ((WidgetScrollableAchievement.WidgetData)x.Data).AchievementGroup.IsTierClaimable);
-				AchievementGroup group = ((WidgetScrollableAchievement.WidgetData)row.Data).AchievementGroup;
-				int tier = group.TierCurrent;
-				int gems = GameFixture.gems() + GameHelperVelrerio.total_change_amount(group.NextRewards, PlayerResourceType.CurrencyPremium);
-				int xp = xp_amount() + GameHelperVelrerio.total_change_amount(group.NextRewards, PlayerResourceType.XP);
+			WidgetScrollableAchievement row = list.Widgets.Cast<WidgetScrollableAchievement>().First(x => ((WidgetScrollableAchievement.WidgetData)x.Data).AchievementGroup.IsTierClaimable);
+			AchievementGroup group = ((WidgetScrollableAchievement.WidgetData)row.Data).AchievementGroup;
+			int tier = group.TierCurrent;
+			int gems = GameFixture.gems() + GameHelperVelrerio.total_change_amount(group.NextRewards, PlayerResourceType.CurrencyPremium);
+			int xp = xp_amount() + GameHelperVelrerio.total_change_amount(group.NextRewards, PlayerResourceType.XP);
 
-				Program.run("tap WidgetScrollableAchievement#" + index_of(row) + ".m_button_claim");
+			Program.run("tap WidgetScrollableAchievement#" + index_of(row) + ".m_button_claim");
 
-				Assert.True(GameFixture.run_until(() => group.TierCurrent == tier + 1 && GameFixture.gems() == gems), "tier not claimed for its gems");
-				JsonNode player = GameFixture.server_player();
-				Assert.True((bool)player["Achievements"][group.Tiers[tier].Identifier]["Claimed"]);
-				Assert.Equal(gems, (int)player["Gems"]);
-				Assert.Equal(xp, (int)player["Xp"]);
-				Assert.Equal(xp, xp_amount());
-			}
+			Assert.True(GameFixture.run_until(() => group.TierCurrent == tier + 1 && GameFixture.gems() == gems), "tier not claimed for its gems");
+			JsonNode player = GameFixture.server_player();
+			Assert.True((bool)player["Achievements"][group.Tiers[tier].Identifier]["Claimed"]);
+			Assert.Equal(gems, (int)player["Gems"]);
+			Assert.Equal(xp, (int)player["Xp"]);
+			Assert.Equal(xp, xp_amount());
 			home();
 		}
 

@@ -1,6 +1,8 @@
 using System.Linq;
 using System.Text.Json.Nodes;
+using UnityEngine;
 using Xunit;
+using Program = VelrerioHost.Program;
 
 namespace Velrerio.Tests
 {
@@ -8,7 +10,10 @@ namespace Velrerio.Tests
 	[Collection(GameCollection.NAME)]
 	public class RuleTests
 	{
-		/// <summary>The client sends an upgrade without checking copies; the server refuses and nothing changes.</summary>
+		/// <summary>
+		/// The client checks the copies before it sends an upgrade: card info's upgrade button of a card short of copies
+		/// sends nothing (no upgrading screen, no refused call) and nothing changes, on the server neither.
+		/// </summary>
 		[Fact]
 		public void upgrade_without_the_copies_is_refused_and_the_card_stays()
 		{
@@ -16,21 +21,24 @@ namespace Velrerio.Tests
 			int level = card.Level;
 			int count = card.Count;
 			int soft = GameFixture.soft();
+			ScreenCardCollection screen = CardTests.open_collection();
+			CardTests.tap_card_info(screen, card);
+			int failed = RESTfulServerCallManager.FailedCallList.Count(x => x.ActionType == RESTfulActionType.CardsUpgrade);
 
-			GameFixture.click(() => Main.CardManager.upgrade(card));
+			Program.run("tap PopupCardInfo.m_upgrade_button");
+			EngineLoop.RunFor(1f);
 
-			Assert.True(GameFixture.run_until_failed(RESTfulActionType.CardsUpgrade), "no refusal");
+			ScreenManager screens = MonoBehaviourSingleton<ScreenManager>.Instance;
+			Assert.IsType<ScreenCardCollection>(screens.debug_get_top_screen());
+			Assert.Equal(failed, RESTfulServerCallManager.FailedCallList.Count(x => x.ActionType == RESTfulActionType.CardsUpgrade));
 			JsonNode player = GameFixture.server_player();
 			Assert.Equal(level, card.Level);
 			Assert.Equal(count, card.Count);
 			Assert.Equal(soft, GameFixture.soft());
 			Assert.Equal(level, (int)player["Cards"][card.ID]["Level"]);
 			Assert.Equal(soft, (int)player["Soft"]);
-
-			// The upgrade showed the upgrading screen, which waits for an answer the refusal never gives: close it.
-			ScreenManager screens = MonoBehaviourSingleton<ScreenManager>.Instance;
-			GameFixture.click(() => screens.get<ScreenCardUpgrading>().dismiss());
-			Assert.True(GameFixture.run_until(() => !(screens.debug_get_top_screen() is ScreenCardUpgrading) && !screens.IsTransitioning), "upgrading screen not closed");
+			GameFixture.click(MonoBehaviourSingleton<PopupManager>.Instance.get<PopupCardInfo>().on_close_click);
+			CardTests.go_home();
 		}
 	}
 }

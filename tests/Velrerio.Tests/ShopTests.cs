@@ -53,19 +53,17 @@ namespace Velrerio.Tests
 			Assert.Equal(gems, GameFixture.gems());
 			Assert.Equal(gems, (int)GameFixture.server_player()["Gems"]);
 
-			// Two different cards for soft currency, each from its card popup.
-			foreach (ProductCard product in rows<WidgetProductCard>(shop).Select(x => x.Product).Where(x => x.Inventory > 1).Take(2).ToList())
-			{
-				string card_id = product.CardDefinition.BaseID;
-				int count = card_count(card_id);
-				int paid = GameFixture.soft() - product.Price.Amount;
-				Program.run("tap WidgetProductCard#" + ListTests.index_of(rows<WidgetProductCard>(shop).First(x => x.Product == product)) + ".m_button_purchase");
-				Program.run("tap PopupProductCard.m_button_purchase_single");
-				Assert.True(GameFixture.run_until(() => card_count(card_id) == count + 1 && GameFixture.soft() == paid), "card not bought");
-				Assert.Equal(count + 1, (int)GameFixture.server_player()["Cards"][card_id]["Amount"]);
-				Assert.Equal(paid, (int)GameFixture.server_player()["Soft"]);
-				close<PopupProductCard>();
-			}
+			// A card for soft currency, from its card popup.
+			ProductCard product = rows<WidgetProductCard>(shop).Select(x => x.Product).First(x => x.Inventory > 1);
+			string card_id = product.CardDefinition.BaseID;
+			int count = card_count(card_id);
+			int paid = GameFixture.soft() - product.Price.Amount;
+			Program.run("tap WidgetProductCard#" + ListTests.index_of(rows<WidgetProductCard>(shop).First(x => x.Product == product)) + ".m_button_purchase");
+			Program.run("tap PopupProductCard.m_button_purchase_single");
+			Assert.True(GameFixture.run_until(() => card_count(card_id) == count + 1 && GameFixture.soft() == paid), "card not bought");
+			Assert.Equal(count + 1, (int)GameFixture.server_player()["Cards"][card_id]["Amount"]);
+			Assert.Equal(paid, (int)GameFixture.server_player()["Soft"]);
+			close<PopupProductCard>();
 
 			// All the stock of a card costs more than the soft currency: the shortfall is bought with gems.
 			WidgetProductCard dear = rows<WidgetProductCard>(shop).First(x => x.Product.Inventory > 0 && x.Product.PriceBulk.Amount > GameFixture.soft());

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -63,11 +62,16 @@ namespace Velrerio.Tests
 			Dictionary<string, string> first = player_prefs(data);
 			Assert.False(string.IsNullOrEmpty(first[KEY_GC_ID]), "no account created");
 
-			// A fresh process, as a second launch of the game would be.
-			string output = run_host(data, "wait 10\nshow\nquit\n");
+			// A fresh process, as a second launch of the game would be: it shows home, then quits.
+			List<string> output;
+			using (HostProcess host = new HostProcess(data))
+			{
+				host.show_until(x => x.Contains("> screen: ScreenHome"), "home");
+				host.quit();
+				output = host.Output;
+			}
 			Dictionary<string, string> second = player_prefs(data);
-			Assert.Contains("--- Server Data Loading ---", output);
-			Assert.Contains("> screen: ScreenHome", output);
+			Assert.Contains(output, x => x.StartsWith("--- Server Data Loading ---"));
 			Assert.Equal(first[KEY_GC_ID], second[KEY_GC_ID]);
 			Assert.NotEqual(first[KEY_SESSION_TOKEN], second[KEY_SESSION_TOKEN]);
 		}
@@ -98,27 +102,6 @@ namespace Velrerio.Tests
 		static Dictionary<string, string> player_prefs(string data)
 		{
 			return JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(Path.Combine(data, "PlayerPrefs.json")));
-		}
-
-		static string run_host(string data, string input)
-		{
-			ProcessStartInfo info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
-			{
-				RedirectStandardInput = true,
-				RedirectStandardOutput = true,
-				UseShellExecute = false,
-			};
-			info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
-			info.Environment[VelrerioHost.Scenes.ENV_DATA] = data;
-			info.Environment.Remove(VelrerioHost.Scenes.ENV_SERVER);
-			using (Process host = Process.Start(info))
-			{
-				host.StandardInput.Write(input);
-				host.StandardInput.Close();
-				string output = host.StandardOutput.ReadToEnd();
-				Assert.True(host.WaitForExit(120000), "host did not quit");
-				return output;
-			}
 		}
 	}
 }

@@ -13,18 +13,6 @@ namespace Velrerio.Tests
 	[Collection(GameCollection.NAME)]
 	public class TutorialTests
 	{
-		static Battle battle()
-		{
-			return Main.BattleManager.Battle;
-		}
-
-		/// <summary>Frames until the battle waits for the player with no action playing; false once it is over.</summary>
-		static bool wait_for_my_turn()
-		{
-			GameFixture.run_until(() => battle() == null || battle().BattleState >= BattleState.BattleOver || (battle().BattleState == BattleState.TurnIdle && battle().IsLocalPlayerTurn && battle().ActionManager.NumActionsRemaining == 0), 30f);
-			return battle() != null && battle().BattleState < BattleState.BattleOver;
-		}
-
 		/// <summary>The forced move the tutorial's script shows next, done through the start's drags, tile taps and end-turn button.</summary>
 		static void play_forced_move(BattleTutorial tutorial)
 		{
@@ -63,14 +51,14 @@ namespace Velrerio.Tests
 			Program.run("click ScreenHome.on_training_click");
 			Assert.True(GameFixture.run_until(() => UnityEngine.Object.FindObjectsOfType<WidgetScrollableTutorialGame>().Length == 3), "no tutorial rows");
 			Program.run("tap WidgetScrollableTutorialGame#2");
-			Assert.True(GameFixture.run_until(() => UnityEngine.Object.FindObjectOfType<TutorialBattle02>() != null, 30f) && wait_for_my_turn(), "tutorial 2 not shown");
-			BattleTutorial tutorial = (BattleTutorial)battle();
+			Assert.True(GameFixture.run_until(() => UnityEngine.Object.FindObjectOfType<TutorialBattle02>() != null, 30f) && BattleTests.wait_for_my_turn(), "tutorial 2 not shown");
+			BattleTutorial tutorial = (BattleTutorial)BattleTests.battle();
 			Assert.Equal(BattleType.Training, tutorial.BattleType);
 
 			Assert.True(GameFixture.run_until(() => UnityEngine.Object.FindObjectOfType<WidgetTutorialCharacter>() != null, 10f), "no character");
 			Assert.Contains("TUTORIAL_BATTLE_02_WELCOME", ListTests.labels(UnityEngine.Object.FindObjectOfType<WidgetTutorialCharacter>()));
 			Program.run("tap WidgetTutorialCharacter.m_display_speech_bubble_ok");
-			while (wait_for_my_turn())
+			while (BattleTests.wait_for_my_turn())
 			{
 				play_forced_move(tutorial);
 			}
@@ -94,8 +82,8 @@ namespace Velrerio.Tests
 			JsonNode before = GameFixture.server_player();
 			Program.run("click ScreenHome.on_training_click");
 			Program.run("click ScreenTrainingMatches.on_practice_battle_click");
-			Assert.True(GameFixture.run_until(() => battle() != null, 30f) && wait_for_my_turn(), "no practice battle");
-			Assert.Equal(BattleType.Training, battle().BattleType);
+			Assert.True(GameFixture.run_until(() => BattleTests.battle() != null, 30f) && BattleTests.wait_for_my_turn(), "no practice battle");
+			Assert.Equal(BattleType.Training, BattleTests.battle().BattleType);
 			Program.run("click ScreenBattle.on_surrender_click");
 			Program.run("click PopupSurrender.on_surrender_click");
 			Assert.True(GameFixture.run_until(() => !Main.BattleManager.IsInBattle, 20f), "battle not over");
