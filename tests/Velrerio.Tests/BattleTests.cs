@@ -341,6 +341,8 @@ namespace Velrerio.Tests
 			int mana = me.ManaCurrent;
 			List<PlayerActionError> errors = new List<PlayerActionError>();
 			Action<CardReferenceBase, IntVector2, PlayerActionError> on_error = (x, y, z) => errors.Add(z);
+			// The kept cards are in the hand once its mana coin takes drags.
+			Assert.True(GameFixture.run_until(() => UnityEngine.Object.FindObjectsOfType<WidgetCardManaCoin>().Any(x => x.IsDragEnabled)), "hand not ready");
 			Battle.on_battle_card_play_error_event += on_error;
 			try
 			{
