@@ -215,7 +215,8 @@ namespace Velrerio.Tests
 					Assert.True(watch.Elapsed.TotalMinutes < 30, "battle not over in 30 minutes");
 					if (my_turn(shown))
 					{
-						play_turn(host, shown);
+						// A second for the bot's last actions, which play on the game's clock.
+						play_turn(host, host.send("wait 1", "show"));
 					}
 				}
 				host.send("wait 5");
@@ -230,20 +231,28 @@ namespace Velrerio.Tests
 			return shown.Any(x => x.StartsWith("> battle: Ranked, round ") && x.EndsWith(", " + state + ", turn: Local"));
 		}
 
-		/// <summary>After a move: what show prints once the move is done, or the player's turn is over (its timer too).</summary>
+		/// <summary>
+		/// After a move: what show prints a second after the move is done (its actions then play on the game's clock), or
+		/// once the player's turn is over (its timer too).
+		/// </summary>
 		static List<string> after_move(HostProcess host, Func<List<string>, bool> done)
 		{
-			return host.show_until(x => done(x) || !my_turn(x) && !my_turn(x, "TurnBusy"), "end of the move");
+			List<string> shown = host.show_until(x => done(x) || !my_turn(x) && !my_turn(x, "TurnBusy"), "end of the move");
+			return my_turn(shown) ? host.send("wait 1", "show") : shown;
 		}
 
 		/// <summary>One turn as the test plays it (see above), each step checked on what show prints next.</summary>
 		static void play_turn(HostProcess host, List<string> shown)
 		{
+			if (!my_turn(shown))
+			{
+				return;
+			}
 			int[] tower = tile(shown, @"^>   tower \S+ Enemy at (\d+) (\d+)");
 			if (int.Parse(value(shown, @"round (\d+)")) >= 2 && shown.Any(x => x.StartsWith(">   Local") && x.EndsWith("mana coin")))
 			{
-				host.send("drag WidgetCardManaCoin 1 2", "wait 1");
-				shown = after_move(host, x => my_turn(x));
+				host.send("drag WidgetCardManaCoin 1 2");
+				shown = after_move(host, x => !x.Any(y => y.StartsWith(">   Local") && y.EndsWith("mana coin")));
 			}
 			foreach (Match card in Regex.Matches(shown.First(x => x.StartsWith(">     hand:")), @"(\d+) (U\d+) \((\d+)\)").Cast<Match>().ToList())
 			{
@@ -258,7 +267,7 @@ namespace Velrerio.Tests
 					continue;
 				}
 				string unit = ">   unit " + card.Groups[2].Value + " Local at " + free[0] + " " + free[1] + ":";
-				host.send("drag " + card.Groups[1].Value + " " + free[0] + " " + free[1], "wait 1");
+				host.send("drag " + card.Groups[1].Value + " " + free[0] + " " + free[1]);
 				shown = after_move(host, x => x.Any(y => y.StartsWith(unit)));
 				if (!my_turn(shown))
 				{
@@ -280,7 +289,7 @@ namespace Velrerio.Tests
 				if (distance(unit, tower) <= range + move)
 				{
 					int hp = int.Parse(value(shown, @"tower \S+ Enemy at \d+ \d+: HP (\d+)/"));
-					host.send(select, "tile " + tower[0] + " " + tower[1], "wait 1");
+					host.send(select, "tile " + tower[0] + " " + tower[1]);
 					shown = after_move(host, x => my_turn(x));
 					if (!shown.Any(x => x.StartsWith(">   tower") && x.Contains(" Enemy ")))
 					{
@@ -294,7 +303,7 @@ namespace Velrerio.Tests
 					int[] to = Enumerable.Range(0, 7).SelectMany(col => Enumerable.Range(0, 5).Select(row => new[] { col, row })).Where(x => distance(x, unit) <= move && !occupied(shown, x)).OrderBy(x => distance(x, tower)).FirstOrDefault();
 					if (to != null)
 					{
-						host.send(select, "tile " + to[0] + " " + to[1], "wait 1");
+						host.send(select, "tile " + to[0] + " " + to[1]);
 						shown = after_move(host, x => my_turn(x));
 					}
 				}
