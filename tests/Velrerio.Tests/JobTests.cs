@@ -33,6 +33,9 @@ namespace Velrerio.Tests
 			Assert.False(PopupVideoIncent.Pending, "video paid");
 			Assert.False(AdSystem.IsBusy);
 			Assert.Equal(gems, GameFixture.gems());
+			// The not-ready popup dismisses itself; a second one pending shows once no popup is up: both gone, none shows over a later test.
+			PopupManager popups = MonoBehaviourSingleton<PopupManager>.Instance;
+			Assert.True(GameFixture.run_until(() => !PopupVideoNotReady.Pending && !popups.is_active<PopupVideoNotReady>()), "not-ready popup left");
 		}
 	
 		/// <summary>NotificationsManager hands its Notification children to the device when the game goes to the background.</summary>
