@@ -90,11 +90,12 @@ namespace Velrerio.Tests
 			Assert.True(GameFixture.run_until(() => screens.debug_get_top_screen() is ScreenClans && !screens.IsTransitioning), "no clans screen");
 			Assert.True(((GameObject)typeof(ScreenClans).GetField("m_parent_clans_unlocked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(screens.debug_get_top_screen())).activeSelf, "clan panel not shown");
 
-			// The clan board lists it.
-			LeaderboardManager leaderboards = MonoBehaviourSingleton<LeaderboardManager>.Instance;
-			LeaderboardClan[] before = leaderboards.GlobalClans;
-			GameFixture.click(() => leaderboards.refresh_data());
-			Assert.True(GameFixture.run_until(() => leaderboards.GlobalClans != before && leaderboards.GlobalClans.Any(x => x.ClanName == name)), "clan not on the board");
+			// The clan board lists it; back to the clans screen.
+			ListTests.open<ScreenLeaderboards>(5);
+			Program.run("click ScreenLeaderboards.on_clans_click");
+			Assert.True(GameFixture.run_until(() => Program.active(typeof(WidgetScrollableLeaderboardClan)).Any(x => ListTests.labels(x).Contains(name))), "clan not on the board");
+			debug_menu("Clans...", "Show Screen");
+			Assert.True(GameFixture.run_until(() => screens.debug_get_top_screen() is ScreenClans && !screens.IsTransitioning), "no clans screen");
 
 			// Leaves again; a phrase no clan holds lists none; back home.
 			debug_menu("Clans...", "Leave Clan");
