@@ -90,8 +90,9 @@ namespace Velrerio.Tests
 			Assert.True(GameFixture.run_until(() => screens.debug_get_top_screen() is ScreenClans && !screens.IsTransitioning), "no clans screen");
 			Assert.True(((GameObject)typeof(ScreenClans).GetField("m_parent_clans_unlocked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(screens.debug_get_top_screen())).activeSelf, "clan panel not shown");
 
-			// The clan board lists it; back to the clans screen.
+			// The global clan board lists it (the screen keeps the board it showed last); back to the clans screen.
 			ListTests.open<ScreenLeaderboards>(5);
+			Program.run("click ScreenLeaderboards.on_global_click");
 			Program.run("click ScreenLeaderboards.on_clans_click");
 			Assert.True(GameFixture.run_until(() => Program.active(typeof(WidgetScrollableLeaderboardClan)).Any(x => ListTests.labels(x).Contains(name))), "clan not on the board");
 			debug_menu("Clans...", "Show Screen");
