@@ -111,13 +111,14 @@ public class HUDTop : UIBase
 
     /// <summary>
     /// Only active widgets are paused, and unpause_all_widgets skips the same inactive ones, so the
-    /// two stay paired.
+    /// two stay paired. The widgets' own state counts, not the bar's: the bar may be hidden between
+    /// the two calls (a show during its dismiss is ignored).
     /// </summary>
     public void pause_all_widgets()
     {
         for(int i = 0; i < m_widgets.Length; ++i)
         {
-            if (m_widgets[i].gameObject.activeInHierarchy)
+            if (m_widgets[i].gameObject.activeSelf)
             {
                 m_widgets[i].pause();
             }
@@ -128,7 +129,7 @@ public class HUDTop : UIBase
     {
         for(int i = 0; i < m_widgets.Length; ++i)
         {
-            if (m_widgets[i].gameObject.activeInHierarchy)
+            if (m_widgets[i].gameObject.activeSelf)
             {
                 m_widgets[i].unpause();
             }

@@ -21,7 +21,12 @@ public class SoundManager : MonoBehaviourSingleton<SoundManager>
 	public bool MuteMusic
 	{
 		get { return SaveSystem.get_bool(SAVE_KEY_MUTE_MUSIC, false); }
-		set { SaveSystem.set_bool(SAVE_KEY_MUTE_MUSIC, value); }
+		set
+		{
+			SaveSystem.set_bool(SAVE_KEY_MUTE_MUSIC, value);
+			// Off stops the current music's clip; on takes it up again.
+			m_music_clip = (value || m_music == null) ? null : m_music.AudioClipToPlay;
+		}
 	}
 
 	public bool MuteSFX

@@ -213,7 +213,8 @@ namespace UnityEngine
 				if (f.GetValue(target) != null) continue;
 				JsonElement child_data = default;
 				bool has_data = data.HasValue && data.Value.TryGetProperty(f.Name, out child_data);
-				if (has_data && child_data.ValueKind == JsonValueKind.Null) continue;
+				// null keeps the field empty; {"$ref": ...} is set once the prefab is built (no blank child of its own).
+				if (has_data && (child_data.ValueKind == JsonValueKind.Null || child_data.ValueKind == JsonValueKind.Object && child_data.TryGetProperty("$ref", out _))) continue;
 				has_data = has_data && (child_data.ValueKind == JsonValueKind.Object || child_data.ValueKind == JsonValueKind.Array);
 				object v = blank_value(f.FieldType, f.Name, owner, depth, path, has_data ? child_data : (JsonElement?)null);
 				if (v != null) f.SetValue(target, v);

@@ -30,7 +30,7 @@ namespace Velrerio.Tests
 			AdSystem.OnRewardGrantedEvent -= counter;
 			Program.run("click PopupVideoIncent.on_claim_click");
 
-			Assert.True(GameFixture.run_until(() => GameFixture.gems() == gems + 3), "video reward not paid");
+			Assert.True(GameFixture.run_until(() => GameFixture.gems() == gems + 3 && GameFixture.top_bar_shows(PlayerResourceType.CurrencyPremium)), "video reward not paid or not counted on the top bar");
 			// No call in the client tells the server of a video's reward: the server keeps its gems.
 			Assert.Equal(gems, (int)GameFixture.server_player()["Gems"]);
 			ListTests.home();

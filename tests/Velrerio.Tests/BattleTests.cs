@@ -253,6 +253,8 @@ namespace Velrerio.Tests
 			{
 				host.send("drag WidgetCardManaCoin 1 2");
 				shown = after_move(host, x => !x.Any(y => y.StartsWith(">   Local") && y.EndsWith("mana coin")));
+				// The coin's flyoff lands and ends (its +1 follows).
+				shown = host.show_until(x => !x.Contains("> flyoff: FlyoffScreenManaBonus"), "end of the mana coin's flyoff");
 			}
 			foreach (Match card in Regex.Matches(shown.First(x => x.StartsWith(">     hand:")), @"(\d+) (U\d+) \((\d+)\)").Cast<Match>().ToList())
 			{

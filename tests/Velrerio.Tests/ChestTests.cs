@@ -163,6 +163,10 @@ namespace Velrerio.Tests
 			tap_slot(chest);
 			VelrerioHost.Program.run("click PopupChestRanked.on_start_unlock_click");
 			Assert.True(GameFixture.run_until(() => chest.IsUnlocking), "timer not started");
+			// Its slot shows the unlock's timer, not the locked chest's.
+			WidgetChestSlotRanked slot = MonoBehaviourSingleton<ScreenManager>.Instance.get<ScreenHome>().RankedChestSlots.First(x => x.Chest == chest);
+			Assert.True(GameFixture.run_until(() => slot.GetComponentsInChildren<UILabel>().Any(x => x.name == "m_label_timer_unlocking")), "no unlock timer");
+			Assert.DoesNotContain(slot.GetComponentsInChildren<UILabel>(), x => x.name == "m_label_timer_locked");
 			Assert.True((long)GameFixture.server_player()["RankedChests"].AsArray()[chest.SlotNumber]["DisplayAt"] > DateTimeOffset.UtcNow.ToUnixTimeSeconds());
 
 			// One ranked chest unlocks at a time: the popup shows no unlock while this one runs.
@@ -200,6 +204,9 @@ namespace Velrerio.Tests
 			assert_inventory_as_on_server();
 			Assert.DoesNotContain(chest, MonoBehaviourSingleton<ChestManager>.Instance.RankedChests);
 			Assert.DoesNotContain(GameFixture.server_player()["RankedChests"].AsArray(), x => x != null && (string)x["ChestId"] == chest.ChestID);
+			// An emptied slot shows no timer or cost of its last chest.
+			WidgetChestSlotRanked[] slots = MonoBehaviourSingleton<ScreenManager>.Instance.get<ScreenHome>().RankedChestSlots;
+			Assert.True(GameFixture.run_until(() => !slots.Where(x => x.Chest == null).SelectMany(x => x.GetComponentsInChildren<UILabel>()).Any(x => !string.IsNullOrEmpty(x.text))), "an empty slot shows its last chest's labels");
 			GameFixture.award(PlayerResourceType.CurrencyPremium, gems_before - GameFixture.gems());
 			Assert.False(popups.is_any_active(), "popups left open");
 		}

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using MailServer;
 using MimeKit;
 using UnityEngine;
@@ -29,6 +30,8 @@ namespace Velrerio.Tests
 			Program.run("tap \"LANGUAGE_FRENCH\"");
 			Assert.Equal("French", UIManager.Language);
 			Assert.Equal(!muted, sound.MuteMusic);
+			// Music off stops the clip that home plays; on takes it up again.
+			Assert.Equal(!muted, typeof(SoundManager).GetField("m_music_clip", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sound) == null);
 
 			// The quit question saves the game as it shows.
 			Program.run("click PopupSettings.on_quit_click");
