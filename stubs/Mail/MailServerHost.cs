@@ -100,16 +100,17 @@ namespace MailServer
 
 		internal static void received(MimeMessage message)
 		{
-			lock (s_lock)
-			{
-				s_received.Add(message);
-			}
 			write_log("mail from " + message.From + " to " + message.To);
 			write_log("subject: " + message.Subject);
 			write_log("body:\n" + message.TextBody);
 			foreach (MimeEntity attachment in message.Attachments)
 			{
 				write_log("attachment: " + (attachment is MimePart part ? part.FileName : attachment.ContentType.Name));
+			}
+			// Listed once read here: MimeKit parses parts on first use, which is not safe from two threads at once.
+			lock (s_lock)
+			{
+				s_received.Add(message);
 			}
 		}
 
