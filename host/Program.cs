@@ -275,7 +275,7 @@ namespace VelrerioHost
 			show_battle();
 		}
 
-		/// <summary>In a battle: whose turn, each player's mana, tower and hand (numbered as drag takes them: card id and mana cost), the units on the board with their tiles, HP, attack, range and move.</summary>
+		/// <summary>In a battle: whose turn, the actions still playing, each player's mana, tower and hand (numbered as drag takes them: card id and mana cost), the units on the board with their tiles, HP, attack, range and move.</summary>
 		static void show_battle()
 		{
 			Battle battle = global::Main.BattleManager == null ? null : global::Main.BattleManager.Battle;
@@ -284,6 +284,10 @@ namespace VelrerioHost
 				return;
 			}
 			Console.WriteLine("> battle: " + battle.BattleType + ", round " + battle.Round + ", " + battle.BattleState + ", turn: " + (battle.PlayerActive == null ? "none" : battle.PlayerActive.BattlePlayerType.ToString()));
+			if (battle.ActionManager != null && battle.ActionManager.NumActionsRemaining > 0)
+			{
+				Console.WriteLine(">   actions playing: " + battle.ActionManager.NumActionsRemaining);
+			}
 			foreach (BattlePlayerType type in new[] { BattlePlayerType.Local, BattlePlayerType.Enemy })
 			{
 				BattlePlayer player = battle.get_player(type);

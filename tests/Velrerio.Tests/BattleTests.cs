@@ -232,12 +232,12 @@ namespace Velrerio.Tests
 		}
 
 		/// <summary>
-		/// After a move: what show prints a second after the move is done (its actions then play on the game's clock), or
-		/// once the player's turn is over (its timer too).
+		/// After a move: what show prints a second after the move is done and its actions have played on the game's clock,
+		/// or once the player's turn is over (its timer too).
 		/// </summary>
 		static List<string> after_move(HostProcess host, Func<List<string>, bool> done)
 		{
-			List<string> shown = host.show_until(x => done(x) || !my_turn(x) && !my_turn(x, "TurnBusy"), "end of the move");
+			List<string> shown = host.show_until(x => done(x) && !x.Any(y => y.StartsWith(">   actions playing")) || !my_turn(x) && !my_turn(x, "TurnBusy"), "end of the move");
 			return my_turn(shown) ? host.send("wait 1", "show") : shown;
 		}
 
