@@ -731,9 +731,9 @@ public class AccountsManager : Singleton<AccountsManager>
 
 	private void on_login_process_pending_add_service_listener(AccountAdapterBase service, AccountResponseInfo response)
 	{
-		// Unsubscribing runs before the null check, so a null service throws here and the change
-		// flag is never cleared.
-		service.OnLoginCompleteEvent -= on_login_process_pending_add_service_listener;
+		// Unsubscribing is skipped for a null service, which is reported as a failed change below.
+		if (service != null)
+			service.OnLoginCompleteEvent -= on_login_process_pending_add_service_listener;
 
 		if (service == null)
 		{
