@@ -196,6 +196,8 @@ public class GCSocialAccountAdapter : AccountAdapterBase
                 return;
             }
 
+            GCSocialManager.on_account_logout_event -= on_account_logout_listener;
+            GCSocialManager.on_account_logout_event += on_account_logout_listener;
             Singleton<GCSocialManager>.Instance.logout();
         }
         #endregion interface-implementation
