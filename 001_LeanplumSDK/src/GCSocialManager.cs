@@ -487,7 +487,7 @@ public class GCSocialManager : Singleton<GCSocialManager>
 
 			Dictionary<string, object> data = new Dictionary<string, object>();
 			data[KEY_ACTION] = ACTION_ACCOUNT_CHANGE;
-			data[KEY_USERNAME] = CryptoUtilities.gc_md5(username);
+			data[KEY_USERNAME] = username;
 			add_required_data_fields(data);
 
 			m_pending_change_username = username;
@@ -623,6 +623,7 @@ public class GCSocialManager : Singleton<GCSocialManager>
 				}
 			}	
 
+			m_pending_change_username = string.Empty;
 			m_account_change_in_progress = false;
 
 			if (on_account_change_event != null)
