@@ -2156,7 +2156,7 @@ public class Battle
 		// Events are only parsed here, not queued, and only the first heal event is passed on with
 		// the reply data.
 		List<BattleEventBase> events = get_events (data, UnitManager.SpawnedUnits);
-		var healEvent = events.FirstOrDefault (e => e is BattleEventHeal) as BattleEventHeal;
+		var healEvent = events == null ? null : events.FirstOrDefault (e => e is BattleEventHeal) as BattleEventHeal;
 		var coinData = new ManaCoinUseData (healEvent, data);
 		if (on_battle_mana_coin_use_complete_event != null) {
 			on_battle_mana_coin_use_complete_event (coinData);
