@@ -132,6 +132,7 @@ public class BattleCameraController : MonoBehaviourSingleton<BattleCameraControl
 		// Cleared before the outro, so a darken call during it starts a new coroutine instead of
 		// extending this one.
 		m_darken_coroutine = null;
+		List<WorldObjectBase> released_units = new List<WorldObjectBase>(m_ignore_darkness_units);
 		t = 0;
 		lerp_start = m_light_main.intensity;
 		float outro_start = Time.time;
@@ -144,11 +145,13 @@ public class BattleCameraController : MonoBehaviourSingleton<BattleCameraControl
 
 		m_light_main.intensity = m_default_light_intensity;
 
-		// Units go back to the Units layer only after the light is restored; the list is not
-		// cleared here, so they stay listed for later dimmings.
-		if (m_ignore_darkness_units.Count > 0)
+		// Units go back to the Units layer only after the light is restored, unless a later dimming
+		// has listed them again.
+		for (int i = 0; i < released_units.Count; i++)
 		{
-			foreach (WorldObjectBase world_object in m_ignore_darkness_units)
+			WorldObjectBase world_object = released_units[i];
+			m_ignore_darkness_units.Remove(world_object);
+			if (world_object != null && !m_ignore_darkness_units.Contains(world_object))
 			{
 				NGUITools.SetLayer(world_object.gameObject, LayerDefinitions.Units);
 			}
