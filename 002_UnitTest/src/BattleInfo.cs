@@ -202,8 +202,14 @@ public class BattleInfo : ISortable
 		// Clan name is optional; a missing one does not reject the player.
 		data.try_get_object<string>(key_clan_name, out clan_name, false);
 
+		int clan_icon_id;
+		string key_clan_icon_id = player_1 ? KEY_CLAN_ICON_ID : KEY_OPPONENT_CLAN_ICON_ID;
+		// Clan icon is optional as well; a missing one does not reject the player.
+		data.try_get_int(key_clan_icon_id, out clan_icon_id);
+
 		return new PlayerInfo()
 		{
+			ClanIconID = new ResourceID(clan_icon_id),
 			ClanName = clan_name,
 			Deck = deck,
 			Name = player_name,
