@@ -732,7 +732,7 @@ public class BattleManager : IServerDataManager
 	private void on_match_making_poll_result(object obj)
 	{
 		// Same guard as the request result: polls that arrive after cancelling are ignored.
-		if (!IsMatchMaking) // user cancelled early
+		if (!IsMatchMaking && Battle == null) // user cancelled early
 		{
 			return;
 		}
