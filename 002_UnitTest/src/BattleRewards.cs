@@ -46,7 +46,8 @@ public class BattleRewards
 
         BattleResult result = BattleResult.Invalid;
 
-        DictHelper.try_get_enum<BattleResult>(data, KEY_BATTLE_RESULTS, out result, false);
+        if (!DictHelper.try_get_enum<BattleResult>(data, KEY_BATTLE_RESULTS, out result, false))
+            result = BattleResult.Invalid;
 
         string opponentName = null;
 
