@@ -160,8 +160,9 @@ public class CameraShaker : MonoBehaviourSingleton<CameraShaker> {
 		m_transform_world.localPosition = m_initial_position_world;
 		m_transform_ui.localPosition 	= m_initial_position_ui;
 		
-		// The intensities are left at their last values, so later shakes compare against them
-		// through Max.
+		// The intensities are cleared, so later shakes start from their own values.
+		m_intensity_world = 0.0f;
+		m_intensity_ui = 0.0f;
 		m_coroutine_shake = null;
 	}
 	
