@@ -39,7 +39,7 @@ public class ChestQuest : ChestBase
 		if (Objectives == null)
 		{
 			// Objectives are reused by index across updates so UI references stay valid. Extra old
-			// entries beyond the new count are not removed.
+			// entries beyond the new count are removed after the update.
 			Objectives = new List<QuestObjective>(objectives.Count);
 		}
 		
@@ -62,6 +62,11 @@ public class ChestQuest : ChestBase
 				Objectives.Clear();
 				return false;
 			}
+		}
+		
+		if (Objectives.Count > objectives.Count)
+		{
+			Objectives.RemoveRange(objectives.Count, Objectives.Count - objectives.Count);
 		}
 		
 		// All() is true for an empty list, so a quest with no objectives reads as ready to open.
