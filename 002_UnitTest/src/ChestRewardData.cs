@@ -28,7 +28,9 @@ public class ChestRewardData
 			return;
 		}
 		
-		var currency_data = data[KEY_CURRENCIES] as Dictionary<string, object>;
+		object currency_obj;
+		data.TryGetValue(KEY_CURRENCIES, out currency_obj);
+		var currency_data = currency_obj as Dictionary<string, object>;
 		if (currency_data != null)
 		{
 			int amount = 0;
