@@ -323,8 +323,8 @@ public class Choreography : MonoBehaviour
 	{
 		// A positive delay from the options overrides the serialized delay, the same rule
 		// wait_to_show_coroutine follows. Path tweens are not counted.
-		float duration = m_options.ShowDelay > 0.0f ? m_options.ShowDelay
-		                                                : m_show_delay;
+		float duration = options.ShowDelay > 0.0f ? options.ShowDelay
+		                                              : m_show_delay;
 
 		duration += UIHelper.get_tween_duration(m_tweens_show);
 		duration += UIHelper.get_tween_duration(m_tweens_land);
