@@ -327,6 +327,7 @@ public class FlyoffManager : MonoBehaviourSingleton<FlyoffManager>
       show_flyoff<FlyoffTextUpPlayerResource>(get_resource_text_options<T>(widget, player_resource_type, amount, (flyoff_duration + delay)));
     }
 
+    float start_delay = delay;
     for (int i = 0; i < flyoff_count; ++i)
     {
       m_flyoff_options.reset();
@@ -353,7 +354,7 @@ public class FlyoffManager : MonoBehaviourSingleton<FlyoffManager>
     {
       // The widget is restored only after the flyoffs and the text, unless a popup or screen still
       // wants it in front.
-      GameHelper.wait_to_call(this, () => {resolve_widget_depth(widget);}, flyoff_duration + (show_text ? get_flyoff_duration<FlyoffTextUpPlayerResource>() : 0));
+      GameHelper.wait_to_call(this, () => {resolve_widget_depth(widget);}, start_delay + flyoff_duration + (show_text ? get_flyoff_duration<FlyoffTextUpPlayerResource>() : 0));
     }
 
     return flyoff_duration;
@@ -395,7 +396,7 @@ public class FlyoffManager : MonoBehaviourSingleton<FlyoffManager>
     }
 
     // For example a duration of 1.0, 5 flyoffs and a spawn delay of 0.1 gives 1.5.
-    return duration + (get_flyoff_count(amount) * m_spawn_delay);
+    return duration + (amount * m_spawn_delay);
   }
 
   public float get_flyoff_duration(PlayerResourceType player_resource_type)
@@ -507,7 +508,7 @@ public class FlyoffManager : MonoBehaviourSingleton<FlyoffManager>
         --m_num_flyoffs_resource[flyoff_player_resource.PlayerResourceType];
       }
 
-      if (flyoff is FlyoffTextUp)
+      if (flyoff_type.IsSubclassOf(typeof(FlyoffTextUp)))
       {
         --m_num_active_flyoffs_text;
       }
