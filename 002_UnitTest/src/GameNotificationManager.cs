@@ -131,11 +131,11 @@ public class GameNotificationManager : MonoBehaviourSingleton<GameNotificationMa
             for (int i = 0; i < schedulables.Count; i++)
             {
                 GameNotificationBase notif = schedulables[i];
-                if (!notifications_per_day.ContainsKey(notif.FireTime.Day))
+                if (!notifications_per_day.ContainsKey(day_key(notif.FireTime)))
                 {
-                    notifications_per_day[notif.FireTime.Day] = new List<GameNotificationBase>(10);
+                    notifications_per_day[day_key(notif.FireTime)] = new List<GameNotificationBase>(10);
                 }
-                notifications_per_day[notif.FireTime.Day].Add(notif);
+                notifications_per_day[day_key(notif.FireTime)].Add(notif);
             }
 
             conflict = false;
@@ -226,7 +226,15 @@ public class GameNotificationManager : MonoBehaviourSingleton<GameNotificationMa
     }
     private bool is_in_blackout_period(DateTime date)
     {
+        if (m_blackout_period_start_hour <= m_blackout_period_end_hour)
+        {
+            return (date.Hour >= m_blackout_period_start_hour && date.Hour < m_blackout_period_end_hour);
+        }
         return (date.Hour >= m_blackout_period_start_hour || date.Hour < m_blackout_period_end_hour);
+    }
+    private static int day_key(DateTime date)
+    {
+        return (int)(date.Date.Ticks / TimeSpan.TicksPerDay);
     }
     private DateTime clamp_around_blackout_period(DateTime date)
     {
@@ -263,7 +271,7 @@ public class GameNotificationManager : MonoBehaviourSingleton<GameNotificationMa
                 notifications.Sort((x, y) => { return x.FireTime.CompareTo(y.FireTime); });
 
                 int count = notifications.Count;
-                if (DateTime.Now.Day == days[i])
+                if (day_key(DateTime.Now) == days[i])
                 {
                     // if the start day was today, then let's account for the fact that notifications already fired today
                     count += this.DailyFiredCount;
@@ -273,7 +281,7 @@ public class GameNotificationManager : MonoBehaviourSingleton<GameNotificationMa
                 {
                     for (int j = notifications.Count - 1; j >= 1; j--)
                     {
-                        if (notifications.Count <= ABVariables.NOTIFICATIONS_MAX_PER_DAY.Value)
+                        if (count <= ABVariables.NOTIFICATIONS_MAX_PER_DAY.Value)
                         {
                             break;
                         }
@@ -283,7 +291,7 @@ public class GameNotificationManager : MonoBehaviourSingleton<GameNotificationMa
                         }
 
                         DateTime new_date = notifications[j].FireTime.AddDays(1);
-                        int new_day = new_date.Day;
+                        int new_day = day_key(new_date);
                         if (!notifications_per_day.ContainsKey(new_day))
                         {
                             notifications_per_day[new_day] = new List<GameNotificationBase>();
@@ -294,6 +302,7 @@ public class GameNotificationManager : MonoBehaviourSingleton<GameNotificationMa
 
                         notifications_per_day[new_day].Add(notifications[j]);
                         notifications.RemoveAt(j);
+                        count--;
 
                         notifications_per_day[days[i]] = notifications;
                     }
