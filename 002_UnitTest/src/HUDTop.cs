@@ -268,11 +268,8 @@ public class HUDTop : UIBase
         m_label_player_level.text = MonoBehaviourSingleton<PlayerResourceManager>.Instance.PlayerLevel.ToString();
         StartCoroutine(update_widget_coroutine());
 
-        // Multiplayer content is only ever turned off here, never back on.
-        if (!ShouldShowMultiplayerContent)
-        {
-            NGUITools.SetActive(m_multiplayer_content, false);
-        }
+        // Multiplayer content follows the flag on every refresh.
+        NGUITools.SetActive(m_multiplayer_content, ShouldShowMultiplayerContent);
     }
 
     void refresh_currency_premium_sale()
