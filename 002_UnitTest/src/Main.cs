@@ -53,6 +53,7 @@ public class Main : MonoBehaviourSingleton<Main> {
     private static bool s_initial_login_cancelled = false;
     private static bool s_is_update_required = false;
     private static bool s_network_required_plugins_setup = false;
+    private static bool s_game_state_load_finished = false;
     private static List<MonoBehaviour> s_pause_requests = new List<MonoBehaviour>();
     private static DateTime s_login_date = new DateTime();
     private static DateTime s_login_date_device = new DateTime();
@@ -540,6 +541,7 @@ public class Main : MonoBehaviourSingleton<Main> {
 
     private void on_load_game_state_finished_listener(bool success) {
         IsSavingEnabled = success;
+        s_game_state_load_finished = true;
     }
 
     private void on_player_level_up_listener(PlayerUpgradingData data) {
@@ -610,7 +612,7 @@ public class Main : MonoBehaviourSingleton<Main> {
             // Load Game State
             SaveSystem.on_load_game_state_finished_event += on_load_game_state_finished_listener;
             SaveSystem.load_game_state();
-            yield return new WaitUntil(() => IsSavingEnabled);
+            yield return new WaitUntil(() => s_game_state_load_finished);
             SaveSystem.on_load_game_state_finished_event -= on_load_game_state_finished_listener;
             UIManager.load_language();
         }
