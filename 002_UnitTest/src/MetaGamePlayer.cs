@@ -80,7 +80,7 @@ public class MetaGamePlayer
         {
             create_account("GCSocialAccount");
             // Read right after create_account is called. When the server reports the GUID in use,
-            // the create listener resets it, and the saved value then differs.
+            // the create listener resets it and saves the new value once the account is created.
             UserGUID = UserIDs.get_user_id(UserIDType.UserGUID);
         }
     }
@@ -232,6 +232,7 @@ public class MetaGamePlayer
             LoginStatus = LoginStatus.LoggedIn;
             // Saved right away so the next start logs in instead of creating another account.
             IsGCAccountCreated = true;
+            UserGUID = UserIDs.get_user_id(UserIDType.UserGUID);
             Main.save();
 
             BattleID = CryptoHelper.hash_sha256(Singleton<AccountsManager>.Instance.GCID);
