@@ -214,10 +214,13 @@ public class NoticeManager : MonoBehaviourSingleton<NoticeManager>
         bool active = false;
         if (ABVariables.MENU_SALE_ENABLED.Value)
         {
-            // The timestamp is refreshed on every check, so with a 60 s cooldown a check every 30
-            // s never reaches 60 s and the notice stays off.
+            // The timestamp is refreshed only when the cooldown has elapsed, so the notice turns
+            // on once per cooldown.
             active = SecondsSinceLastSaleNotice >= ABVariables.MENU_SALE_COOLDOWN.Value;
-            LastSaleNoticeTime = Main.CurrentTime;
+            if (active)
+            {
+                LastSaleNoticeTime = Main.CurrentTime;
+            }
         }
 
         set_notice_active(NoticeType.ShopSale, active);
