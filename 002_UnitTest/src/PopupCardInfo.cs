@@ -77,10 +77,9 @@ public class PopupCardInfo : PopupBase
 
     public void on_upgrade_click()
     {
-        if (on_upgrade_clicked_event != null)
+        if (on_upgrade_clicked_event != null && m_inventory != null)
         {
-            // Raised before the null check below, so m_inventory.Card is read even when no
-            // inventory entry was found.
+            // Raised before the upgrade check below, and only when an inventory entry was found.
             on_upgrade_clicked_event(m_inventory.Card);
         }
 
@@ -159,15 +158,14 @@ public class PopupCardInfo : PopupBase
         NGUITools.SetActive(m_parent_description_primary, !string.IsNullOrEmpty(m_card_reference.DescriptionPrimary));
         NGUITools.SetActive(m_parent_description_secondary, !string.IsNullOrEmpty(m_card_reference.DescriptionSecondary));
 
+        if (m_show_inventory_buttons && !Main.CardManager.Inventory.TryGetValue(m_card_reference.BaseID, out m_inventory))
+        {
+            // A card the player does not own is shown without inventory buttons.
+            m_show_inventory_buttons = false;
+        }
+
         if (m_show_inventory_buttons)
         {
-            if (!Main.CardManager.Inventory.TryGetValue(m_card_reference.BaseID, out m_inventory))
-            {
-                // A card the player does not own stops the refresh here, leaving descriptions and
-                // toggles from the previous show.
-                return;
-            }
-
             upgraded_card_reference = m_inventory.UpgradedCard as CardReferenceUnit;
 
             if (upgraded_card_reference != null)
