@@ -52,9 +52,10 @@ public class PopupGenericMessage : PopupBase
 		
 		if (m_on_dismiss != null)
 		{
-			m_on_dismiss();
-			// Cleared after the call so one callback runs at most once per show.
+			System.Action callback = m_on_dismiss;
+			// Cleared before the call so one callback runs at most once per show.
 			m_on_dismiss = null;
+			callback();
 		}
 	}
 }
