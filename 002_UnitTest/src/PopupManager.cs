@@ -41,7 +41,7 @@ public class PopupManager : MonoBehaviourSingleton<PopupManager> {
 	private Coroutine m_web_redirect_coroutine;
 	/// <summary>
 	/// Non-null only while a web redirect is in flight. show_pending_popups stays silent while it
-	/// is set, and it is cleared by inform_web_redirect_requester.
+	/// is set, and it is cleared by inform_web_redirect_requester or when a redirect cannot go ahead.
 	/// </summary>
 	private UIBase m_web_redirect_requester;
 	
@@ -453,8 +453,9 @@ public class PopupManager : MonoBehaviourSingleton<PopupManager> {
         dismiss_all();
         stop_web_redirect_timeout();
         if (!NetworkStateManager.isConnected) {
-            // The requester stays set on this offline path, which blocks pending popups until a
-            // later ad event clears it.
+            // No ad starts on this offline path, so the requester is cleared to keep pending
+            // popups from being blocked.
+            m_web_redirect_requester = null;
             PopupManager.Instance.get<PopupNoInternet>().show();
             return;
         }
@@ -486,6 +487,7 @@ public class PopupManager : MonoBehaviourSingleton<PopupManager> {
         // silently.
         if (m_web_redirect_requester != null && Main.LastWebRedirectDestination == WebRedirectDestination.VideoProvider) {
             PopupManager.Instance.get<PopupVideoNotReady>().show();
+            m_web_redirect_requester = null;
         }
         MonoBehaviourSingleton<UIManager>.Instance.disable_faded_background(this, FadedBackgroundType._2D);
 		MonoBehaviourSingleton<SoundManager>.Instance.MuteMusic = m_is_music_mute;
