@@ -190,10 +190,12 @@ public class PopupReward : PopupBase
 			case PlayerResourceType.CurrencyPremium:
 			case PlayerResourceType.CurrencySoft:
 				NGUITools.SetActive(m_widget_token, false);
+				NGUITools.SetActive(m_widget_currency, true);
 				m_widget_currency.populate(m_reward.PlayerResourceChangeData);
 				break;
 			default:
 				NGUITools.SetActive(m_widget_currency, false);
+				NGUITools.SetActive(m_widget_token, true);
 				m_widget_token.populate(m_reward.PlayerResourceChangeData);
 				break;
 		}
