@@ -174,10 +174,12 @@ public class PopupVideoIncent : PopupBase
 				// Only one of the two widgets is shown: premium and soft currency use the currency
 				// widget, every other type uses the token widget.
 				NGUITools.SetActive(m_widget_token, false);
+				NGUITools.SetActive(m_widget_currency, true);
 				m_widget_currency.populate(m_incent);
 			break;
 			default:
 				NGUITools.SetActive(m_widget_currency, false);
+				NGUITools.SetActive(m_widget_token, true);
 				m_widget_token.populate(m_incent);
 			break;
 		}
