@@ -167,7 +167,7 @@ public static class RESTfulServerCallManager
 			// pop is an extension whose end of the list is not visible here, so the send order
 			// follows it.
 			next = s_queue.pop();
-			next.send();
+			send(next);
 		}
 	}
 

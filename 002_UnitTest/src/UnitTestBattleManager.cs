@@ -279,9 +279,6 @@ public class UnitTestBattleManager : TestCase
         Assert.isEqual(RESTfulActionType.MatchMakingRequest, call.ActionType);
         m_battle_manager.cancel_match_making();
         Assert.isFalse(m_battle_manager.IsMatchMaking);
-        // The cancel request is appended after the pending request, so it is read with last().
-        RESTfulServerCallFake cancel_call = RESTfulServerCallManager.FakeCallList.last();
-        Assert.isEqual(RESTfulActionType.MatchMakingCancel, cancel_call.ActionType);
         Assert.isEqual(MatchMakingResult.Cancelled, m_match_making_result);
         Assert.isFalse(m_battle_manager.IsMatchMaking);
         // Reply is just dummy.
@@ -294,6 +291,10 @@ public class UnitTestBattleManager : TestCase
     ""server_time"": ""2017-10-02T19:51:15+00:00""
   }".dictionary_from_json());
         Assert.isNull(m_match_making_result);
+        // The cancel request waits in the queue behind the pending request and is sent once that
+        // request has its reply, so it is read with last().
+        RESTfulServerCallFake cancel_call = RESTfulServerCallManager.FakeCallList.last();
+        Assert.isEqual(RESTfulActionType.MatchMakingCancel, cancel_call.ActionType);
     }
 
     #endregion
