@@ -51,9 +51,9 @@ public class Reward : IWeightedObject
         Tier = tier;
         Source = source;
         Claimed = false;
-        // The int overload of Random.Range excludes the max, so min 5 and max 10 yields 5 to 9,
-        // and the max is never rolled; equal bounds return that value.
-        int amount = UnityEngine.Random.Range(this.m_min_value, this.m_max_value);
+        // The int overload of Random.Range excludes its upper argument, so one is added to include
+        // the max; min 5 and max 10 yields 5 to 10, and equal bounds return that value.
+        int amount = UnityEngine.Random.Range(this.m_min_value, this.m_max_value + 1);
         this.PlayerResourceChangeData = new PlayerResourceChangeData(m_player_resource_type, amount);
     }
     public bool claim()
