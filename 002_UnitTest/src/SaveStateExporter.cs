@@ -120,6 +120,8 @@ public static class SaveStateExporter
 
 		// Use a FileStream to write raw bytes to the chosen path with minimal overhead:
 		FileStream file_writer = null;
+		// Set once the save file itself is written, so a failed debug copy does not fail the save.
+		bool is_saved = false;
 		try
 		{
 			// The file header must not be encrypted
@@ -134,6 +136,7 @@ public static class SaveStateExporter
 			file_writer.Write(raw_save_data, 0, raw_save_data.Length);
 
 			file_writer.Close();
+			is_saved = true;
 
 			// Write a debug version in case there is another way of reliably getting debug save data onto a device without root access
 			if (Debug.isDebugBuild && Application.platform == RuntimePlatform.Android)
@@ -150,6 +153,10 @@ public static class SaveStateExporter
 		catch (System.Exception e)
 		{
 			log_error("SaveStateExporter: Failed to save game data: " + e);
+			if (!is_saved)
+			{
+				raw_save_data = null;
+			}
 		}
 
 		if (file_writer != null)
@@ -529,6 +536,7 @@ public static class SaveStateExporter
 		if (num_save_values < 0 || num_save_values > raw_save_data.Length / FILE_HEADER_SIZE)
 		{
 			log_error(string.Format("SaveStateExporter::populate_dictionary : Invalid num_save_values [{0}] for dictionary of type {1}", num_save_values.ToString(), typeof(T).ToString()));
+			dictionary = null;
 			return;
 		}
 		save_data_byte_index += sizeof(int);
@@ -635,6 +643,7 @@ public static class SaveStateExporter
 		if (num_save_values < 0 || num_save_values > raw_save_data.Length / FILE_HEADER_SIZE)
 		{
 			log_error(string.Format("SaveStateExporter::populate_dictionary : Invalid num_save_values [{0}] for string dictionary", num_save_values.ToString()));
+			dictionary = null;
 			return;
 		}
 		save_data_byte_index += sizeof(int);
