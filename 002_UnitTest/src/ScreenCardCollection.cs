@@ -644,7 +644,7 @@ public partial class ScreenCardCollection : ScreenBase
         else
         {
             WidgetCardSlotInventory slot = get_current_deck_slot(card.CardDefinition);
-            if (slot != null)
+            if (slot != null && (slot == m_current_deck_tower_card) == (m_screen_state == ScreenState.ReplaceTowerCard))
             {
                 StartCoroutine(replace_card_coroutine(slot));
             }
@@ -659,9 +659,9 @@ public partial class ScreenCardCollection : ScreenBase
         }
         // The shared hit buffer holds up to 10 hits, and the first inventory slot found decides
         // the outcome.
-        Physics2D.RaycastNonAlloc(UICamera.currentRay.origin, UICamera.currentRay.direction, m_raycast_hit_results);
+        int hit_count = Physics2D.RaycastNonAlloc(UICamera.currentRay.origin, UICamera.currentRay.direction, m_raycast_hit_results);
         RaycastHit2D[] hit_results = m_raycast_hit_results;
-        for (int i = 0; i < hit_results.Length; i++)
+        for (int i = 0; i < hit_count; i++)
         {
             RaycastHit2D hit = hit_results[i];
             if (hit.collider == null)
@@ -721,10 +721,10 @@ public partial class ScreenCardCollection : ScreenBase
         {
             return;
         }
-        Physics2D.RaycastNonAlloc(UICamera.currentRay.origin, UICamera.currentRay.direction, m_raycast_hit_results);
+        int hit_count = Physics2D.RaycastNonAlloc(UICamera.currentRay.origin, UICamera.currentRay.direction, m_raycast_hit_results);
         WidgetCardSlotInventory dragged_slot = get_current_deck_slot(card.CardDefinition);
         RaycastHit2D[] hit_results = m_raycast_hit_results;
-        for (int i = 0; i < hit_results.Length; i++)
+        for (int i = 0; i < hit_count; i++)
         {
             RaycastHit2D hit = hit_results[i];
             if (hit.collider == null)
