@@ -169,6 +169,7 @@ public class ScreenCardUpgrading : ScreenBase
     {
         // Stopping every coroutine also ends the glow and stat count-ups midway, so the steps
         // below put each stat label, tween and the progress bar straight into their final state.
+        bool has_glowed = m_card_upgrade_sequence_has_glowed;
         StopAllCoroutines();
 
         for (int i = 0; i < m_card_stat_data.Length; i++)
@@ -182,6 +183,11 @@ public class ScreenCardUpgrading : ScreenBase
         }
 
         m_card_count_progress_bar.skip_progress();
+        if (!has_glowed)
+        {
+            on_card_count_finished();
+            show_upgraded_card();
+        }
         m_card_upgrade_sequence_has_glowed = true;
         m_card_upgrade_sequence_has_shown_stats = true;
 
@@ -200,7 +206,7 @@ public class ScreenCardUpgrading : ScreenBase
                     continue;
                 }
                 // Events past the skip point are left for normal playback to fire after the jump.
-                if (anim_event.time > duration * m_animation_skip_time)
+                if (anim_event.time > m_animation_skip_time)
                 {
                     continue;
                 }
@@ -244,6 +250,26 @@ public class ScreenCardUpgrading : ScreenBase
         // glow
         yield return card_glow_coroutine();
 
+        show_upgraded_card();
+
+        for (int i = 0; i < m_card_stat_data.Length; i++)
+        {
+            if (m_card_upgrade_data.is_index_valid(i))
+            {
+                set_labels(i);
+                yield return StartCoroutine(display_stat_coroutine(m_card_stat_data[i], m_card_upgrade_data[i]));
+            }
+        }
+
+        show_continue_button();
+        m_card_upgrade_sequence_has_shown_stats = true;
+    }
+
+    /// <summary>
+    /// The steps after the glow, also taken by a skip that stops the sequence before them.
+    /// </summary>
+    private void show_upgraded_card()
+    {
         // xp flyoff
         UIManager.HUDTop.show_isolated_widget(PlayerResourceType.XP);
         MonoBehaviourSingleton<FlyoffManager>.Instance.show_resource_flyoffs<FlyoffScreenXP00>(
@@ -258,18 +284,6 @@ public class ScreenCardUpgrading : ScreenBase
         // The level label switches to the new level only after the glow finishes.
         m_label_level.text = "Level " + m_card_new.Level;
         play_card_effect(m_card_new.CardDefinition);
-
-        for (int i = 0; i < m_card_stat_data.Length; i++)
-        {
-            if (m_card_upgrade_data.is_index_valid(i))
-            {
-                set_labels(i);
-                yield return StartCoroutine(display_stat_coroutine(m_card_stat_data[i], m_card_upgrade_data[i]));
-            }
-        }
-
-        show_continue_button();
-        m_card_upgrade_sequence_has_shown_stats = true;
     }
 
     private IEnumerator card_glow_coroutine()

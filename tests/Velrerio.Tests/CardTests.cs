@@ -74,9 +74,13 @@ namespace Velrerio.Tests
 			Assert.Equal(level + 1, (int)player["Cards"][card.ID]["Level"]);
 			Assert.Equal(soft - cost, GameFixture.soft());
 			Assert.Equal((int)player["Soft"], GameFixture.soft());
+			// A back while the card still glows skips the sequence to its end, the new level included.
+			ScreenManager screens = MonoBehaviourSingleton<ScreenManager>.Instance;
+			Assert.True(GameFixture.run_until(() => screens.debug_get_top_screen() is ScreenCardUpgrading && !screens.debug_get_top_screen().InputDisabled && !screens.IsTransitioning, 5f), "no upgrading screen");
+			GameFixture.click(() => screens.navigate_backwards());
+			Assert.Contains("Level " + (level + 1), ListTests.labels(screens.debug_get_top_screen()));
 			close_upgrading();
 			// XP from other jobs may make this upgrade a level-up: its screen follows, closed as the player closes it.
-			ScreenManager screens = MonoBehaviourSingleton<ScreenManager>.Instance;
 			if (GameFixture.run_until(() => screens.debug_get_top_screen() is ScreenPlayerUpgrading, 1f))
 			{
 				GameFixture.click(((ScreenPlayerUpgrading)screens.debug_get_top_screen()).on_close_button_click);
