@@ -90,9 +90,11 @@ public class ScreenClans : ScreenBase {
 		refresh_state();
 
 		if(!MonoBehaviourSingleton<ClanManager>.Instance.IsLocked && MonoBehaviourSingleton<ClanManager>.Instance.CurrentClan == null) {
-			// This subscription is added on every qualifying show and is never removed here, so
-			// repeated shows add the listener again.
+			// The listener is taken off before it is added on every qualifying show, so repeated
+			// shows keep a single subscription to each event.
+			ClanManager.on_clans_recommended_finished_event -= on_clans_recommended_finished_listener;
 			ClanManager.on_clans_recommended_finished_event += on_clans_recommended_finished_listener;
+			ClanManager.on_clans_search_finished_event -= on_clans_recommended_finished_listener;
 			ClanManager.on_clans_search_finished_event += on_clans_recommended_finished_listener;
 			MonoBehaviourSingleton<ClanManager>.Instance.get_recommended_clans();
 		}
