@@ -587,6 +587,8 @@ public class ScreenManager : MonoBehaviourSingleton<ScreenManager>
                 yield break;
             }
 
+            screen.dismiss();
+
             yield return null;
         }
 
@@ -741,6 +743,21 @@ public class ScreenManager : MonoBehaviourSingleton<ScreenManager>
             }
             else if (!m_is_dragging)
             {
+                if (m_coroutine_slide != null && m_screen_sliding_in != null)
+                {
+                    StopCoroutine(m_coroutine_slide);
+                    m_coroutine_slide = null;
+                    m_screen_offset = 0.0f;
+                    m_screen_sliding_in.enable_input(this);
+
+                    ScreenBase screen_old_out = m_screen_sliding_out;
+                    m_screen_sliding_out = null;
+                    if (screen_old_out != null)
+                    {
+                        screen_old_out.dismiss();
+                    }
+                }
+
                 screen.LocalPosition = index < prev_index
                     ? m_screen_offset_left
                     : m_screen_offset_right;

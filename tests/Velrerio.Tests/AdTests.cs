@@ -73,7 +73,8 @@ namespace Velrerio.Tests
 			ScreenVIP screen = MonoBehaviourSingleton<ScreenManager>.Instance.get<ScreenVIP>();
 			UIScrollableBase list = screen.GetComponent<UIScrollableBase>();
 			Assert.True(GameFixture.run_until(() => screen.IsShowing && list.Widgets.Length == vip.MaxLevel + 1 - Mathf.Max(1, vip.Level)), "no row per VIP level");
-			ListTests.home();
+			Program.run("click ScreenVIP.on_dismiss_click");
+			Assert.True(GameFixture.run_until(() => MonoBehaviourSingleton<ScreenManager>.Instance.debug_get_top_screen() is ScreenHome && !screen.IsShowing), "VIP screen's close did not go back home");
 		}
 
 		[Fact]
