@@ -100,7 +100,7 @@ public class ScreenMatchMaking : ScreenBase
         }
         else
         {
-            NGUITools.SetActive(m_label_searching, false);
+            NGUITools.SetActive(m_label_searching, true);
             NGUITools.SetActive(m_display_error, false);
             NGUITools.SetActive(m_display_searching, true);
 
