@@ -197,7 +197,7 @@ public class ScreenPlayerUpgrading : ScreenBase
 					continue;
 				}
 
-				if (animation_event.time > animation_length * m_animation_skip_time)
+				if (animation_event.time > m_animation_skip_time)
 				{
 					continue;
 				}
