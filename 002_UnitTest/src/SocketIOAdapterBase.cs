@@ -373,7 +373,7 @@ public abstract class SocketIOAdapterBase
     }
 
     ErrorCallback error_callback;
-    if (m_error_callbacks.TryGetValue(message_name, out error_callback))
+    if (m_error_callbacks.TryGetValue(message_name, out error_callback) && error_callback != null)
     {
       error_callback(error_name, request, triggered_player_id, event_id);
     }
