@@ -92,7 +92,7 @@ public class ToastShopOffer : ToastBase
 			return false;
 		}
 
-		return false;
+		return true;
 	}
 
 	public override void show()
