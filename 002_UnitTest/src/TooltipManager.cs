@@ -56,12 +56,12 @@ public class TooltipManager : MonoBehaviourSingleton<TooltipManager>
 
 	public void dismiss_all_tooltips()
 	{
-		foreach (KeyValuePair<TooltipAnchor, TooltipBase> tooltip in m_tooltips)
+		foreach (KeyValuePair<TooltipAnchor, TooltipBase> tooltip in new List<KeyValuePair<TooltipAnchor, TooltipBase>>(m_tooltips))
 		{
 			tooltip.Value.dismiss();
 		}
-		// Cleared after the loop, since the dismiss listener removing entries mid-iteration would
-		// break the enumeration.
+		// The loop walks a copy and the map is cleared after it, since the dismiss listener may
+		// remove entries mid-iteration.
 		m_tooltips.Clear();
 	}
 
