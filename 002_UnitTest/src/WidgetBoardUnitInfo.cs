@@ -444,7 +444,7 @@ public class WidgetBoardUnitInfo : WidgetBoardBase
 		}
 
 		// Do not refresh ourselves on death.
-		if (m_unit == action.Unit == (action is UnitActionDie))
+		if (m_unit == action.Unit && action is UnitActionDie)
 		{
 			return;
 		}
