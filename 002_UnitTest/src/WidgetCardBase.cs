@@ -1170,5 +1170,11 @@ public abstract class WidgetCardBase : ResourceBase
 
         Battle.on_battle_card_play_event -= on_battle_card_play_listener;
         Battle.on_battle_card_play_error_event -= on_battle_card_play_error_listener;
+
+        if (m_clipping_panel != null)
+        {
+            m_clipping_panel.onClipMove -= on_clipping_moved_listener;
+            m_clipping_panel = null;
+        }
     }
 }
