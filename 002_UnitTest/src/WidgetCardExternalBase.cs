@@ -138,7 +138,7 @@ public abstract class WidgetCardExternalBase : WidgetCardBase
         Vector2 description_size = has_description_secondary ? m_description_size_double : m_description_size_single;
         // Applied on both paths so a pooled widget reused from a two-description card regains the
         // single size.
-        m_label_description_01.SetDimensions((int) description_size.x, (int) description_size.y);
+        m_label_description_00.SetDimensions((int) description_size.x, (int) description_size.y);
         m_label_description_01.gameObject.SetActive(has_description_secondary);
         // The grid has to reposition after the second label is shown or hidden so that spacing
         // follows the active children.
