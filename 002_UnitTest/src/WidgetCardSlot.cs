@@ -244,12 +244,18 @@ public class WidgetCardSlot : MonoBehaviour
         float time_start = Time.time;
         float t = 0.0f;
         Vector3 end_position = MathHelper.VECTOR3_ZERO;
+        WidgetCardExternalBase card = m_widget_card;
         Vector3 start_position = m_widget_card.LocalPosition;
         // The z value is kept so the card's depth does not change during the slide.
         end_position.z = start_position.z;
 
         while (t < 1f)
         {
+            if (m_widget_card != card)
+            {
+                yield break;
+            }
+
             // Clamped so the final frame lands exactly at t equal to 1; for example 0.2 s into a
             // 0.4 s retract gives t of 0.5.
             t = Mathf.Clamp01((Time.time - time_start) / m_retract_duration);
@@ -258,7 +264,10 @@ public class WidgetCardSlot : MonoBehaviour
         }
 
         // Also resets z to zero after the lerp, which had kept the original depth.
-        m_widget_card.LocalPosition = MathHelper.VECTOR3_ZERO;
+        if (m_widget_card == card)
+        {
+            m_widget_card.LocalPosition = MathHelper.VECTOR3_ZERO;
+        }
     }
 
     private IEnumerator create_card_coroutine()
