@@ -313,6 +313,7 @@ public class WidgetCardSlotInventory : WidgetCardSlot
 			{
 				m_controller.return_to_pool();
 				m_controller = null;
+				m_button_upgrade_transform = null;
 			}
 		}
 		m_card_inventory = null;
