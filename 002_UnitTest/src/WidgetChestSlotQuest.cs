@@ -175,8 +175,8 @@ public class WidgetChestSlotQuest : MonoBehaviour
 	
 	private void on_quest_chest_change_listener()
 	{
-		// A different chest object needs a full populate; the same one just refreshes.
-		if (this.m_chest != MonoBehaviourSingleton<ChestManager>.Instance.QuestChest)
+		// A different chest object, or no chest at all, needs a full populate; the same one just refreshes.
+		if (this.m_chest == null || this.m_chest != MonoBehaviourSingleton<ChestManager>.Instance.QuestChest)
 		{
 			this.populate(MonoBehaviourSingleton<ChestManager>.Instance.QuestChest);
 			return;
