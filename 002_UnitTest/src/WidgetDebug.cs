@@ -3059,7 +3059,7 @@ public class WidgetDebug : MonoBehaviour
 			WidgetCardBase widget_card = ResourceManager.create<WidgetCardBase>(widget_resource_id, MonoBehaviourSingleton<UIManager>.Instance.transform);
 			if (widget_card != null)
 			{
-				Destroy(widget_card);
+				Destroy(widget_card.gameObject);
 			}
 
 			CardDefinitionUnit unit_definition = card_definition_pair.Value as CardDefinitionUnit;
@@ -3069,7 +3069,7 @@ public class WidgetDebug : MonoBehaviour
 				WorldObjectUnit world_object_unit = ResourceManager.create<WorldObjectUnit>(world_object_unit_resource_id, MonoBehaviourSingleton<BoardManager>.Instance.transform);
 				if (world_object_unit != null)
 				{
-					Destroy(world_object_unit);
+					Destroy(world_object_unit.gameObject);
 				}
 			}
 		}
