@@ -601,6 +601,7 @@ public class WidgetMulligan : MonoBehaviour
 		}
 
 		// create a manacoin
+		m_card_mana_coin = null;
 		if (m_local_player.HasManaCoin)
 		{
 			m_card_mana_coin = WidgetCardManaCoin.create(Main.PlayerProfileManager.LocalProfile.CoinHP, m_mana_coin_anchor);
