@@ -52,7 +52,7 @@ public class WidgetQuestObjective : MonoBehaviour
 
 		// Because the current is being filled in, we now set it to the current value so that when we open the window again, the changes won't be detected
 		Objective.ProgressLastSeen = Objective.Current;
-		IsFinished = Objective.IsFinished;
+		IsFinished = Objective.IsFinished && current_last_seen >= Objective.Target;
 	
 		// Set the text and fill amount 
 		m_icon.change_sprite(Objective.Sprite);
