@@ -167,7 +167,7 @@ public class WidgetScrollableAchievement : WidgetScrollable
 		float max_duration = 0f;
 
 		FlyoffManager flyoff_manager = MonoBehaviourSingleton<FlyoffManager>.Instance;
-		for (int i = 0; i < pending_rewards.Count; ++i)
+		for (int i = 0; pending_rewards != null && i < pending_rewards.Count; ++i)
 		{
 			Transform start_transform = null;
 			if (!m_transforms_flyoff_start.TryGetValue(pending_rewards[i].PlayerResourceType, out start_transform))
