@@ -21,6 +21,7 @@ public class WidgetScrollableBattle : WidgetScrollable
 	[SerializeField] private PlayerInfo m_player_2;
 
 	private BattleInfo m_data;
+	private Coroutine m_timer_coroutine;
 	public override ISortable Data { get { return m_data; } }
 	#endregion
 
@@ -79,9 +80,13 @@ public class WidgetScrollableBattle : WidgetScrollable
 
 		if (m_label_timer != null)
 		{
-			// Each populate call starts one more coroutine, and they all run until the row is
+			// Each populate call replaces the previous coroutine, which runs until the row is
 			// disabled.
-			StartCoroutine(timer_coroutine());
+			if (m_timer_coroutine != null)
+			{
+				StopCoroutine(m_timer_coroutine);
+			}
+			m_timer_coroutine = StartCoroutine(timer_coroutine());
 		}
 
 		if (m_label_trophy_difference != null)
