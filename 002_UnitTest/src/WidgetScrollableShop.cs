@@ -60,6 +60,7 @@ public class WidgetScrollableShop : WidgetScrollable
             return;
         }
 
+        NGUITools.SetActive(gameObject, true);
         NGUITools.SetActive(m_display_incent_available, false);
         NGUITools.SetActive(m_display_incent_unavailable, false);
         NGUITools.SetActive(m_display_special_offer, false);
