@@ -65,8 +65,7 @@ public class WidgetTutorialHudBottom : MonoBehaviour
     #region Unity Methods
 
     /// <summary>
-    /// Static events hold this instance; nothing shown removes these handlers, so they outlive the
-    /// object.
+    /// Static events hold this instance until OnDestroy removes these handlers.
     /// </summary>
     private void Awake()
     {
@@ -77,6 +76,15 @@ public class WidgetTutorialHudBottom : MonoBehaviour
         TutorialBase.on_tutorial_dismiss_event += on_tutorial_dismiss_listener;
         // Runs once straight away so hints match the current state before any event fires.
         refresh();
+    }
+
+    private void OnDestroy()
+    {
+        PopupBase.on_popup_show_event -= on_popup_show_listener;
+        PopupBase.on_popup_dismiss_event -= on_popup_dismiss_listener;
+        ScreenBase.on_screen_show_event -= on_screen_show_listener;
+        TutorialBase.on_tutorial_show_event -= on_tutorial_show_listener;
+        TutorialBase.on_tutorial_dismiss_event -= on_tutorial_dismiss_listener;
     }
 
     #endregion
