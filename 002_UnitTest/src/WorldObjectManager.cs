@@ -189,6 +189,7 @@ public class WorldObjectManager : MonoBehaviourSingleton<WorldObjectManager>
     // Adds the listeners from this class to the proper events
     private void add_listeners()
     {
+        remove_listeners();
         Battle.on_battle_debug_clearing_all_units_event += on_battle_debug_clearing_all_units_listener;
         Battle.on_battle_debug_setting_deck_event += on_battle_debug_setting_deck_listener;
         Battle.on_battle_debug_unit_toggling_owner_event += on_battle_debug_unit_toggling_owner_listener;
@@ -210,6 +211,26 @@ public class WorldObjectManager : MonoBehaviourSingleton<WorldObjectManager>
         {
             WorldObjectBase.on_world_object_spawn_event += on_world_object_spawn_listener;
         }
+    }
+
+    // Removes the listeners from this class from the events
+    private void remove_listeners()
+    {
+        Battle.on_battle_debug_clearing_all_units_event -= on_battle_debug_clearing_all_units_listener;
+        Battle.on_battle_debug_setting_deck_event -= on_battle_debug_setting_deck_listener;
+        Battle.on_battle_debug_unit_toggling_owner_event -= on_battle_debug_unit_toggling_owner_listener;
+        Battle.on_battle_init_start_event -= on_battle_init_start_listener;
+        Battle.on_battle_over_event -= on_battle_over_listener;
+        Battle.on_battle_quit_event -= on_battle_quit_listener;
+        BattleEventBase.on_battle_event_preview_event -= on_battle_event_preview_listener;
+        BattleTutorial.on_battle_tutorial_force_move_event -= on_battle_tutorial_force_move_listener;
+        BattleTutorial.on_battle_tutorial_force_move_complete_event -= on_battle_tutorial_force_move_complete_listener;
+        UnitActionBase.on_unit_action_begin_event -= on_unit_action_begin_listener;
+        UnitActionBase.on_unit_action_complete_event -= on_unit_action_complete_listener;
+        UnitBase.on_unit_force_sychronize_event -= on_unit_force_sychronize_listener;
+        UnitBase.on_unit_spawn_event -= on_unit_spawn_listener;
+        WorldObjectProjectile.on_projectile_target_reached_event -= on_projectile_target_reached_listener;
+        WorldObjectBase.on_world_object_spawn_event -= on_world_object_spawn_listener;
     }
 
     // Destroys all Unit WorldObjects
