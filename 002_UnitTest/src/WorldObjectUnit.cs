@@ -1839,6 +1839,10 @@ public class WorldObjectUnit : WorldObjectBase
 
     private void on_unit_force_sychronize_listener(UnitBase unit)
     {
+        if (Unit != unit)
+        {
+            return;
+        }
         reset_unit();
     }
 
