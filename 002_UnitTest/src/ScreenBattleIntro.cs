@@ -28,7 +28,7 @@ public class ScreenBattleIntro : ScreenWorldBase
     this.m_battle = battle;
     if (this.m_battle == null)
       return;
-    Arena arena = ((IEnumerable<Arena>) ArenaManager.Instance.Arenas).FirstOrDefault<Arena>((Func<Arena, bool>) (x => x.ID == this.m_battle.ArenaID));
+    Arena arena = ArenaManager.Instance.Arenas.FirstOrDefault(x => x.ID == this.m_battle.ArenaID);
     if (arena != null)
     {
       this.m_label_arena_name.text = arena.Name;
@@ -89,7 +89,7 @@ public class ScreenBattleIntro : ScreenWorldBase
     base.Awake();
     this.m_animation = this.GetComponent<Animation>();
     // Battle music only plays while BattleManager reports a battle in progress.
-    this.m_play_music_battle.Condition = new Func<bool>(this.can_play_battle_music);
+    this.m_play_music_battle.Condition = this.can_play_battle_music;
   }
 
   private bool can_play_battle_music()

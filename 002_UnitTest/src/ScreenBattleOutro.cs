@@ -62,7 +62,7 @@ public class ScreenBattleOutro : ScreenWorldBase
   public override bool navigate_backwards()
   {
     // Back navigation is refused until the outcome clip reaches its end (normalizedTime 1).
-    if (this.m_animation_state != null && (double) this.m_animation_state.normalizedTime < 1.0)
+    if (this.m_animation_state != null && this.m_animation_state.normalizedTime < 1.0)
       return false;
     if (!base.navigate_backwards())
       return false;
@@ -84,8 +84,8 @@ public class ScreenBattleOutro : ScreenWorldBase
       MonoBehaviourSingleton<PopupManager>.Instance.get<PopupChestSlotsFull>().show(
           Localization.Get("PHRASE_CHEST_SLOTS_FULL"),
           Localization.Get("DESCRIPTION_CHEST_SLOTS_FULL"),
-          (Action)(() => this.show_reward_flyoffs(true)),
-          (Action)null,
+          () => this.show_reward_flyoffs(true),
+          null,
           UIShowSource.Untracked);
     else
       this.show_reward_flyoffs(true);
@@ -94,7 +94,7 @@ public class ScreenBattleOutro : ScreenWorldBase
   public void on_skip_animation_click()
   {
     // Skipping works only before the skip point; once past it the call does nothing.
-    if (this.m_animation_state == null || (double) this.m_animation_state.time >= (double) this.m_anim_skip_time)
+    if (this.m_animation_state == null || this.m_animation_state.time >= this.m_anim_skip_time)
       return;
     this.m_animation_state.time = this.m_anim_skip_time;
     // Jumping the clip time passes over the animation event, so the bars are set to their end
@@ -204,8 +204,8 @@ public class ScreenBattleOutro : ScreenWorldBase
     base.on_show_start();
     if (this.m_winner == BattlePlayerType.Invalid)
     {
-      NGUITools.SetActive((Component) this.m_label_outcome_enemy, true);
-      NGUITools.SetActive((Component) this.m_label_outcome_local, true);
+      NGUITools.SetActive(this.m_label_outcome_enemy, true);
+      NGUITools.SetActive(this.m_label_outcome_local, true);
       this.m_label_outcome_enemy.text = Localization.Get("LABEL_DRAW");
       this.m_label_outcome_local.text = Localization.Get("LABEL_DRAW");
       this.m_clip = this.m_anim_clip_draw;
@@ -215,8 +215,8 @@ public class ScreenBattleOutro : ScreenWorldBase
     }
     else if (this.m_winner == BattlePlayerType.Local)
     {
-      NGUITools.SetActive((Component) this.m_label_outcome_enemy, false);
-      NGUITools.SetActive((Component) this.m_label_outcome_local, true);
+      NGUITools.SetActive(this.m_label_outcome_enemy, false);
+      NGUITools.SetActive(this.m_label_outcome_local, true);
       this.m_label_outcome_local.text = Localization.Get("LABEL_WINNER");
       this.m_clip = this.m_anim_clip_win;
       this.m_anim_skip_time = this.m_anim_skip_time_win;
@@ -225,8 +225,8 @@ public class ScreenBattleOutro : ScreenWorldBase
     }
     else
     {
-      NGUITools.SetActive((Component) this.m_label_outcome_enemy, true);
-      NGUITools.SetActive((Component) this.m_label_outcome_local, false);
+      NGUITools.SetActive(this.m_label_outcome_enemy, true);
+      NGUITools.SetActive(this.m_label_outcome_local, false);
       this.m_label_outcome_enemy.text = Localization.Get("LABEL_WINNER");
       this.m_clip = this.m_anim_clip_lose;
       this.m_anim_skip_time = this.m_anim_skip_time_lose;
@@ -240,14 +240,14 @@ public class ScreenBattleOutro : ScreenWorldBase
     this.m_tower_hp_enemy.populate(this.m_tower_hp_enemy_start, this.m_tower_hp_enemy_start);
     // A missing clip leaves m_animation_state null, which turns off both skip and the
     // back-navigation block.
-    if ((UnityEngine.Object) this.m_clip != (UnityEngine.Object) null)
+    if (this.m_clip != null)
       this.m_animation_state = this.m_animation[this.m_clip.name];
-    if ((UnityEngine.Object) this.m_clip != (UnityEngine.Object) null)
+    if (this.m_clip != null)
       this.m_animation.Play(this.m_clip.name);
     UIHelper.play_tween(this.m_tween_match_over, true, true);
     if (this.m_fade_delay >= 0f)
-      GameHelper.wait_to_call((MonoBehaviour) this,
-          (Action) (() => MonoBehaviourSingleton<WorldObjectManager>.Instance.fade_units(this.m_fade_duration)),
+      GameHelper.wait_to_call(this,
+          () => MonoBehaviourSingleton<WorldObjectManager>.Instance.fade_units(this.m_fade_duration),
           this.m_fade_delay, false);
 
     this.update_rewards();
@@ -263,7 +263,7 @@ public class ScreenBattleOutro : ScreenWorldBase
   {
     this.dismiss();
     if (find_new_match)
-      Main.BattleManager.find_battle((string) null, false, -1, null, false);
+      Main.BattleManager.find_battle(null, false, -1, null, false);
     else
       ScreenManager.Instance.get<ScreenHome>().show(UIShowSource.Untracked);
     }
@@ -276,7 +276,7 @@ public class ScreenBattleOutro : ScreenWorldBase
       ScreenBattleOutro.RewardSlot rewardSlot = this.m_reward_slots[index];
       if (rewardSlot.Widget != null && find_new_match)
       {
-        if (rewardSlot.Widget is WidgetChest && (UnityEngine.Object) rewardSlot.m_animation != (UnityEngine.Object) null)
+        if (rewardSlot.Widget is WidgetChest && rewardSlot.m_animation != null)
         {
           // Each chest adds the extra delay once, so the wait is the clip length plus one extra
           // delay for every chest.
@@ -289,7 +289,7 @@ public class ScreenBattleOutro : ScreenWorldBase
 
     // Dismissing waits until the chest fly-offs finish; with no chest, or when going home, it runs
     // at once.
-    GameHelper.wait_to_call((MonoBehaviour) this, (Action) (() => this.dismiss(find_new_match)), delay, false);
+    GameHelper.wait_to_call(this, () => this.dismiss(find_new_match), delay, false);
   }
 
   private void update_rewards()
@@ -382,12 +382,12 @@ public class ScreenBattleOutro : ScreenWorldBase
   {
     base.Awake();
     this.m_animation = this.GetComponent<Animation>();
-    this.m_play_music_draw.Condition = new Func<bool>(this.can_play_music);
-    this.m_play_music_draw_post_battle.Condition = new Func<bool>(this.can_play_music);
-    this.m_play_music_lose.Condition = new Func<bool>(this.can_play_music);
-    this.m_play_music_lose_post_battle.Condition = new Func<bool>(this.can_play_music);
-    this.m_play_music_win.Condition = new Func<bool>(this.can_play_music);
-    this.m_play_music_win_post_battle.Condition = new Func<bool>(this.can_play_music);
+    this.m_play_music_draw.Condition = this.can_play_music;
+    this.m_play_music_draw_post_battle.Condition = this.can_play_music;
+    this.m_play_music_lose.Condition = this.can_play_music;
+    this.m_play_music_lose_post_battle.Condition = this.can_play_music;
+    this.m_play_music_win.Condition = this.can_play_music;
+    this.m_play_music_win_post_battle.Condition = this.can_play_music;
   }
 
   [Serializable]
