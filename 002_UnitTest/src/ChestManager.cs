@@ -485,16 +485,16 @@ public class ChestManager : MonoBehaviourSingleton<ChestManager>, IServerDataMan
 		m_definitions = new Dictionary<int, Dictionary<ChestType, ChestDefinition>>(chests.Count);
 		
 		int arena = 0;
-		foreach (var obj1 in chests)
+		foreach (var arena_data in chests)
 		{
-			var chests1 = obj1 as IDictionary;
-			if (chests1 == null)
+			var arena_chests = arena_data as IDictionary;
+			if (arena_chests == null)
 			{
 				return false;
 			}
-			var defs = new Dictionary<ChestType, ChestDefinition>(chests1.Count);
+			var defs = new Dictionary<ChestType, ChestDefinition>(arena_chests.Count);
 			
-			foreach (DictionaryEntry entry in chests1)
+			foreach (DictionaryEntry entry in arena_chests)
 			{
 				string key = entry.Key as string;
 				ChestType chest_type = ChestType.Invalid;

@@ -319,9 +319,9 @@ public class ProductManager : MonoBehaviourSingleton<ProductManager>, IServerDat
 
 	public List<ProductIAPCurrencyPremium> get_vanilla_iap_currency_premium()
 	{
-		int num = this.m_products_iap_currency_premium.Length;
-		List<ProductIAPCurrencyPremium> list = new List<ProductIAPCurrencyPremium>(num);
-		for (int i = 0; i < num; i++)
+		int count = this.m_products_iap_currency_premium.Length;
+		List<ProductIAPCurrencyPremium> list = new List<ProductIAPCurrencyPremium>(count);
+		for (int i = 0; i < count; i++)
 		{
 			this.m_products_iap_currency_premium[i].refresh();
 			if (this.m_products_iap_currency_premium[i].IsAvailable && this.m_products_iap_currency_premium[i].IsVanilla)
@@ -338,22 +338,22 @@ public class ProductManager : MonoBehaviourSingleton<ProductManager>, IServerDat
 	/// </summary>
 	public ProductIAPCurrencyPremium get_discounted_product(ProductIAPCurrencyPremium.Variant product_variant)
 	{
-		double num = 0.0;
+		double amount = 0.0;
 		for (int i = 0; i < this.m_products_iap_currency_premium.Length; i++)
 		{
-			ProductIAPCurrencyPremium productIAPCurrencyPremium = this.m_products_iap_currency_premium[i];
-			if (productIAPCurrencyPremium.ProductVariant == product_variant)
+			ProductIAPCurrencyPremium product = this.m_products_iap_currency_premium[i];
+			if (product.ProductVariant == product_variant)
 			{
-				num = (double)productIAPCurrencyPremium.get_amount(PlayerResourceType.CurrencyPremium, true);
+				amount = (double)product.get_amount(PlayerResourceType.CurrencyPremium, true);
 				break;
 			}
 		}
 		for (int j = 0; j < this.m_products_iap_currency_premium.Length; j++)
 		{
-			ProductIAPCurrencyPremium productIAPCurrencyPremium2 = this.m_products_iap_currency_premium[j];
-			if (productIAPCurrencyPremium2.IsVanillaDiscount && (double)productIAPCurrencyPremium2.get_amount(PlayerResourceType.CurrencyPremium, true) == num)
+			ProductIAPCurrencyPremium discounted_product = this.m_products_iap_currency_premium[j];
+			if (discounted_product.IsVanillaDiscount && (double)discounted_product.get_amount(PlayerResourceType.CurrencyPremium, true) == amount)
 			{
-				return productIAPCurrencyPremium2;
+				return discounted_product;
 			}
 		}
 		return null;
@@ -361,9 +361,9 @@ public class ProductManager : MonoBehaviourSingleton<ProductManager>, IServerDat
 
 	public List<ProductCard> get_available_products_card()
 	{
-		int num = this.m_products_card.Length;
-		List<ProductCard> list = new List<ProductCard>(num);
-		for (int i = 0; i < num; i++)
+		int count = this.m_products_card.Length;
+		List<ProductCard> list = new List<ProductCard>(count);
+		for (int i = 0; i < count; i++)
 		{
 			this.m_products_card[i].refresh();
 			if (this.m_products_card[i].IsAvailable)
@@ -376,9 +376,9 @@ public class ProductManager : MonoBehaviourSingleton<ProductManager>, IServerDat
 
 	public List<ProductChest> get_available_products_chest()
 	{
-		int num = this.m_products_chest.Length;
-		List<ProductChest> list = new List<ProductChest>(num);
-		for (int i = 0; i < num; i++)
+		int count = this.m_products_chest.Length;
+		List<ProductChest> list = new List<ProductChest>(count);
+		for (int i = 0; i < count; i++)
 		{
 			this.m_products_chest[i].refresh();
 			if (this.m_products_chest[i].IsAvailable)
@@ -391,9 +391,9 @@ public class ProductManager : MonoBehaviourSingleton<ProductManager>, IServerDat
 
 	public List<ProductIAPCurrencyPremium> get_available_products_iap_currency_premium()
 	{
-		int num = this.m_products_iap_currency_premium.Length;
-		List<ProductIAPCurrencyPremium> list = new List<ProductIAPCurrencyPremium>(num);
-		for (int i = 0; i < num; i++)
+		int count = this.m_products_iap_currency_premium.Length;
+		List<ProductIAPCurrencyPremium> list = new List<ProductIAPCurrencyPremium>(count);
+		for (int i = 0; i < count; i++)
 		{
 			this.m_products_iap_currency_premium[i].refresh();
 			if (this.m_products_iap_currency_premium[i].IsAvailable)
@@ -406,9 +406,9 @@ public class ProductManager : MonoBehaviourSingleton<ProductManager>, IServerDat
 
 	public List<ProductStandardPlayerResource> get_available_products(PlayerResourceType resource_type)
 	{
-		int num = this.m_products_standard_player_resource.Length;
-		List<ProductStandardPlayerResource> list = new List<ProductStandardPlayerResource>(num);
-		for (int i = 0; i < num; i++)
+		int count = this.m_products_standard_player_resource.Length;
+		List<ProductStandardPlayerResource> list = new List<ProductStandardPlayerResource>(count);
+		for (int i = 0; i < count; i++)
 		{
 			this.m_products_standard_player_resource[i].refresh();
 			if (this.m_products_standard_player_resource[i].Amount.PlayerResourceType == resource_type && this.m_products_standard_player_resource[i].IsAvailable)
