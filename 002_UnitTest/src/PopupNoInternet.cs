@@ -43,8 +43,8 @@ public class PopupNoInternet : PopupGenericMessage {
     
     protected override void on_dismiss_start() {
         base.on_dismiss_start();
-        // Server data reloads on dismiss unless the device is still offline or the loading screen
-        // is already up.
+        // Server data reloads on dismiss while the device is still offline, unless the loading
+        // screen is already up; back online, the game goes on where it was.
         if (!NetworkStateManager.isConnected && !MonoBehaviourSingleton<ScreenManager>.Instance.is_active<ScreenLoading>()) {
             Main.reload_server_data();
         }

@@ -35,8 +35,8 @@ public class ResourceManager : MonoBehaviourSingleton<ResourceManager> {
         if (resource_id == null) {
             return null;
         }
-        // Takes an idle instance if there is one, otherwise instantiates a new one; the result is
-        // still active from its previous use.
+        // Takes an idle instance if there is one, otherwise instantiates a new one; an idle instance
+        // is still inactive from return_to_pool, and callers switch the result on.
         T item = fetch_pool_resource<T>(resource_id);
         if (item == null) {
             return null;
