@@ -30,8 +30,9 @@ public class TutorialUnlockChest : TutorialInteractionHighlight
 		TutorialBase.on_tutorial_dismiss_event += on_tutorial_dismiss_listener;
 		TutorialManager.on_tutorial_heartbeat_event += on_tutorial_heartbeat_listener;
 
-		// The screen dismiss listener stays subscribed until a ScreenChestOpen is dismissed,
-		// unless unsubscribe_and_show removes it first.
+		// The screen dismiss listener stays subscribed until a ScreenChestOpen is dismissed;
+		// unsubscribe_and_show removes it, and showing the tutorial, which locks the bottom HUD,
+		// subscribes it again to unlock it.
 		ScreenBase.on_screen_show_event += static_on_screen_show_listener;
 		ScreenBase.on_screen_dismiss_event += static_on_screen_dismiss_listener;
 	}
@@ -75,6 +76,7 @@ public class TutorialUnlockChest : TutorialInteractionHighlight
 		UIManager.HUDBottom.show(UIShowSource.Untracked);
 		// Restricts the bottom HUD to the home button so the player cannot leave the chest flow.
 		UIManager.HUDBottom.tutorial_lock<ScreenHome>();
+		ScreenBase.on_screen_dismiss_event += static_on_screen_dismiss_listener;
 		MonoBehaviourSingleton<TutorialManager>.Instance.WidgetTutorialHudBottom.set_navigation(TutorialNavigationType.Home);
 
 		refresh();
