@@ -53,9 +53,15 @@ public class WidgetCardManaCoin : WidgetCardBase
             return PlayerActionError.Invalid;
         }
 
-        // IsPlaying is set before the result is known and stays set even if use_mana_coin returns
-        // an error.
+        // IsPlaying is set before the result is known; an error clears it and returns the card to
+        // its slot.
         IsPlaying = true;
-        return Main.BattleManager.Battle.use_mana_coin();
+        PlayerActionError error = Main.BattleManager.Battle.use_mana_coin();
+        if (error != PlayerActionError.None)
+        {
+            IsPlaying = false;
+            reset_position(true);
+        }
+        return error;
     }
 }
