@@ -238,8 +238,8 @@ public class PendingItemsManager : IServerDataManager
             {KEY_PENDING_IDS, keys }
         };
 
-        // Chests use this same currency consume action and callback, which removes bad ids only
-        // from Currencies.
+        // Chests use this same currency consume action and callback, which removes bad ids from
+        // both Currencies and Chests.
         RESTfulServerCallManager.send(RESTfulActionType.CurrencyConsumePending, data, this.on_consume_pending_currency_call_finished);
     }
 
@@ -312,6 +312,7 @@ public class PendingItemsManager : IServerDataManager
             for (int i = 0; i < bad_ids.Count; i++)
             {
                 Currencies.Remove(bad_ids[i] as string);
+                Chests.Remove(bad_ids[i] as string);
             }
         }
 
