@@ -280,7 +280,7 @@ public static class SaveStateExporter
 
 	public static bool load_game_state_from_data(byte[] data, ref Dictionary<string, int> int_dictionary, ref Dictionary<string, float> float_dictionary, ref Dictionary<string, double> double_dictionary, ref Dictionary<string, string> string_dictionary)
 	{
-		if (!decrypt_data_in_place(data))
+		if (EncryptionEnabled && !decrypt_data_in_place(data))
 		{
 			return false;
 		}
