@@ -36,7 +36,7 @@ public class RESTfulServerCall : RESTfulServerCallBase
 		};
 		if( !string.IsNullOrEmpty(AccountsManager.Instance.GCID) )
 		{
-			data["gcs_gc_id"] = AccountsManager.Instance.GCID;
+			data[KEY_GC_ID] = AccountsManager.Instance.GCID;
 		}
 		if( !string.IsNullOrEmpty(AccountsManager.Instance.SessionToken) )
 		{

@@ -89,7 +89,7 @@ namespace GameServer
 
 		private static JsonObject session_start(Call call)
 		{
-			Account account = call.Account ?? GameData.find_by_gc_id(call.str("gcs_gc_id", false));
+			Account account = call.Account ?? GameData.find_by_gc_id(call.str("gc_id", false));
 			JsonObject answer = new JsonObject() { ["session_id"] = GameData.new_token() };
 			if (account != null && account.SessionToken == call.str("session_token", false))
 			{
