@@ -2938,8 +2938,8 @@ public class WidgetDebug : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Save data and prefs are wiped before quitting. If wiping throws, the app keeps running
-	/// rather than quitting half-cleared.
+	/// Save data and prefs are wiped, then the chosen environment is set and saved, before
+	/// quitting. If wiping throws, the app keeps running rather than quitting half-cleared.
 	/// </summary>
 	private void set_environment_and_quit(string name)
     {
@@ -2947,6 +2947,7 @@ public class WidgetDebug : MonoBehaviour
         {
             SaveSystem.delete_all("VelrerioSave");
             PlayerPrefs.DeleteAll();
+            EnvironmentManager.debug_set_environment(name);
         }
         catch (System.Exception)
         {
